@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker with no data; any inspector effect comes from a drawer.
+/// </summary>
+public class CharacterPrefabAttribute : PropertyAttribute { }

@@ -1,0 +1,6 @@
+using Mimenia.SDK.Entities;
+using UnityEngine;
+
+public class EntityDefault : EntityBase
+{
+}

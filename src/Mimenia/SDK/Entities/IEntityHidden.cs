@@ -1,0 +1,10 @@
+namespace Mimenia.SDK.Entities
+{
+    /// <summary>
+    /// Lets an entity be kept hidden by force.
+    /// </summary>
+    public interface IEntityHidden
+    {
+        bool IsForcedHidden { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Mimenia.SDK.Entities.ViewComponents;
+using JetBrains.Annotations;
+
+namespace Mimenia.SDK.Entities
+{
+    public interface IEntityView
+    {
+        /// <summary>
+        /// The entity base may be null.
+        /// </summary>
+        void Init([CanBeNull]EntityBase _base, EntityData _data);
+    }
+}
