@@ -2,7 +2,6 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using System;
-using UIWidgets;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

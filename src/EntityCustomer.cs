@@ -300,7 +300,6 @@ public class EntityCustomer : EntityNPC {
 		}
 		switch (_newState) {
 			case EntityState.AWAY:
-				StartTimer(false);
 				CancelQuest();
 				if (IsInitializing) {
 					// On load, an away customer is placed at a random point on the walk path
@@ -310,9 +309,10 @@ public class EntityCustomer : EntityNPC {
 						ViewObjectPosition = _unitPath.GetRandomPoint();
 					}
 				}
-				// AWAY has no view; the timer started above will bring the customer back through
-				// OnTimer.
+				// AWAY has no view; the timer, started after the view is gone (its OnViewDisable stops
+				// timers), brings the customer back through OnTimer.
 				ViewObjectDestroy();
+				StartTimer(false);
 				if (!IsInitializing) {
 					ClickerObjectBase.PlayPuff(ViewObjectWorldPosition + Vector3.up * map.MapSize.y * 0.5f, "Puff");
 				}

@@ -85,9 +85,9 @@ public class EntityExportParts : EntityUnlockable, ISender
 		base.Start();
 		if ( DriverData != null )
 		{
-			Driver = Controller.GetEntity( DriverData ) as EntityCitizen;
-			if ( Driver != null )
-				SaveDriver( Driver );
+			EntityCitizen driver = Controller.GetEntity( DriverData ) as EntityCitizen;
+			if ( driver != null )
+				SaveDriver( driver );
 
 			OnEntityCreate += SaveDriver;
 			OnEntityDestroy += RemoveDriver;
@@ -210,7 +210,7 @@ public class EntityExportParts : EntityUnlockable, ISender
 		List<Item> items = new List<Item>( Requests.Length * 2 + 1 );
 
 		foreach ( QuestInfo request in Requests )
-			request.Rewards.ToItems().AddItemsToListWithoutDuplicates( items );
+			PlayerItems.AddItemsToListWithoutDuplicates( request.Rewards.ToItems(), items );
 
 		return items;
 	}

@@ -1,5 +1,6 @@
 using Mimenia.SDK;
 using UnityEngine;
+using Mimenia.SDK.Entities;
 
 public class EntityExportPartsView : MonoBehaviour, IEntityView
 {

@@ -1,4 +1,3 @@
-using Mimenia.SDK.Modules.Pathfinding;
 using Pathfinding;
 using UnityEngine;
 

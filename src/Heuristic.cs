@@ -1,6 +1,5 @@
 /** Determines how the heuristic cost is calculated */
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Entities.ViewComponents;
 
 /// <summary>
 /// Heuristic choice for path searches.

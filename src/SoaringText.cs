@@ -128,9 +128,8 @@ public class SoaringText : MonoBehaviour
         colorTweener.ResetToBeginning();
         colorTweener.PlayForward();
         scaleTweener.PlayForward();
-        // This removes AnimStart, but the handler added in Init is AnimStartDelay, which stays
-        // until the next Init or OnDisable.
-        GameCamera.PreClick -= AnimStart;
+        // Once the fade runs, a later camera click no longer restarts it.
+        GameCamera.PreClick -= AnimStartDelay;
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EntityDatabase;
 using Mimenia.SDK;
 using Mimenia.SDK.Tutorial;
 

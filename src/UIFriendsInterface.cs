@@ -1,5 +1,4 @@
 using System.Collections;
-using Facebook.Unity;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Networking;

@@ -57,7 +57,7 @@ public class UIItemHint : WindowBase
 	{
 		if (_myItem == null)
 			return;
-		Init(_myItem.Data, null);
+		Init(_myItem.Data, _tapPoint);
 	}
 
 	

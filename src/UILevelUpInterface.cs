@@ -1,4 +1,3 @@
-using Facebook.Unity;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;

@@ -1,7 +1,6 @@
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.SocialPlatforms;
-using Mimenia.SDK.Tools.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

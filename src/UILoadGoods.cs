@@ -85,7 +85,7 @@ public class UILoadGoods : MonoBehaviour
 	private Item DefaultPriceCalculator(Item _item)
 	{
 		if (_item == null || _item.Data == null)
-			return new Item(null);
+			return new Item((Item)null);
 
 		return new Item(ItemDatabase.instance.basicCurrency, _item.Data.BasicPrice * _item.Count);
 	}

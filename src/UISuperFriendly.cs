@@ -161,8 +161,7 @@ public class UISuperFriendly : BannerRouterWindow
         else if (FBType == 3 && questStage < 3)
         {
             var friends = SocialManager.friends;
-            // This uses a fixed count of 10, while CheckReward uses questData[2].Parameter.
-            if (friends.Count >= 10)
+            if (friends.Count >= questData[2].Parameter)
             {
                 questStage = 3;
                 GiveReward(questData[2].Reward);

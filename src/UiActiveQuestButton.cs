@@ -1,5 +1,6 @@
 using System.Collections;
 using Mimenia.SDK;
+using Mimenia.SDK.GUI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

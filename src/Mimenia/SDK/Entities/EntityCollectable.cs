@@ -98,7 +98,7 @@ namespace Mimenia.SDK.Entities
 
 			// A forced collect skips both the tool check and the tool removal.
 			bool canCollectResource = !_forced && ItemRequired != null;
-			if ( canCollectResource && !Player.Items.CanRemoveItem( ItemRequired.id ) )
+			if ( canCollectResource && !Player.Items.CanRemoveItem( ItemRequired.id, 1 ) )
 				return false;
 
 			// Item effects raised by the OnCollect handlers are held back so they can be replayed
@@ -116,7 +116,7 @@ namespace Mimenia.SDK.Entities
 			PlayerItems.EffectStack stack = Player.Items.EffectDelayEnd();
 
 			if ( canCollectResource )
-				Player.Items.RemoveItem( ItemRequired.id, 1, ViewGameObject );
+				Player.Items.RemoveItem( ItemRequired.id, 1, ViewGameObject, Mimenia.SDK.Plugins.StatisticTag.NONE );
 
 			CollectLivesChange();
 			OnCollected.Execute( this );

@@ -1,4 +1,3 @@
-using Mimenia.SDK.Entities.ViewComponents;
 using JetBrains.Annotations;
 
 namespace Mimenia.SDK.Entities

@@ -2,7 +2,6 @@ using Mimenia.JSON;
 using UnityEngine;
 using UnityEngine.Serialization;
 using System.Collections.Generic;
-using Mimenia.Attributes;
 
 namespace Mimenia.SDK.Items
 {

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using Mimenia.SDK.Tools;
+
+/// <summary>
+/// Positions for quest customers, up to MaxCustomers at once. Taking a position uses up one quest
+/// of the pool (unless forced, as for a quest restored from a save); the pool grows back by one
+/// every QuestPoolCooldown seconds up to MaxCustomers, raising OnQuestPoolChanged.
+/// </summary>
+public static class CustomerSpawner
+{
+	public static int MaxCustomers = 3;
+
+	public static int QuestPoolCooldown = 600;
+
+	public static event Action<int> OnQuestPoolChanged;
+
+	public static readonly List<EntityCustomer> ActivePool = new List<EntityCustomer>();
+
+	private static readonly object refillOwner = new object();
+	private static int currentQuestPool = 3;
+	private static long refillTime;
+
+	public static int CurrentQuestPool
+	{
+		get { return currentQuestPool; }
+		set
+		{
+			// Only growth is announced: it wakes waiting customers, while a customer taking a quest
+			// must not wake the others (nor itself) again.
+			bool isGrowing = value > currentQuestPool;
+			currentQuestPool = value;
+			if ( isGrowing )
+				OnQuestPoolChanged.Execute( value );
+		}
+	}
+
+	public static bool IsActive( EntityCustomer _customer )
+	{
+		return ActivePool.Contains( _customer );
+	}
+
+	public static bool CanTakePosition( EntityCustomer _customer, bool _forced = false )
+	{
+		return IsActive( _customer ) || ( ActivePool.Count < MaxCustomers && ( _forced || CurrentQuestPool > 0 ) );
+	}
+
+	public static void TakePosition( EntityCustomer _customer, bool _forced = false )
+	{
+		if ( IsActive( _customer ) || !CanTakePosition( _customer, _forced ) )
+			return;
+
+		ActivePool.Add( _customer );
+		if ( _forced )
+			return;
+
+		CurrentQuestPool--;
+		ScheduleRefill();
+	}
+
+	public static void FreePosition( EntityCustomer _customer )
+	{
+		ActivePool.Remove( _customer );
+	}
+
+	private static void ScheduleRefill()
+	{
+		// A refill long past due (or ahead of a clock that was set back) was dropped with the clock's
+		// subscriptions; it is planned anew.
+		long now = Clocks.time;
+		bool isPending = refillTime != 0 && now <= refillTime + 2 && now >= refillTime - QuestPoolCooldown;
+		if ( isPending || CurrentQuestPool >= MaxCustomers )
+			return;
+
+		refillTime = now + QuestPoolCooldown;
+		Clocks.Unsubscribe( refillOwner );
+		Clocks.Subscribe( refillOwner, refillTime, Refill );
+	}
+
+	private static void Refill()
+	{
+		refillTime = 0;
+		if ( CurrentQuestPool < MaxCustomers )
+			CurrentQuestPool++;
+
+		ScheduleRefill();
+	}
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using UnityEngine;
+
+/// <summary>
+/// Database entry of an entity: its view prefab, category, logic class, map size, component
+/// settings and shop packs.
+/// </summary>
+public class EntityData : DatabaseEntry
+{
+	public enum CanBuyResult
+	{
+		Success,
+		FailLevel,
+		FailNeedParent,
+		FailLimit
+	}
+
+	/// <summary>
+	/// Count more of the entity become available from Level; the first pack needs an entity of
+	/// Parent (an animal needs its yard).
+	/// </summary>
+	[Serializable]
+	public class ShopPack
+	{
+		public EntityData Parent;
+		public int Level = 1;
+		public int Count = 1;
+	}
+
+	[Tooltip( "View prefab" )]
+	public GameObject prefab;
+	public EntityCategory Category;
+	[Tooltip( "Name of the EntityBase class that runs the entity" )]
+	public string EntityClass;
+	[Tooltip( "Footprint on the map (x, z) and height (y)" )]
+	public Vector3 size = Vector3.one;
+	public ShopPack[] shopPacks = new ShopPack[0];
+	[Tooltip( "Settings of the entity's components (ComponentJobQueueSettings, ComponentFilterSettings)" )]
+	public List<object> settings = new List<object>();
+
+	public override EntryTypes Type => EntryTypes.Entity;
+
+	/// <summary>
+	/// The first settings object of type T, or null.
+	/// </summary>
+	public T GetSettings<T>() where T : class
+	{
+		foreach ( object setting in settings )
+		{
+			if ( setting is T result )
+				return result;
+		}
+
+		return null;
+	}
+
+	/// <summary>
+	/// Whether the current player may buy one more: the first pack's level is reached, its parent
+	/// is on the farm and fewer are owned than the packs reached so far allow.
+	/// </summary>
+	public CanBuyResult CanBuy()
+	{
+		Player player = Player.Current;
+		if ( player == null || shopPacks.Length == 0 )
+			return CanBuyResult.Success;
+
+		ShopPack first = shopPacks[0];
+		if ( player.level < first.Level )
+			return CanBuyResult.FailLevel;
+
+		if ( first.Parent != null && player.Entities.GetEntity( first.Parent ) == null )
+			return CanBuyResult.FailNeedParent;
+
+		int capacity = 0;
+		foreach ( ShopPack pack in shopPacks )
+		{
+			if ( pack.Level <= player.level )
+				capacity += pack.Count;
+		}
+
+		int owned = player.Entities.GetEntities<EntityBase>().FindAll( _e => _e.EntityData == this ).Count;
+		return owned < capacity ? CanBuyResult.Success : CanBuyResult.FailLimit;
+	}
+}

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using Mimenia.SDK.Interfaces;
+using UnityEngine;
+
+namespace Mimenia.SDK.Entities
+{
+	/// <summary>
+	/// The entity as a map object: its transform and gameObject are the view's, and it is
+	/// registered with GameCamera while the view exists, so taps on the view reach its data.
+	/// </summary>
+	public class ComponentMapObject : MonoBehaviour, IMapObject, IEntityComponent
+	{
+		private ComponentMapObjectData data;
+		private bool isRegistered;
+
+		GameObject IMapObject.gameObject => data.Entity.ViewGameObject;
+		Transform IMapObject.transform => data.Entity.ViewObjectTransform;
+		Vector3 IMapObject.Size => data.MapSize;
+		bool IMapObject.IsClickable => data.IsClickable;
+		bool IMapObject.IsDynamic => data.IsDynamic;
+
+		void IClickable.OnTap()
+		{
+			data.OnObjectSelect();
+		}
+
+		object IEntityComponent.Data => data;
+
+		void IEntityComponent.Build( EntityBase _entity )
+		{
+			data = new ComponentMapObjectData( _entity );
+		}
+
+		void IEntityComponent.OnViewCreate()
+		{
+			if ( isRegistered )
+				return;
+
+			isRegistered = true;
+			GameCamera.Register( this );
+		}
+
+		void IEntityComponent.OnViewDestroy()
+		{
+			Unregister();
+		}
+
+		void IEntityComponent.Release()
+		{
+			Unregister();
+		}
+
+		void IEntityComponent.Write( JsonObject _data )
+		{
+		}
+
+		void IEntityComponent.Read( JsonObject _data )
+		{
+		}
+
+		private void Unregister()
+		{
+			data.Deselect();
+			if ( !isRegistered )
+				return;
+
+			isRegistered = false;
+			GameCamera.Unregister( this );
+		}
+	}
+
+	/// <summary>
+	/// Tap handling of a map object. A tap raises OnSelectFirst; when no handler returns true the
+	/// object becomes the selected one, and the next tap on it raises OnSelectSecond. Taps are
+	/// ignored while not clickable: the owner of the highest priority decides (clickable when
+	/// nobody has a say).
+	/// </summary>
+	public class ComponentMapObjectData
+	{
+		private static ComponentMapObjectData selected;
+
+		private readonly List<(object owner, bool value, int priority)> clickable = new List<(object owner, bool value, int priority)>();
+
+		internal EntityBase Entity { get; private set; }
+		public bool IsDraggable { get; set; } = true;
+		public bool IsDynamic { get; set; }
+
+		/// <summary>
+		/// The EntityData's size, (1, 1, 1) when none is set.
+		/// </summary>
+		public Vector3 MapSize
+		{
+			get
+			{
+				Vector3 size = Entity.EntityData.size;
+				return size.sqrMagnitude > 0f ? size : Vector3.one;
+			}
+		}
+
+		public bool IsClickable
+		{
+			get
+			{
+				if ( clickable.Count == 0 )
+					return true;
+
+				var decider = clickable[0];
+				foreach ( var entry in clickable )
+				{
+					if ( entry.priority >= decider.priority )
+						decider = entry;
+				}
+
+				return decider.value;
+			}
+		}
+
+		public event Func<bool, bool> OnSelectFirst;
+		public event Action<bool> OnSelectSecond;
+
+		internal ComponentMapObjectData( EntityBase _entity )
+		{
+			Entity = _entity;
+		}
+
+		public void IsClickableSet( object _owner, bool _value, int _priority = 0 )
+		{
+			IsClickableReset( _owner );
+			clickable.Add( ( _owner, _value, _priority ) );
+		}
+
+		public void IsClickableReset( object _owner )
+		{
+			clickable.RemoveAll( _e => _e.owner == _owner );
+		}
+
+		/// <summary>
+		/// Does what a tap on the object does.
+		/// </summary>
+		public void OnObjectSelect()
+		{
+			if ( !IsClickable )
+				return;
+
+			Player player = Entity.Player;
+			bool isCurrent = player != null && player.IsCurrent();
+
+			if ( selected == this )
+			{
+				OnSelectSecond.Execute( isCurrent );
+				return;
+			}
+
+			bool handled = false;
+			if ( OnSelectFirst != null )
+			{
+				foreach ( Func<bool, bool> handler in OnSelectFirst.GetInvocationList() )
+					handled |= handler( isCurrent );
+			}
+
+			selected = handled ? null : this;
+		}
+
+		internal void Deselect()
+		{
+			if ( selected == this )
+				selected = null;
+		}
+	}
+}

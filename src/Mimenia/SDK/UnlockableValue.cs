@@ -1,0 +1,71 @@
+using System;
+using UnityEngine;
+
+namespace Mimenia.SDK
+{
+    /// <summary>
+    /// A player-level requirement. After Init it watches level-ups and raises OnUnlocked once when
+    /// the player reaches RequiredLevel.
+    /// </summary>
+    [Serializable]
+    public class UnlockableValue
+    {
+        [SerializeField, Tooltip("Player level needed")]
+        private int requiredLevel;
+
+        [NonSerialized] private Player player;
+
+        public event Action OnUnlocked;
+
+        public int RequiredLevel
+        {
+            get { return requiredLevel; }
+            set { requiredLevel = value; }
+        }
+
+        /// <summary>
+        /// Remembers _player and returns whether it is unlocked already; when not, waits for the
+        /// level-up that unlocks it.
+        /// </summary>
+        public bool Init(Player _player)
+        {
+            Unsubscribe();
+            player = _player;
+            if (IsUnlocked(false, null, null))
+            {
+                return true;
+            }
+            PlayerExperience.LevelUpEvent += OnLevelUp;
+            return false;
+        }
+
+        /// <summary>
+        /// Player level &gt;= RequiredLevel (the remembered player, else the current one). When locked
+        /// and _showMessage, shows the "level needed" notice.
+        /// </summary>
+        public bool IsUnlocked(bool _showMessage, string _tag1, string _tag2)
+        {
+            Player target = player != null ? player : Player.Current;
+            bool unlocked = (target != null ? target.level : 1) >= requiredLevel;
+            if (!unlocked && _showMessage && SoaringText.instance != null)
+            {
+                SoaringText.Show(requiredLevel);
+            }
+            return unlocked;
+        }
+
+        public void Unsubscribe()
+        {
+            PlayerExperience.LevelUpEvent -= OnLevelUp;
+        }
+
+        private void OnLevelUp(int _level)
+        {
+            if (IsUnlocked(false, null, null))
+            {
+                Unsubscribe();
+                OnUnlocked.Execute();
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// A tab button: icon, localized name and the selected mark; a click reports the tab's own index.
+/// </summary>
+public class TabItem : GUIItem
+{
+    [SerializeField] private Image icon;
+    [SerializeField] private Text label;
+    [SerializeField] private Button button;
+    [SerializeField] private GameObject selectedMark;
+
+    public void Init(Sprite _icon, string _name, bool _isSelected, int _index, Action<int> _onClick)
+    {
+        IsInitialized = true;
+        if (icon != null)
+            icon.sprite = _icon;
+        if (label != null)
+            label.text = string.IsNullOrEmpty(_name) ? string.Empty : _name.Localize();
+        if (selectedMark != null)
+            selectedMark.SetActive(_isSelected);
+        Button target = button != null ? button : GetComponent<Button>();
+        target.onClick.RemoveAllListeners();
+        target.onClick.AddListener(() => _onClick.Execute(_index));
+    }
+
+    public override void Deinit()
+    {
+        base.Deinit();
+        if (button != null)
+            button.onClick.RemoveAllListeners();
+    }
+}

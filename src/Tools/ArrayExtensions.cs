@@ -1,0 +1,17 @@
+using System;
+
+namespace Tools
+{
+    public static class ArrayExtensions
+    {
+        public static int IndexOf<T>(this T[] _array, T _item)
+        {
+            return _array == null ? -1 : Array.IndexOf(_array, _item);
+        }
+
+        public static int IndexOf<T>(this T[] _array, Predicate<T> _match)
+        {
+            return _array == null ? -1 : Array.FindIndex(_array, _match);
+        }
+    }
+}

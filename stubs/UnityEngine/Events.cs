@@ -1,0 +1,67 @@
+// Stand-in for Unity's UnityEngine.Events (UnityAction, UnityEvent) (engine replacement; Unity cannot run here).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events;
+
+public delegate void UnityAction();
+
+public delegate void UnityAction<T0>(T0 arg0);
+
+/// <summary>Runtime listeners only; they are not serialized, so a clone starts without them.</summary>
+[Serializable]
+public abstract class UnityEventBase
+{
+    [NonSerialized] internal List<Delegate> m_Listeners = new List<Delegate>();
+
+    public void RemoveAllListeners() => m_Listeners.Clear();
+
+    internal void Add(Delegate listener)
+    {
+        if (listener != null)
+        {
+            m_Listeners.Add(listener);
+        }
+    }
+
+    internal void Remove(Delegate listener)
+    {
+        int i = m_Listeners.FindIndex(d => Equals(d, listener));
+        if (i >= 0)
+        {
+            m_Listeners.RemoveAt(i);
+        }
+    }
+}
+
+[Serializable]
+public class UnityEvent : UnityEventBase
+{
+    public void AddListener(UnityAction call) => Add(call);
+
+    public void RemoveListener(UnityAction call) => Remove(call);
+
+    public void Invoke()
+    {
+        foreach (UnityAction call in m_Listeners.ToArray())
+        {
+            call();
+        }
+    }
+}
+
+[Serializable]
+public abstract class UnityEvent<T0> : UnityEventBase
+{
+    public void AddListener(UnityAction<T0> call) => Add(call);
+
+    public void RemoveListener(UnityAction<T0> call) => Remove(call);
+
+    public void Invoke(T0 arg0)
+    {
+        foreach (UnityAction<T0> call in m_Listeners.ToArray())
+        {
+            call(arg0);
+        }
+    }
+}

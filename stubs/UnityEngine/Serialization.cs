@@ -1,0 +1,15 @@
+// Stand-in for Unity's UnityEngine.Serialization attributes (engine replacement; Unity cannot run here).
+using System;
+
+namespace UnityEngine.Serialization;
+
+[AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
+public class FormerlySerializedAsAttribute : Attribute
+{
+    public FormerlySerializedAsAttribute(string oldName)
+    {
+        this.oldName = oldName;
+    }
+
+    public string oldName { get; }
+}

@@ -1,0 +1,118 @@
+// Stand-in for Unity's uGUI components Graphic, Image, Text, RawImage, Button and ScrollRect (engine replacement; Unity cannot run here).
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI;
+
+/// <summary>Draws nothing; keeps colour and material, and is the target of pointer raycasts.</summary>
+[RequireComponent(typeof(RectTransform))]
+public abstract class Graphic : UIBehaviour
+{
+    static Material s_DefaultMaterial;
+
+    [SerializeField] protected Material m_Material;
+    [SerializeField] Color m_Color = Color.white;
+    [SerializeField] bool m_RaycastTarget = true;
+
+    public static Material defaultGraphicMaterial => s_DefaultMaterial ?? (s_DefaultMaterial = new Material("Default UI Material"));
+
+    public virtual Color color { get => m_Color; set => m_Color = value; }
+
+    /// <summary>The material set, or the shared default one when none is.</summary>
+    public virtual Material material { get => m_Material != null ? m_Material : defaultGraphicMaterial; set => m_Material = value; }
+
+    public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
+
+    public RectTransform rectTransform => transform as RectTransform;
+}
+
+public class Image : Graphic
+{
+    [SerializeField] Sprite m_Sprite;
+
+    public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
+}
+
+public class RawImage : Graphic
+{
+    [SerializeField] Texture m_Texture;
+
+    public Texture texture { get => m_Texture; set => m_Texture = value; }
+}
+
+public class Text : Graphic
+{
+    [SerializeField] string m_Text = "";
+    [SerializeField] int m_FontSize = 14;
+
+    public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+
+    public int fontSize { get => m_FontSize; set => m_FontSize = value; }
+}
+
+/// <summary>A click (pointer click event) invokes onClick while active and interactable.</summary>
+[RequireComponent(typeof(RectTransform))]
+public class Button : UIBehaviour, IPointerClickHandler
+{
+    [Serializable]
+    public class ButtonClickedEvent : UnityEvent
+    {
+    }
+
+    [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+    [SerializeField] bool m_Interactable = true;
+
+    public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+    public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+
+    public virtual void OnPointerClick(PointerEventData eventData)
+    {
+        if (IsActive() && m_Interactable)
+        {
+            m_OnClick.Invoke();
+        }
+    }
+}
+
+/// <summary>
+/// Keeps content, viewport, velocity and a normalized position (default 0,1: the start);
+/// setting a different normalized position raises onValueChanged. Scrolls nothing by itself.
+/// </summary>
+[RequireComponent(typeof(RectTransform))]
+public class ScrollRect : UIBehaviour
+{
+    [Serializable]
+    public class ScrollRectEvent : UnityEvent<Vector2>
+    {
+    }
+
+    [SerializeField] RectTransform m_Content;
+    [SerializeField] RectTransform m_Viewport;
+    [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+    Vector2 m_Velocity;
+    Vector2 m_NormalizedPosition = new Vector2(0, 1);
+
+    public RectTransform content { get => m_Content; set => m_Content = value; }
+
+    public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
+
+    public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
+
+    public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+    public Vector2 normalizedPosition
+    {
+        get { return m_NormalizedPosition; }
+        set
+        {
+            if (value.x == m_NormalizedPosition.x && value.y == m_NormalizedPosition.y)
+            {
+                return;
+            }
+            m_NormalizedPosition = value;
+            m_OnValueChanged.Invoke(value);
+        }
+    }
+}
