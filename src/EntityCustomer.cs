@@ -201,7 +201,7 @@ public class EntityCustomer : EntityNPC {
 		if (!ShowRequired.IsUnlocked(false, "quest_required", "quest_required")) {
 			return null;
 		}
-		if (CurrentEntityState == EntityState.AWAY) {
+		if (CurrentEntityState == EntityState.AWAY && !IsInitializing) {
 			return null;
 		}
 		return base.ViewObjectInstantiate(_entity);

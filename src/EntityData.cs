@@ -35,6 +35,8 @@ public class EntityData : DatabaseEntry
 	public EntityCategory Category;
 	[Tooltip( "Name of the EntityBase class that runs the entity" )]
 	public string EntityClass;
+	[Tooltip( "Inactive prefab of the entity's logic object: its EntityBase class with the class's fields set (used instead of EntityClass)" )]
+	public EntityBase logicPrefab;
 	[Tooltip( "Footprint on the map (x, z) and height (y)" )]
 	public Vector3 size = Vector3.one;
 	public ShopPack[] shopPacks = new ShopPack[0];

@@ -85,9 +85,9 @@ public class EntityExportParts : EntityUnlockable, ISender
 		base.Start();
 		if ( DriverData != null )
 		{
-			EntityCitizen driver = Controller.GetEntity( DriverData ) as EntityCitizen;
-			if ( driver != null )
-				SaveDriver( driver );
+			Driver = Controller.GetEntity( DriverData ) as EntityCitizen;
+			if ( Driver != null )
+				SaveDriver( Driver );
 
 			OnEntityCreate += SaveDriver;
 			OnEntityDestroy += RemoveDriver;

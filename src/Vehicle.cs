@@ -2,8 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A dock's vehicle. It is Available while docked; Send() drives it away along the departure path,
-/// Summon() brings it back along the arrival path to the dock, SpeedUp() puts it back at once.
+/// A dock's vehicle. It is Available while docked, which a new one is not until it is put back; Send()
+/// drives it away along the departure path, Summon() brings it back along the arrival path to the
+/// dock, SpeedUp() puts it back at once.
 /// OnReturnEvent fires when it is back. IVehicleMoveReactor parts of the vehicle are told of each
 /// path and step.
 /// </summary>
@@ -27,7 +28,7 @@ public class Vehicle : MonoBehaviour
 
 	public event Action OnReturnEvent;
 
-	public bool Available { get; private set; } = true;
+	public bool Available { get; private set; }
 
 	private PathData current;
 	private int nextPoint;
@@ -49,6 +50,7 @@ public class Vehicle : MonoBehaviour
 		if ( Available || current == arrival )
 			return;
 
+		RememberDock();
 		Begin( arrival );
 	}
 

@@ -193,28 +193,54 @@ internal static class Engine
         {
             return;
         }
-        go.m_ActiveInHierarchy = now;
+        if (now)
+        {
+            // As in Unity, the whole subtree is active in hierarchy before its first Awake/OnEnable.
+            var woken = new List<GameObject>();
+            MarkActive(go, woken);
+            foreach (var g in woken)
+            {
+                foreach (var c in g.m_Components.ToArray())
+                {
+                    if (!g.m_ActiveInHierarchy)
+                    {
+                        break;
+                    }
+                    Activate(c);
+                }
+            }
+            return;
+        }
+        go.m_ActiveInHierarchy = false;
         MarkLayoutDirty(parent);
         foreach (var c in go.m_Components.ToArray())
         {
-            if (go.m_ActiveInHierarchy != now)
+            if (go.m_ActiveInHierarchy)
             {
                 break;
             }
-            if (now)
-            {
-                Activate(c);
-            }
-            else
-            {
-                Deactivate(c);
-            }
+            Deactivate(c);
         }
         foreach (var child in go.m_Transform.m_Children.ToArray())
         {
             if (ReferenceEquals(child.m_Parent, go.m_Transform))
             {
                 RefreshActive(child.m_GameObject);
+            }
+        }
+    }
+
+    static void MarkActive(GameObject go, List<GameObject> woken)
+    {
+        go.m_ActiveInHierarchy = true;
+        MarkLayoutDirty(go.m_Transform.m_Parent);
+        woken.Add(go);
+        foreach (var child in go.m_Transform.m_Children)
+        {
+            var c = child.m_GameObject;
+            if (!c.m_Destroyed && c.m_ActiveSelf && !c.m_Building && !c.m_ActiveInHierarchy)
+            {
+                MarkActive(c, woken);
             }
         }
     }

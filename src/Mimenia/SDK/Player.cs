@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using Assets.Scripts.Core;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK.Quests;
@@ -184,6 +185,11 @@ namespace Mimenia.SDK
             }
             loaded = true;
             OnAfterLoaded.Execute(this, _isFirstLoad);
+            if (IsCurrent())
+            {
+                // The bank's special offers start once the local farm is loaded.
+                SpecialOffers.CheckOffers();
+            }
         }
 
         /// <summary>
@@ -205,7 +211,7 @@ namespace Mimenia.SDK
 
         /// <summary>
         /// Asks the game server for the friend's save and shows it: a second Player cloned from
-        /// Current (made once and reused) loads it and becomes Active.
+        /// Current (made once and reused) becomes Active and loads it.
         /// </summary>
         public static Coroutine LoadFriend(string _userId)
         {
@@ -243,8 +249,9 @@ namespace Mimenia.SDK
                 friend.name = "Friend";
             }
             friend.userId = _userId;
-            friend.Load(data, isNew);
+            // Active first, so the handlers of the load see the friend's farm as the one shown.
             SetActive(friend);
+            friend.Load(data, isNew);
         }
 
         private void Awake()

@@ -43,8 +43,8 @@ namespace Mimenia.SDK.Entities
 
 	/// <summary>
 	/// Drives the view's Animator: states are played by name and timed from when they were switched
-	/// to; bool and trigger parameters are kept here (a trigger stays set, as until a transition
-	/// consumes it).
+	/// to; bool and trigger parameters go to it and are also kept here (a trigger stays set, as until
+	/// a transition consumes it).
 	/// </summary>
 	public class ComponentAnimatorData
 	{
@@ -79,6 +79,8 @@ namespace Mimenia.SDK.Entities
 		public void SetBool( int _hash, bool _value )
 		{
 			parameters[_hash] = _value;
+			if ( Animator != null )
+				Animator.SetBool( _hash, _value );
 		}
 
 		public void SetBool( string _name, bool _value )
@@ -89,6 +91,8 @@ namespace Mimenia.SDK.Entities
 		public void SetTrigger( int _hash )
 		{
 			parameters[_hash] = true;
+			if ( Animator != null )
+				Animator.SetTrigger( _hash );
 		}
 
 		public void SetTrigger( string _name )

@@ -104,7 +104,8 @@ namespace Mimenia.SDK.Entities
 		private bool isDestroyed;
 
 		/// <summary>
-		/// Makes an entity of _data for _controller's player: its logic object with its components,
+		/// Makes an entity of _data for _controller's player: its logic object (a copy of the data's
+		/// logic prefab, or a new object with the EntityClass) with its components,
 		/// Init, Deserialize(_save) when a save is given, registration and OnEntityCreate, then the
 		/// view at _position with the first state set, and Start. While the controller loads, the
 		/// view, state and Start wait until every entity of the load exists.
@@ -119,13 +120,15 @@ namespace Mimenia.SDK.Entities
 			if ( _data == null || _controller == null )
 				return null;
 
-			Type type = GetEntityType( _data.EntityClass );
-			GameObject go = new GameObject( _data.name );
+			EntityBase template = _data.logicPrefab;
+			Type type = template != null ? template.GetType() : GetEntityType( _data.EntityClass );
+			GameObject go = template != null ? Instantiate( template.gameObject ) : new GameObject();
+			go.name = _data.name;
 			go.SetActive( false );
 			go.transform.SetParent( _controller.transform, false );
 			AddComponents( go, _data );
 
-			EntityBase entity = ( EntityBase ) go.AddComponent( type );
+			EntityBase entity = ( EntityBase ) ( go.GetComponent( type ) ?? go.AddComponent( type ) );
 			entity.EntityData = _data;
 			entity.Controller = _controller;
 			entity.position = _position;
@@ -192,12 +195,16 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		private static void AddComponents( GameObject _go, EntityData _data )
 		{
-			_go.AddComponent<ComponentMapObject>();
-			_go.AddComponent<ComponentAnimator>();
-			if ( _data.GetSettings<ComponentJobQueueSettings>() != null )
-				_go.AddComponent<ComponentJobQueue>();
-			if ( _data.GetSettings<ComponentFilterSettings>() != null )
-				_go.AddComponent<ComponentFilter>();
+			AddComponent<ComponentMapObject>( _go, true );
+			AddComponent<ComponentAnimator>( _go, true );
+			AddComponent<ComponentJobQueue>( _go, _data.GetSettings<ComponentJobQueueSettings>() != null );
+			AddComponent<ComponentFilter>( _go, _data.GetSettings<ComponentFilterSettings>() != null );
+		}
+
+		private static void AddComponent<T>( GameObject _go, bool _needed ) where T : Component
+		{
+			if ( _needed && _go.GetComponent<T>() == null )
+				_go.AddComponent<T>();
 		}
 
 		/// <summary>
@@ -359,7 +366,7 @@ namespace Mimenia.SDK.Entities
 			}
 			else if ( ViewObject != null && ViewObject.Entity == this )
 			{
-				OnViewDisable();
+				// OnViewDisable is left out: the caller goes on using the kept view.
 				foreach ( IEntityComponent component in components )
 					component.OnViewDestroy();
 				ViewObject.Entity = null;
