@@ -37,6 +37,8 @@ public class EntityData : DatabaseEntry
 	public string EntityClass;
 	[Tooltip( "Inactive prefab of the entity's logic object: its EntityBase class with the class's fields set (used instead of EntityClass)" )]
 	public EntityBase logicPrefab;
+	[Tooltip( "Class name of the window a tap opens for the entity (WindowBase.Open(EntityBase))" )]
+	public string Window;
 	[Tooltip( "Footprint on the map (x, z) and height (y)" )]
 	public Vector3 size = Vector3.one;
 	public ShopPack[] shopPacks = new ShopPack[0];

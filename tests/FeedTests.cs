@@ -1,4 +1,3 @@
-using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -70,6 +69,7 @@ public class FeedTests : SceneTest
         data.Category = _category;
         data.EntityClass = _class;
         data.icon = new Sprite();
+        data.Window = "UIFeedAnimalInterface";
         data.prefab = Scene.Go(_name, Scene.Assets.transform);
         data.settings.Add(_settings);
         return data;
@@ -112,9 +112,10 @@ public class FeedTests : SceneTest
     {
         var hens = Farm(2);
         player.Items.AddItem(Feed, 2, null, StatisticTag.NONE);
-        panel.Init(hens[0]);
+        Host.Tap(Point(hens[0]));
         Assert.True(panel.IsOpened);
         Assert.Single(Scene.Get<GUIList>(panel, "recipes").entries);
+        Assert.Same(ItemDatabase.instance[Feed].icon, Scene.Get<Image>(Recipe, "Image").sprite);
         Assert.False(Basket(panel).gameObject.activeSelf);
 
         Drag(Recipe, hens);
@@ -124,7 +125,7 @@ public class FeedTests : SceneTest
         Assert.False(panel.IsOpened);
 
         Host.Run(11, 0.5f);
-        panel.Init(yard);
+        Host.Tap(Point(yard));
         Assert.True(Basket(panel).gameObject.activeSelf);
         Drag(Basket(panel), hens);
 
@@ -282,7 +283,9 @@ public class FeedTests : SceneTest
         Assert.Equal("egg_info", Scene.Text(hint, "descriptionText").text);
         Assert.Same(egg.icon, Scene.Get<Image>(hint, "sourceImage").sprite);
 
-        Scene.Get<Button>(hint, "ShowButton").onClick.Invoke();
+        var show = Scene.Get<Button>(hint, "ShowButton");
+        Assert.True(show.gameObject.activeSelf);
+        show.onClick.Invoke();
 
         Assert.False(hint.IsOpened);
         Assert.Equal(hens[0].ViewObjectWorldPosition.x, GameCamera.Instance.transform.position.x);

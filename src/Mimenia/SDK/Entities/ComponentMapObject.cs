@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Mimenia.SDK.GUI;
 using Mimenia.SDK.Interfaces;
 using UnityEngine;
 
@@ -160,6 +161,26 @@ namespace Mimenia.SDK.Entities
 			}
 
 			selected = handled ? null : this;
+			if ( !handled && isCurrent )
+				OpenWindow();
+		}
+
+		/// <summary>
+		/// A tap nobody handled opens the entity's window, if its data names one.
+		/// </summary>
+		private void OpenWindow()
+		{
+			if ( string.IsNullOrEmpty( Entity.EntityData.Window ) || !GUIManager.Instance )
+				return;
+
+			foreach ( WindowBase window in GUIManager.Instance.GetComponentsInChildren<WindowBase>( true ) )
+			{
+				if ( window.GetType().Name == Entity.EntityData.Window )
+				{
+					window.Open( Entity );
+					return;
+				}
+			}
 		}
 
 		internal void Deselect()
