@@ -66,13 +66,10 @@ public class Area : MonoBehaviour
 /// </summary>
 public static class AreaManager
 {
-	public static event Action<Area> OnAreaSelected;
-
 	public static Area Selected { get; private set; }
 
 	public static void SelectArea( Area _area )
 	{
 		Selected = _area;
-		OnAreaSelected.Execute( _area );
 	}
 }

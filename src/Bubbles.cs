@@ -20,14 +20,6 @@ public static class Bubbles
         }
     }
 
-    /// <summary>
-    /// Bubble prefabs of a scene, found by name (the bubble type).
-    /// </summary>
-    public class Library : MonoBehaviour
-    {
-        public GameObject[] prefabs = new GameObject[0];
-    }
-
     private const float HideTime = 0.2f;
 
     private static readonly List<GameObject> shown = new List<GameObject>();
@@ -38,39 +30,23 @@ public static class Bubbles
     }
 
     /// <summary>
-    /// Shows a bubble of the type under the node, replacing one of that type already there: made
-    /// from the library prefab of that name, or a plain object with an Image.
+    /// Shows a bubble (an object with an Image) of the type under the node, replacing one of that
+    /// type already there.
     /// </summary>
     public static void ShowCustom(Transform _node, string _type, Bubble _content)
     {
-        if (_node == null)
-            return;
-
         shown.RemoveAll(_b => !_b);
         GameObject bubble = shown.Find(_b => _b.transform.parent == _node && _b.name == _type);
         if (bubble == null)
         {
-            var prefab = FindPrefab(_type);
-            if (prefab != null)
-            {
-                bubble = Object.Instantiate(prefab);
-                bubble.name = _type;
-            }
-            else
-            {
-                bubble = new GameObject(_type, typeof(RectTransform), typeof(Image));
-                // A marker over the map must not catch interface taps.
-                bubble.GetComponent<Image>().raycastTarget = false;
-            }
+            bubble = new GameObject(_type, typeof(RectTransform), typeof(Image));
+            // A marker over the map must not catch interface taps.
+            bubble.GetComponent<Image>().raycastTarget = false;
             bubble.transform.SetParent(_node, false);
-            bubble.transform.localPosition = Vector3.zero;
             shown.Add(bubble);
         }
         bubble.SetActive(true);
-
-        var image = bubble.GetComponentInChildren<Image>(true);
-        if (image != null && _content != null)
-            image.sprite = _content.icon;
+        bubble.GetComponent<Image>().sprite = _content.icon;
     }
 
     /// <summary>
@@ -99,18 +75,5 @@ public static class Bubbles
                 Object.Destroy(bubble);
             }
         }
-    }
-
-    private static GameObject FindPrefab(string _type)
-    {
-        var library = (Library)Object.FindObjectOfType(typeof(Library));
-        if (library == null)
-            return null;
-        foreach (var prefab in library.prefabs)
-        {
-            if (prefab != null && prefab.name == _type)
-                return prefab;
-        }
-        return null;
     }
 }

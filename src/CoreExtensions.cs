@@ -116,31 +116,15 @@ public static class CoreExtensions
     }
 
     /// <summary>
-    /// Converts between numeric types (as JSON numbers need), to enums from numbers or names and to
-    /// strings; gives _defaultValue for null or a value that does not convert.
+    /// Converts between numeric types (as JSON numbers need) and to enums from numbers; gives
+    /// _defaultValue for null.
     /// </summary>
     public static T Cast<T>(this object _value, T _defaultValue)
     {
         if (_value is T same) return same;
         if (_value == null) return _defaultValue;
-        Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-        try
-        {
-            if (type.IsEnum)
-            {
-                return (T)(_value is string name
-                    ? Enum.Parse(type, name, true)
-                    : Enum.ToObject(type, Convert.ToInt64(_value, CultureInfo.InvariantCulture)));
-            }
-            if (_value is IConvertible)
-            {
-                return (T)Convert.ChangeType(_value, type, CultureInfo.InvariantCulture);
-            }
-        }
-        catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException || e is ArgumentException)
-        {
-        }
-        return _defaultValue;
+        Type type = typeof(T);
+        return (T)(type.IsEnum ? Enum.ToObject(type, Convert.ToInt64(_value)) : Convert.ChangeType(_value, type, CultureInfo.InvariantCulture));
     }
 
     /// <summary>
@@ -172,7 +156,7 @@ public static class CoreExtensions
     /// </summary>
     public static Coroutine StartCoroutine(this MonoBehaviour _host, IEnumerator _routine, ref Coroutine _handle)
     {
-        if (_handle != null && _host != null)
+        if (_handle != null)
         {
             _host.StopCoroutine(_handle);
         }

@@ -19,7 +19,7 @@ public static class CustomerSpawner
 
 	private static readonly object refillOwner = new object();
 	private static int currentQuestPool = 3;
-	private static long refillTime;
+	private static bool isRefilling;
 
 	public static int CurrentQuestPool
 	{
@@ -65,24 +65,17 @@ public static class CustomerSpawner
 
 	private static void ScheduleRefill()
 	{
-		// A refill long past due (or ahead of a clock that was set back) was dropped with the clock's
-		// subscriptions; it is planned anew.
-		long now = Clocks.time;
-		bool isPending = refillTime != 0 && now <= refillTime + 2 && now >= refillTime - QuestPoolCooldown;
-		if ( isPending || CurrentQuestPool >= MaxCustomers )
+		if ( isRefilling || CurrentQuestPool >= MaxCustomers )
 			return;
 
-		refillTime = now + QuestPoolCooldown;
-		Clocks.Unsubscribe( refillOwner );
-		Clocks.Subscribe( refillOwner, refillTime, Refill );
+		isRefilling = true;
+		Clocks.Subscribe( refillOwner, Clocks.time + QuestPoolCooldown, Refill );
 	}
 
 	private static void Refill()
 	{
-		refillTime = 0;
-		if ( CurrentQuestPool < MaxCustomers )
-			CurrentQuestPool++;
-
+		isRefilling = false;
+		CurrentQuestPool++;
 		ScheduleRefill();
 	}
 }

@@ -55,7 +55,7 @@ public class EntityClearable : EntityBase
 
 	private ClearableObjectItem[] GetItems()
 	{
-		return ViewObject != null ? ViewObject.GetComponentsInChildren<ClearableObjectItem>( true ) : new ClearableObjectItem[0];
+		return ViewObject.GetComponentsInChildren<ClearableObjectItem>( true );
 	}
 }
 

@@ -13,9 +13,7 @@ public class EntityData : DatabaseEntry
 	public enum CanBuyResult
 	{
 		Success,
-		FailLevel,
-		FailNeedParent,
-		FailLimit
+		FailNeedParent
 	}
 
 	/// <summary>
@@ -62,30 +60,12 @@ public class EntityData : DatabaseEntry
 	}
 
 	/// <summary>
-	/// Whether the current player may buy one more: the first pack's level is reached, its parent
-	/// is on the farm and fewer are owned than the packs reached so far allow.
+	/// FailNeedParent while the first pack's parent (an animal's yard) is not on the current
+	/// player's farm.
 	/// </summary>
 	public CanBuyResult CanBuy()
 	{
-		Player player = Player.Current;
-		if ( player == null || shopPacks.Length == 0 )
-			return CanBuyResult.Success;
-
-		ShopPack first = shopPacks[0];
-		if ( player.level < first.Level )
-			return CanBuyResult.FailLevel;
-
-		if ( first.Parent != null && player.Entities.GetEntity( first.Parent ) == null )
-			return CanBuyResult.FailNeedParent;
-
-		int capacity = 0;
-		foreach ( ShopPack pack in shopPacks )
-		{
-			if ( pack.Level <= player.level )
-				capacity += pack.Count;
-		}
-
-		int owned = player.Entities.GetEntities<EntityBase>().FindAll( _e => _e.EntityData == this ).Count;
-		return owned < capacity ? CanBuyResult.Success : CanBuyResult.FailLimit;
+		EntityData parent = shopPacks.Length > 0 ? shopPacks[0].Parent : null;
+		return parent != null && Player.Current.Entities.GetEntity( parent ) == null ? CanBuyResult.FailNeedParent : CanBuyResult.Success;
 	}
 }

@@ -30,7 +30,7 @@ public static class EntityDatabase
 
 	public static EntityData Get( int _id )
 	{
-		return Entries.Find( _e => _e != null && _e.id == _id );
+		return Entries.Find( _e => _e.id == _id );
 	}
 
 	public static NewsReport GetNews( int _level )
@@ -39,9 +39,6 @@ public static class EntityDatabase
 
 		foreach ( EntityData data in Entries )
 		{
-			if ( data == null )
-				continue;
-
 			for ( int i = 0; i < data.shopPacks.Length; i++ )
 			{
 				EntityData.ShopPack pack = data.shopPacks[i];
@@ -55,19 +52,8 @@ public static class EntityDatabase
 			}
 		}
 
-		if ( Player.Current != null )
-		{
-			report.Unlocked.AddRange( Player.Current.Entities.GetEntities<EntityUnlockable>().FindAll( _e => _e.GetUnlockLevel() == _level ) );
-		}
-
-		if ( ItemDatabase.instance != null )
-		{
-			foreach ( ItemData item in ItemDatabase.instance.entries )
-			{
-				if ( item != null && item.Level == _level )
-					report.NewReceipes.Add( item );
-			}
-		}
+		report.Unlocked.AddRange( Player.Current.Entities.GetEntities<EntityUnlockable>().FindAll( _e => _e.GetUnlockLevel() == _level ) );
+		report.NewReceipes.AddRange( ItemDatabase.instance.entries.FindAll( _item => _item.Level == _level ) );
 
 		return report;
 	}

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
@@ -35,7 +34,7 @@ public class Expression
     /// </summary>
     public int EvaluateToInt(params Arg[] _args)
     {
-        return (int)Math.Round(new Parser(expression ?? "", _args).Run(), MidpointRounding.AwayFromZero);
+        return (int)Math.Round(new Parser(expression, _args).Run(), MidpointRounding.AwayFromZero);
     }
 
     /// <summary>
@@ -51,7 +50,7 @@ public class Expression
         public Parser(string _text, Arg[] _args)
         {
             text = _text;
-            args = _args ?? new Arg[0];
+            args = _args;
         }
 
         public double Run()
@@ -118,13 +117,7 @@ public class Expression
             if (char.IsDigit(c) || c == '.')
             {
                 while (pos < text.Length && (char.IsDigit(text[pos]) || text[pos] == '.')) pos++;
-                double number;
-                if (!double.TryParse(text.Substring(start, pos - start), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
-                {
-                    pos = start;
-                    throw Error("Bad number");
-                }
-                return number;
+                return double.Parse(text.Substring(start, pos - start), CultureInfo.InvariantCulture);
             }
             if (char.IsLetter(c) || c == '_')
             {
@@ -143,22 +136,13 @@ public class Expression
                 pos = _start;
                 throw Error("Unknown function '" + _name + "'");
             }
-            List<double> values = new List<double>();
-            if (!Eat(')'))
+            double result = Sum();
+            while (Eat(','))
             {
-                do
-                {
-                    values.Add(Sum());
-                } while (Eat(','));
-                Expect(')');
-            }
-            if (values.Count == 0) throw Error(_name + "() needs at least one argument");
-
-            double result = values[0];
-            foreach (double value in values)
-            {
+                double value = Sum();
                 result = isMin ? Math.Min(result, value) : Math.Max(result, value);
             }
+            Expect(')');
             return result;
         }
 

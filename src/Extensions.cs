@@ -1,3 +1,4 @@
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using UnityEngine;
@@ -22,45 +23,24 @@ public static class Extensions
     /// </summary>
     public static void ShowProducerDefault(this ItemData _item, ProducerType _type)
     {
-        var player = Player.Current;
-        if (_item == null || player == null)
-            return;
-
-        foreach (var entity in player.Entities.GetEntities<EntityBase>())
+        var entities = Player.Current.Entities;
+        foreach (var entity in entities.GetEntities<EntityBase>())
         {
             if (!Produces(entity.EntityData, _item))
                 continue;
-            if (GameCamera.Instance)
-            {
-                var camera = GameCamera.Instance.transform;
-                var target = entity.ViewObjectWorldPosition;
-                camera.position = new Vector3(target.x, camera.position.y, target.z);
-            }
-            var map = entity.GetData<ComponentMapObjectData>();
-            if (map != null)
-                map.OnObjectSelect();
+            var camera = GameCamera.Instance.transform;
+            var target = entity.ViewObjectWorldPosition;
+            camera.position = new Vector3(target.x, camera.position.y, target.z);
+            entity.GetData<ComponentMapObjectData>().OnObjectSelect();
             return;
         }
 
-        EntityData producer = null;
-        foreach (var data in player.Entities.GetEntitiesInStorage(_data => Produces(_data, _item)))
-        {
-            producer = data;
-            break;
-        }
-        ShopWindow.Show(producer);
+        ShopWindow.Show(entities.GetEntitiesInStorage(_data => Produces(_data, _item)).FirstOrDefault());
     }
 
     private static bool Produces(EntityData _data, ItemData _item)
     {
-        var settings = _data != null ? _data.GetSettings<ComponentJobQueueSettings>() : null;
-        if (settings == null || settings.RecipeList == null)
-            return false;
-        foreach (var recipe in settings.RecipeList)
-        {
-            if (recipe != null && recipe.Item != null && recipe.Item.id == _item.id)
-                return true;
-        }
-        return false;
+        var settings = _data.GetSettings<ComponentJobQueueSettings>();
+        return settings != null && settings.GetRecipe(_item.id) != null;
     }
 }

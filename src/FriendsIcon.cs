@@ -24,28 +24,19 @@ public class FriendsIcon : PooledScrollPanelItem
     public override void OnShow()
     {
         var friend = Friend;
-        if (friend == null)
-            return;
-
         nameText.text = friend.name;
         levelText.text = friend.level.ToString();
 
         // The placeholder stays until the photo arrives, unless the icon shows someone else by then.
         SetPhoto(null);
-        if (SocialManager.instance != null)
+        SocialManager.instance.LoadIcon(friend, _photo =>
         {
-            SocialManager.instance.LoadIcon(friend, _photo =>
-            {
-                if (Friend == friend && _photo != null)
-                    SetPhoto(_photo);
-            });
-        }
+            if (Friend == friend)
+                SetPhoto(_photo);
+        });
 
-        if (visitButton != null)
-        {
-            visitButton.onClick.RemoveAllListeners();
-            visitButton.onClick.AddListener(() => Player.LoadFriend(friend.id));
-        }
+        visitButton.onClick.RemoveAllListeners();
+        visitButton.onClick.AddListener(() => Player.LoadFriend(friend.id));
         RefreshStatus();
     }
 
@@ -54,22 +45,15 @@ public class FriendsIcon : PooledScrollPanelItem
     /// </summary>
     public void RefreshStatus()
     {
-        var friend = Friend;
-        bool isLoaded = friend != null && friend.lastLoadTime > 0;
-        if (loadedMark != null)
-            loadedMark.SetActive(isLoaded);
-        if (visitButton != null)
-            visitButton.interactable = isLoaded;
+        bool isLoaded = Friend.lastLoadTime > 0;
+        loadedMark.SetActive(isLoaded);
+        visitButton.interactable = isLoaded;
     }
 
     private void SetPhoto(Texture _photo)
     {
-        if (photo != null)
-        {
-            photo.texture = _photo;
-            photo.gameObject.SetActive(_photo != null);
-        }
-        if (noPhoto != null)
-            noPhoto.SetActive(_photo == null);
+        photo.texture = _photo;
+        photo.gameObject.SetActive(_photo != null);
+        noPhoto.SetActive(_photo == null);
     }
 }

@@ -22,7 +22,6 @@ public class GUIItem : MonoBehaviour
 
     protected void ExtendedChangeColor(Color _color, Text _text)
     {
-        if (_text != null)
-            _text.color = _color;
+        _text.color = _color;
     }
 }

@@ -24,11 +24,7 @@ public class GameCamera : MonoBehaviour
         /// <summary>
         /// Dragging on the farm, taps included, is off.
         /// </summary>
-        Drag = 2,
-        /// <summary>
-        /// Taps on map objects are off.
-        /// </summary>
-        Map = 4
+        Drag = 2
     }
 
     public enum ZoomLevel
@@ -96,12 +92,6 @@ public class GameCamera : MonoBehaviour
         zoomTarget = zoom;
     }
 
-    private void OnDestroy()
-    {
-        if (Instance == this)
-            Instance = null;
-    }
-
     private void Update()
     {
         if (zoom != zoomTarget)
@@ -153,10 +143,8 @@ public class GameCamera : MonoBehaviour
 
     private static void Click(Vector2 _point, bool _isLongPress)
     {
-        GUIManager.DropDestroyed(ref PreClick);
-        GUIManager.DropDestroyed(ref ClickTransfer);
         PreClick.Execute();
-        if ((GetRestrictions() & (Restrictions.Drag | Restrictions.Map)) != 0)
+        if ((GetRestrictions() & Restrictions.Drag) != 0)
             return;
 
         var hit = FindMapObject(PointScreen2World(_point), true);
@@ -168,7 +156,7 @@ public class GameCamera : MonoBehaviour
         if (target == null || !IsTapAllowed(target))
             return;
 
-        var final = target == hit.transform ? hit : mapObjects.Find(_m => IsAlive(_m) && _m.transform == target);
+        var final = target == hit.transform ? hit : mapObjects.Find(_m => _m.transform == target);
         if (final == null)
             return;
         var chargeable = final as IClickChargeable;
@@ -180,7 +168,7 @@ public class GameCamera : MonoBehaviour
 
     public static void Register(IMapObject _mapObject)
     {
-        if (_mapObject != null && !mapObjects.Contains(_mapObject))
+        if (!mapObjects.Contains(_mapObject))
             mapObjects.Add(_mapObject);
     }
 
@@ -204,17 +192,13 @@ public class GameCamera : MonoBehaviour
     /// </summary>
     private static IMapObject FindMapObject(Vector3 _world, bool _clickableOnly)
     {
-        mapObjects.RemoveAll(_m => !IsAlive(_m));
         IMapObject best = null;
         float bestDistance = float.MaxValue;
         foreach (var mapObject in mapObjects)
         {
             if (_clickableOnly && !mapObject.IsClickable)
                 continue;
-            var mapTransform = mapObject.transform;
-            if (mapTransform == null)
-                continue;
-            Vector3 position = mapTransform.position;
+            Vector3 position = mapObject.transform.position;
             Vector3 size = mapObject.Size;
             float dx = Mathf.Abs(_world.x - position.x);
             float dz = Mathf.Abs(_world.z - position.z);
@@ -228,12 +212,6 @@ public class GameCamera : MonoBehaviour
             }
         }
         return best;
-    }
-
-    private static bool IsAlive(IMapObject _mapObject)
-    {
-        var unityObject = _mapObject as UnityEngine.Object;
-        return ReferenceEquals(unityObject, null) ? _mapObject != null : (bool)unityObject;
     }
 
     /// <summary>
@@ -253,8 +231,6 @@ public class GameCamera : MonoBehaviour
 
     public static Restrictions GetRestrictions()
     {
-        // Sets of owners destroyed without Disallow are dropped.
-        restrictionSets.RemoveAll(_s => _s.Owner is UnityEngine.Object && !(UnityEngine.Object)_s.Owner);
         var result = Restrictions.None;
         foreach (var set in restrictionSets)
             result |= set.Flags;
@@ -267,7 +243,7 @@ public class GameCamera : MonoBehaviour
         var entity = view != null ? view.Entity : null;
         foreach (var set in restrictionSets)
         {
-            bool isLimited = (set.Targets != null && set.Targets.Count > 0) || (set.UITargets != null && set.UITargets.Length > 0);
+            bool isLimited = (set.Targets != null && set.Targets.Count > 0) || set.UITargets.Length > 0;
             if (isLimited && (entity == null || set.Targets == null || !set.Targets.Contains(entity)))
                 return false;
         }
@@ -298,14 +274,14 @@ public class GameCamera : MonoBehaviour
 
     private static void GetView(out Vector3 _center, out float _scale)
     {
-        _center = Instance ? Instance.transform.position : Vector3.zero;
-        _scale = (Instance ? Instance.zoom : DefaultZoom) / Mathf.Max(1, Screen.height);
+        _center = Instance.transform.position;
+        _scale = Instance.zoom / Screen.height;
     }
 
     public void SetZoomMinMax(float _min, float _max)
     {
-        zoomMin = Mathf.Min(_min, _max);
-        zoomMax = Mathf.Max(_min, _max);
+        zoomMin = _min;
+        zoomMax = _max;
         zoom = Mathf.Clamp(zoom, zoomMin, zoomMax);
         zoomTarget = Mathf.Clamp(zoomTarget, zoomMin, zoomMax);
     }

@@ -10,11 +10,9 @@ public enum ItemCategory : byte
 {
     None,
     Currency,
-    Card,
     Recipe,
     Crop,
     AnimalProduct,
-    Product,
     Material,
     Tool
 }

@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// All item kinds of the game, looked up by id. The id table is rebuilt whenever the entries list
-/// changes size, so entries filled in after Awake are found too.
+/// All item kinds of the game, looked up by id.
 /// </summary>
 public class ItemDatabase : MonoBehaviour
 {
@@ -17,21 +16,12 @@ public class ItemDatabase : MonoBehaviour
     [Tooltip("Names of the item tags; ItemData.TagMask has one bit per tag")]
     public string[] Tags = new string[0];
 
-    private ItemData[] byId = new ItemData[0];
-    private int builtCount = -1;
-    private List<ItemData> builtFrom;
+    private ItemData[] byId;
 
     /// <summary>
-    /// The largest id among the entries (-1 when there are none).
+    /// The largest id among the entries.
     /// </summary>
-    public int maxID
-    {
-        get
-        {
-            Build();
-            return byId.Length - 1;
-        }
-    }
+    public int maxID => byId.Length - 1;
 
     public ItemData exp => this[expId];
     public ItemData basicCurrency => this[basicCurrencyId];
@@ -40,44 +30,25 @@ public class ItemDatabase : MonoBehaviour
     /// <summary>
     /// The entry with that id, or null for an unknown id (-1 included).
     /// </summary>
-    public ItemData this[int _id]
-    {
-        get
-        {
-            Build();
-            return _id >= 0 && _id < byId.Length ? byId[_id] : null;
-        }
-    }
+    public ItemData this[int _id] => _id >= 0 && _id < byId.Length ? byId[_id] : null;
 
     public ItemData GetByName(string _name)
     {
-        return entries.Find(_e => _e != null && _e.name == _name);
+        return entries.Find(_e => _e.name == _name);
     }
 
     private void Awake()
     {
         instance = this;
-        Build();
-    }
-
-    private void Build()
-    {
-        if (builtFrom == entries && builtCount == entries.Count)
-        {
-            return;
-        }
-        builtFrom = entries;
-        builtCount = entries.Count;
-
         int max = -1;
         foreach (ItemData entry in entries)
         {
-            if (entry != null && entry.id > max) max = entry.id;
+            max = Mathf.Max(max, entry.id);
         }
         byId = new ItemData[max + 1];
         foreach (ItemData entry in entries)
         {
-            if (entry != null && entry.id >= 0) byId[entry.id] = entry;
+            byId[entry.id] = entry;
         }
     }
 }

@@ -57,19 +57,7 @@ public static class Language
     /// </summary>
     public static string Get(string _tag, params string[] _args)
     {
-        string text = Get(_tag);
-        if (text == null || _args == null || _args.Length == 0)
-        {
-            return text;
-        }
-        try
-        {
-            return string.Format(text, _args);
-        }
-        catch (FormatException)
-        {
-            return text;
-        }
+        return string.Format(Get(_tag), _args);
     }
 
     public static string Localize(this string _tag)
@@ -95,22 +83,11 @@ public static class Language
         }
         table = new Dictionary<string, string>();
         string resource = "Lang." + _code.ToString().ToLowerInvariant() + ".json";
-        using (Stream stream = typeof(Language).Assembly.GetManifestResourceStream(resource))
+        using (StreamReader reader = new StreamReader(typeof(Language).Assembly.GetManifestResourceStream(resource)))
         {
-            if (stream == null)
+            foreach (KeyValuePair<string, object> pair in JSONHelper.Parse(reader.ReadToEnd()))
             {
-                Debug.LogWarning("No texts for language " + _code);
-            }
-            else
-            {
-                using (StreamReader reader = new StreamReader(stream))
-                {
-                    JsonObject texts = JSONHelper.Parse(reader.ReadToEnd()) ?? new JsonObject();
-                    foreach (KeyValuePair<string, object> pair in texts)
-                    {
-                        table[pair.Key] = pair.Value as string;
-                    }
-                }
+                table[pair.Key] = (string)pair.Value;
             }
         }
         tables[_code] = table;

@@ -26,7 +26,7 @@ public static class Materials
     public static Material Get(MaterialType _type)
     {
         Material material;
-        if (!registry.TryGetValue(_type, out material) || !material)
+        if (!registry.TryGetValue(_type, out material))
         {
             material = new Material(Graphic.defaultGraphicMaterial) { name = _type.ToString() };
             registry[_type] = material;
@@ -41,8 +41,7 @@ public static class Materials
     public static Material Swap(Material _material, SpriteMode _mode)
     {
         bool isAdditive = _mode == SpriteMode.Additive;
-        bool isGray = _material != null && (_material == Get(MaterialType.Grayscale) || _material == Get(MaterialType.GrayscaleAdditive));
-        if (isGray)
+        if (_material == Get(MaterialType.Grayscale) || _material == Get(MaterialType.GrayscaleAdditive))
             return Get(isAdditive ? MaterialType.GrayscaleAdditive : MaterialType.Grayscale);
         return Get(isAdditive ? MaterialType.UIAdditive : MaterialType.UINormal);
     }

@@ -21,7 +21,7 @@ public class MobPrefabPool : MonoBehaviour
             return;
 
         GameObject instance;
-        if (!instances.TryGetValue(_prefab, out instance) || !instance)
+        if (!instances.TryGetValue(_prefab, out instance))
         {
             instance = Instantiate(_prefab);
             instance.transform.SetParent(transform, false);

@@ -22,8 +22,7 @@ public class ModeSwitcher : MonoBehaviour
             mode = value;
             for (int i = 0; i < modes.Length; i++)
             {
-                if (modes[i] != null)
-                    modes[i].SetActive(i == mode);
+                modes[i].SetActive(i == mode);
             }
         }
     }

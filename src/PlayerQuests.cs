@@ -24,7 +24,7 @@ public class PlayerQuests : PlayerStored
             List<QuestActionsOrder> currents = new List<QuestActionsOrder>();
             foreach (QuestData quest in Quests)
             {
-                if (quest != null && quest.Order.Active != null && !quest.Order.IsComplete)
+                if (quest.Order.Active != null && !quest.Order.IsComplete)
                 {
                     currents.Add(quest.Order);
                 }
@@ -52,11 +52,6 @@ public class PlayerQuests : PlayerStored
     public override string GetNameShort()
     {
         return "qs";
-    }
-
-    public override string GetNameFull()
-    {
-        return "Quests";
     }
 
     public override bool CanSave()
@@ -91,16 +86,10 @@ public class PlayerQuests : PlayerStored
         JsonArray quests = _data.Get<JsonArray>("q");
         if (quests != null)
         {
-            foreach (object item in quests)
+            foreach (JsonObject save in quests)
             {
-                JsonObject save = item as JsonObject;
-                QuestData quest = Find(save.Get("id", -1));
-                if (quest == null || quest.Order.Acts.Count == 0)
-                {
-                    continue;
-                }
-                QuestActionsOrder order = quest.Order;
-                int active = Math.Min(Math.Max(save.Get("a", 0), 0), order.Acts.Count - 1);
+                QuestActionsOrder order = Find(save.Get("id", -1)).Order;
+                int active = save.Get("a", 0);
                 order.IsComplete = save.Get("c", false);
                 for (int i = 0; i < active; i++)
                 {
@@ -124,7 +113,7 @@ public class PlayerQuests : PlayerStored
             foreach (object id in pendingIds)
             {
                 QuestData quest = Find(Convert.ToInt32(id));
-                if (quest != null && quest.Order.Active == null)
+                if (quest.Order.Active == null)
                 {
                     pending.AddOnce(quest);
                 }
@@ -184,16 +173,9 @@ public class PlayerQuests : PlayerStored
         pending.RemoveAt(0);
         QuestActionsOrder order = quest.Order;
         order.Link(quest);
-        if (order.Acts.Count == 0)
-        {
-            CompleteOrder(order);
-        }
-        else
-        {
-            order.Active = order.Acts[0];
-            CBQuestManager.QuestBegin(order, true);
-            order.Active.Activate(true);
-        }
+        order.Active = order.Acts[0];
+        CBQuestManager.QuestBegin(order, true);
+        order.Active.Activate(true);
         if (pending.Count > 0)
         {
             CBQuestManager.QuestPending(pending[0]);
@@ -208,8 +190,8 @@ public class PlayerQuests : PlayerStored
     /// </summary>
     public void GetReward(QuestActionsOrder _order)
     {
-        QuestActions act = _order != null ? _order.Active : null;
-        if (act == null || _order.IsComplete || !act.IsAllComplete)
+        QuestActions act = _order.Active;
+        if (_order.IsComplete || !act.IsAllComplete)
         {
             return;
         }
@@ -263,7 +245,7 @@ public class PlayerQuests : PlayerStored
     {
         foreach (QuestData quest in _list.Quests)
         {
-            if (quest == null || quest.Order.IsComplete)
+            if (quest.Order.IsComplete)
             {
                 continue;
             }
@@ -326,10 +308,7 @@ public class PlayerQuests : PlayerStored
         {
             foreach (QuestData quest in list.Quests)
             {
-                if (quest != null)
-                {
-                    yield return quest;
-                }
+                yield return quest;
             }
         }
     }

@@ -31,8 +31,8 @@ public class QuestActions : TutorialBase
             Owner = _owner;
         }
 
-        public Sprite Icon => Owner.Data != null ? Owner.Data.icon : null;
-        public string Text => Owner.Data != null ? Language.Get(Owner.Data.name) : "";
+        public Sprite Icon => Owner.Data.icon;
+        public string Text => Language.Get(Owner.Data.name);
         public int Progress => Owner.Progress;
         public int MaxProgress => Owner.Count;
         public bool IsComplete => Owner.IsComplete;
@@ -42,11 +42,7 @@ public class QuestActions : TutorialBase
         /// </summary>
         public void Show()
         {
-            ItemData data = Owner.Data;
-            if (data != null)
-            {
-                data.ShowProducerDefault(Extensions.ProducerType.Everything);
-            }
+            Owner.Data.ShowProducerDefault(Extensions.ProducerType.Everything);
         }
 
         /// <summary>
@@ -54,8 +50,7 @@ public class QuestActions : TutorialBase
         /// </summary>
         public int ScalePrice(int _multiplier)
         {
-            int missing = MaxProgress - Progress;
-            return missing > 0 ? GamePricing.ItemPrice(new Item(Owner.id, missing)) * _multiplier : 0;
+            return GamePricing.ItemPrice(new Item(Owner.id, MaxProgress - Progress)) * _multiplier;
         }
     }
 

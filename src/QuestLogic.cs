@@ -32,7 +32,7 @@ public class QuestLogic
 
     internal ItemData Data => ItemDatabase.instance[id];
 
-    private int Owned => Player.Current != null ? Player.Current.Items.ItemCount(id) : 0;
+    private int Owned => Player.Current.Items.ItemCount(id);
 
     internal void Reset(int _spent, bool _finished)
     {

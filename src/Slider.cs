@@ -15,11 +15,8 @@ public class Slider : MonoBehaviour
         set
         {
             this.value = Mathf.Clamp01(value);
-            if (fill != null)
-            {
-                var scale = fill.localScale;
-                fill.localScale = new Vector3(this.value, scale.y, scale.z);
-            }
+            var scale = fill.localScale;
+            fill.localScale = new Vector3(this.value, scale.y, scale.z);
         }
     }
 }

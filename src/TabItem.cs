@@ -21,15 +21,7 @@ public class TabItem : GUIItem
             label.text = string.IsNullOrEmpty(_name) ? string.Empty : _name.Localize();
         if (selectedMark != null)
             selectedMark.SetActive(_isSelected);
-        Button target = button != null ? button : GetComponent<Button>();
-        target.onClick.RemoveAllListeners();
-        target.onClick.AddListener(() => _onClick.Execute(_index));
-    }
-
-    public override void Deinit()
-    {
-        base.Deinit();
-        if (button != null)
-            button.onClick.RemoveAllListeners();
+        button.onClick.RemoveAllListeners();
+        button.onClick.AddListener(() => _onClick.Execute(_index));
     }
 }

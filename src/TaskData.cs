@@ -52,7 +52,7 @@ public class TaskDatabase : MonoBehaviour
     /// </summary>
     public TaskData this[int _id]
     {
-        get { return entries.Find(_entry => _entry != null && _entry.id == _id); }
+        get { return entries.Find(_entry => _entry.id == _id); }
     }
 
     private void Awake()

@@ -7,9 +7,7 @@ using UnityEngine;
 public enum TraningAnimationEnum
 {
     sowFields,
-    feedAnimals,
-    collectProduce,
-    clearObstacles
+    feedAnimals
 }
 
 /// <summary>

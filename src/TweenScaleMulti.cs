@@ -12,20 +12,16 @@ public class TweenScaleMulti : MonoBehaviour
     private float time;
 
     /// <summary>
-    /// Starts (or restarts) the animation on the object; a single key is reached from the scale
-    /// itself.
+    /// Starts (or restarts) the animation on the object.
     /// </summary>
     public static void Begin(GameObject _go, float _duration, Vector3 _scale, params Vector3[] _keys)
     {
-        if (_go == null)
-            return;
         var tween = _go.GetComponent<TweenScaleMulti>();
         if (tween == null)
             tween = _go.AddComponent<TweenScaleMulti>();
 
         tween.scale = _scale;
-        tween.keys = _keys == null || _keys.Length == 0 ? new[] { Vector3.one }
-            : _keys.Length == 1 ? new[] { Vector3.one, _keys[0] } : _keys;
+        tween.keys = _keys;
         tween.duration = _duration;
         tween.time = 0f;
         tween.enabled = true;
@@ -35,7 +31,7 @@ public class TweenScaleMulti : MonoBehaviour
     private void Update()
     {
         time += Time.deltaTime;
-        Apply(duration > 0f ? Mathf.Clamp01(time / duration) : 1f);
+        Apply(Mathf.Clamp01(time / duration));
         if (time >= duration)
             enabled = false;
     }
@@ -44,8 +40,8 @@ public class TweenScaleMulti : MonoBehaviour
     {
         int last = keys.Length - 1;
         float position = _t * last;
-        int i = Mathf.Min(Mathf.FloorToInt(position), Mathf.Max(last - 1, 0));
-        Vector3 key = last == 0 ? keys[0] : keys[i] + (keys[i + 1] - keys[i]) * (position - i);
+        int i = System.Math.Min(Mathf.FloorToInt(position), last - 1);
+        Vector3 key = keys[i] + (keys[i + 1] - keys[i]) * (position - i);
         transform.localScale = Vector3.Scale(scale, key);
     }
 }

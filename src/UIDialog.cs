@@ -124,8 +124,7 @@ public class UIDialog : WindowBase
     protected override void Awake()
     {
         base.Awake();
-        if (closeButton != null)
-            closeButton.onClick.AddListener(Close);
+        closeButton.onClick.AddListener(Close);
     }
 
     /// <summary>
@@ -133,13 +132,7 @@ public class UIDialog : WindowBase
     /// </summary>
     public static void Show(string _title, params Data[] _parts)
     {
-        var manager = GUIManager.Instance;
-        var window = manager ? manager.GetWindow<UIDialog>() : null;
-        if (window == null)
-        {
-            Debug.LogWarning("UIDialog: no dialog window");
-            return;
-        }
+        var window = GUIManager.Instance.GetWindow<UIDialog>();
         window.Close();
         if (window.Open())
             window.Build(_title, _parts);
@@ -150,57 +143,32 @@ public class UIDialog : WindowBase
     /// </summary>
     public static void ShowQueued(string _title, params Data[] _parts)
     {
-        var manager = GUIManager.Instance;
-        if (manager)
-            manager.CallInQueue(() => Show(_title, _parts));
-        else
-            Show(_title, _parts);
+        GUIManager.Instance.CallInQueue(() => Show(_title, _parts));
     }
 
+    /// <summary>
+    /// Data without a part prefab is not shown.
+    /// </summary>
     private void Build(string _title, Data[] _parts)
     {
-        if (titleText != null)
-            titleText.text = _title;
-        if (_parts == null)
-            return;
+        titleText.text = _title;
         foreach (var data in _parts)
         {
-            if (data == null)
-                continue;
-            var prefab = FindPrefab(data);
+            var prefab = Array.Find(partPrefabs, _p => _p.GetType().Name == "UIDialog" + data.GetType().Name);
             if (prefab == null)
-            {
-                Debug.LogWarning("UIDialog: no part for " + data.GetType().Name);
                 continue;
-            }
             var part = Instantiate(prefab);
-            part.transform.SetParent(partsRoot != null ? partsRoot : transform, false);
+            part.transform.SetParent(partsRoot, false);
             part.gameObject.SetActive(true);
             parts.Add(part);
             part.Init(this, data, ref onClosed);
-            // A part's action may already have closed the dialog.
-            if (!IsOpened)
-                return;
         }
-    }
-
-    private UIDialogPart FindPrefab(Data _data)
-    {
-        string name = "UIDialog" + _data.GetType().Name;
-        foreach (var prefab in partPrefabs)
-        {
-            if (prefab != null && prefab.GetType().Name == name)
-                return prefab;
-        }
-        return null;
     }
 
     public override void OnClose()
     {
         foreach (var part in parts)
         {
-            if (!part)
-                continue;
             part.gameObject.SetActive(false);
             Destroy(part.gameObject);
         }

@@ -33,8 +33,7 @@ public class UIDialogButtonDefault : UIDialogButtonConfirm
     public override void Init(UIDialog _owner, UIDialog.Data _data, ref Action _onClosed)
     {
         base.Init(_owner, _data, ref _onClosed);
-        if (label != null)
-            label.text = ((UIDialog.ButtonDefault)_data).Text;
+        label.text = ((UIDialog.ButtonDefault)_data).Text;
     }
 }
 
@@ -62,14 +61,9 @@ public class UIDialogItemList : UIDialogPart
     public override void Init(UIDialog _owner, UIDialog.Data _data, ref Action _onClosed)
     {
         var data = (UIDialog.ItemList)_data;
-        if (text != null)
-        {
-            text.gameObject.SetActive(!string.IsNullOrEmpty(data.Text));
-            text.text = data.Text ?? string.Empty;
-        }
+        text.gameObject.SetActive(!string.IsNullOrEmpty(data.Text));
+        text.text = data.Text;
         items.Clear();
-        if (data.Items == null)
-            return;
         for (int i = 0; i < data.Items.Count; i++)
             items.GetItem<ItemPrefab>(i).Init(data.Items[i], ShowOwnedCount);
     }
@@ -103,11 +97,9 @@ public class UIDialogStorageProgressbar : UIDialogPart
     public override void Init(UIDialog _owner, UIDialog.Data _data, ref Action _onClosed)
     {
         var data = (UIDialog.StorageProgressbar)_data;
-        if (icon != null)
-            icon.sprite = data.Icon;
+        icon.sprite = data.Icon;
         bar.Set(data.Current, data.Max);
-        if (increaseText != null)
-            increaseText.text = "+" + data.Increase;
+        increaseText.text = "+" + data.Increase;
     }
 }
 
@@ -127,15 +119,12 @@ public class UIDialogTimerProgressbar : UIDialogPart
     public override void Init(UIDialog _owner, UIDialog.Data _data, ref Action _onClosed)
     {
         data = (UIDialog.TimerProgressbar)_data;
-        if (speedUpButton != null)
+        speedUpButton.onClick.RemoveAllListeners();
+        speedUpButton.onClick.AddListener(() =>
         {
-            speedUpButton.onClick.RemoveAllListeners();
-            speedUpButton.onClick.AddListener(() =>
-            {
-                _owner.Close();
-                data.OnSpeedUp.Execute();
-            });
-        }
+            _owner.Close();
+            data.OnSpeedUp.Execute();
+        });
         Clocks.OnTick -= Tick;
         Clocks.OnTick += Tick;
         Refresh();
@@ -148,8 +137,6 @@ public class UIDialogTimerProgressbar : UIDialogPart
 
     private void Tick()
     {
-        if (data == null)
-            return;
         if (Clocks.time >= data.FinishTime)
         {
             Clocks.OnTick -= Tick;
@@ -164,11 +151,8 @@ public class UIDialogTimerProgressbar : UIDialogPart
     private void Refresh()
     {
         long left = Math.Max(0L, data.FinishTime - Clocks.time);
-        if (timeText != null)
-            timeText.text = Clocks.SecToTime((float)left);
-        if (progress != null)
-            progress.Value = data.Duration > 0 ? 1f - left / (float)data.Duration : 1f;
-        if (priceText != null)
-            priceText.text = GamePricing.SpeedUpPrice(left).ToString();
+        timeText.text = Clocks.SecToTime((float)left);
+        progress.Value = 1f - left / (float)data.Duration;
+        priceText.text = GamePricing.SpeedUpPrice(left).ToString();
     }
 }

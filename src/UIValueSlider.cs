@@ -14,9 +14,8 @@ public class UIValueSlider : MonoBehaviour
         if (fill != null)
         {
             var scale = fill.localScale;
-            fill.localScale = new Vector3(_max > 0 ? Mathf.Clamp01(_value / (float)_max) : 0f, scale.y, scale.z);
+            fill.localScale = new Vector3(Mathf.Clamp01(_value / (float)_max), scale.y, scale.z);
         }
-        if (text != null)
-            text.text = _value + "/" + _max;
+        text.text = _value + "/" + _max;
     }
 }

@@ -99,9 +99,6 @@ public class Unit : MonoBehaviour
 				_path.Init();
 
 			UnitPathPosition first = _start != null ? _start : _path.GetNext( null, null );
-			if ( first == null )
-				return;
-
 			path = _path;
 			isWalkingAround = true;
 			SetNode( first );
@@ -193,7 +190,7 @@ public class Unit : MonoBehaviour
 		waitLeft = wait.Min + ( wait.Max - wait.Min ) * UnityEngine.Random.value;
 		isWaiting = true;
 
-		if ( node != null && appearance != null && node.States.Length > 0 && UnityEngine.Random.value * 100f < node.StateChance )
+		if ( node != null && node.States.Length > 0 && UnityEngine.Random.value * 100f < node.StateChance )
 			appearance.TriggerState( node.States.GetRandom().Value );
 	}
 
@@ -272,8 +269,8 @@ public class YardUnit : Unit
 	public void Set( Vector3 _center, float _width, float _height )
 	{
 		center = _center;
-		width = Mathf.Max( 0f, _width );
-		height = Mathf.Max( 0f, _height );
+		width = _width;
+		height = _height;
 		hasArea = true;
 	}
 

@@ -2,11 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A dock's vehicle. It is Available while docked, which a new one is not until it is put back; Send()
-/// drives it away along the departure path, Summon() brings it back along the arrival path to the
-/// dock, SpeedUp() puts it back at once.
-/// OnReturnEvent fires when it is back. IVehicleMoveReactor parts of the vehicle are told of each
-/// path and step.
+/// A dock's vehicle, Available while docked (a new one only once put back): Send() drives it away
+/// along the departure path, Summon() brings it back along the arrival path, SpeedUp() docks it at
+/// once; OnReturnEvent fires when it is back. Its IVehicleMoveReactor parts hear of each step.
 /// </summary>
 public class Vehicle : MonoBehaviour
 {

@@ -6,12 +6,12 @@ namespace Tools
     {
         public static int IndexOf<T>(this T[] _array, T _item)
         {
-            return _array == null ? -1 : Array.IndexOf(_array, _item);
+            return Array.IndexOf(_array, _item);
         }
 
         public static int IndexOf<T>(this T[] _array, Predicate<T> _match)
         {
-            return _array == null ? -1 : Array.FindIndex(_array, _match);
+            return Array.FindIndex(_array, _match);
         }
     }
 }

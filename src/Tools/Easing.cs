@@ -5,11 +5,11 @@ namespace Tools
     public static class Easing
     {
         /// <summary>
-        /// Circular ease-in-out from _start to _end; _value is the progress, clamped to 0..1.
+        /// Circular ease-in-out from _start to _end; _value is the progress, 0..1.
         /// </summary>
         public static float easeInOutCirc(float _start, float _end, float _value)
         {
-            float t = Math.Max(0f, Math.Min(1f, _value)) * 2f;
+            float t = _value * 2f;
             float change = _end - _start;
             if (t < 1f)
             {

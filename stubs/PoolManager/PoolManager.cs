@@ -1,4 +1,4 @@
-// Stand-in for the PoolManager asset: PoolManager, SpawnPoolsDict, SpawnPool, PrefabPool (third-party asset replacement; the asset is not available here).
+// Stand-in for the PoolManager asset: PoolManager, SpawnPoolsDict, SpawnPool, PrefabPool.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -13,17 +13,7 @@ public class SpawnPoolsDict
 {
     readonly Dictionary<string, SpawnPool> pools = new Dictionary<string, SpawnPool>();
 
-    public SpawnPool this[string key]
-    {
-        get
-        {
-            if (TryGetValue(key, out var pool))
-            {
-                return pool;
-            }
-            throw new KeyNotFoundException("No SpawnPool named '" + key + "'.");
-        }
-    }
+    public SpawnPool this[string key] => TryGetValue(key, out var pool) ? pool : throw new KeyNotFoundException("No SpawnPool named '" + key + "'.");
 
     public bool TryGetValue(string poolName, out SpawnPool spawnPool)
     {
@@ -39,21 +29,10 @@ public class SpawnPoolsDict
     /// <summary>A new GameObject "NAME Pool" with a SpawnPool, registered under that name.</summary>
     public SpawnPool Create(string poolName)
     {
-        var pool = new GameObject(poolName + " Pool").AddComponent<SpawnPool>();
-        pool.poolName = poolName;
-        pools[poolName] = pool;
-        return pool;
+        return pools[poolName] = new GameObject(poolName + " Pool").AddComponent<SpawnPool>();
     }
 
-    public bool Remove(string poolName)
-    {
-        return pools.Remove(poolName);
-    }
-
-    public void Clear()
-    {
-        pools.Clear();
-    }
+    internal void Clear() => pools.Clear();
 }
 
 /// <summary>Instances of one prefab: those handed out (spawned) and those waiting, inactive, for reuse (despawned).</summary>
@@ -68,17 +47,13 @@ public class PrefabPool
     }
 
     public List<Transform> spawned { get; } = new List<Transform>();
-    public List<Transform> despawned { get; } = new List<Transform>();
+    internal readonly List<Transform> despawned = new List<Transform>();
 
     internal Transform TakeDespawned()
     {
         despawned.RemoveAll(t => t == null);
-        if (despawned.Count == 0)
-        {
-            return null;
-        }
-        var instance = despawned[0];
-        despawned.RemoveAt(0);
+        var instance = despawned.Count > 0 ? despawned[0] : null;
+        despawned.Remove(instance);
         return instance;
     }
 }
@@ -89,7 +64,6 @@ public class PrefabPool
 /// </summary>
 public sealed class SpawnPool : MonoBehaviour
 {
-    public string poolName = "";
     public bool dontReparent;
 
     public Dictionary<string, PrefabPool> prefabPools { get; } = new Dictionary<string, PrefabPool>();
@@ -110,7 +84,7 @@ public sealed class SpawnPool : MonoBehaviour
     {
         if (!prefabPools.TryGetValue(prefabName, out var prefabPool))
         {
-            Debug.LogError("SpawnPool " + poolName + ": no prefab pool named '" + prefabName + "'.");
+            Debug.LogError(name + ": no prefab pool named '" + prefabName + "'.");
             return null;
         }
         return SpawnFrom(prefabPool, prefabPool.prefab.position, prefabPool.prefab.rotation);
@@ -181,7 +155,7 @@ public sealed class SpawnPool : MonoBehaviour
                 return true;
             }
         }
-        Debug.LogError("SpawnPool " + poolName + ": " + (instance != null ? instance.name : "null") + " was not spawned by this pool.");
+        Debug.LogError(name + ": " + (instance != null ? instance.name : "null") + " was not spawned by this pool.");
         return false;
     }
 }

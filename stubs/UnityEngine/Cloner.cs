@@ -1,4 +1,4 @@
-// Stand-in for Unity's Object.Instantiate copying (engine replacement; Unity cannot run here).
+// Stand-in for Unity's Object.Instantiate copying.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,48 +21,20 @@ internal static class Cloner
         public readonly List<(Component, Component)> Pairs = new List<(Component, Component)>();
     }
 
+    /// <summary>Clones a GameObject, or the object of a component and returns the component's counterpart.</summary>
     internal static Object Clone(Object original)
     {
-        switch (original)
-        {
-            case GameObject go:
-                return CloneHierarchy(go, out _);
-            case Component c:
-                CloneHierarchy(c.gameObject, out var ctx);
-                return ctx.Map[c];
-            case ScriptableObject so:
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopyFields(so, copy, new Context());
-                copy.name = so.name + "(Clone)";
-                return copy;
-            default:
-                var shallow = original.ShallowCopy();
-                shallow.name = original.name + "(Clone)";
-                return shallow;
-        }
-    }
-
-    static GameObject CloneHierarchy(GameObject original, out Context ctx)
-    {
-        ctx = new Context();
-        var root = Build(original, null, ctx);
-        root.name = original.name + "(Clone)";
+        var ctx = new Context();
+        var go = original as GameObject ?? ((Component)original).gameObject;
+        var root = Build(go, null, ctx);
+        root.name = go.name + "(Clone)";
         foreach (var (source, target) in ctx.Pairs)
         {
-            if (source is ISerializationCallbackReceiver before)
-            {
-                before.OnBeforeSerialize();
-            }
             CopyFields(source, target, ctx);
-            target.CopyExtrasFrom(source);
-            if (target is ISerializationCallbackReceiver after)
-            {
-                after.OnAfterDeserialize();
-            }
         }
         root.m_Building = false;
         Engine.RefreshActive(root);
-        return root;
+        return ctx.Map[original];
     }
 
     static GameObject Build(GameObject source, Transform parent, Context ctx)
@@ -95,10 +67,6 @@ internal static class Cloner
             {
                 Engine.Behaviours.Add(mb);
             }
-            else
-            {
-                copy.m_AwakeCalled = true;
-            }
             ctx.Map[c] = copy;
             ctx.Pairs.Add((c, copy));
         }
@@ -109,53 +77,24 @@ internal static class Cloner
         return go;
     }
 
-    static bool IsEngineBase(Type t)
-    {
-        return t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component)
-            || t == typeof(Object) || t == typeof(ScriptableObject) || t == typeof(object);
-    }
+    static bool IsEngineBase(Type t) => t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component) || t == typeof(object);
 
-    static bool IsSerialized(FieldInfo f)
-    {
-        if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
-        {
-            return false;
-        }
-        return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-    }
+    static bool IsSerialized(FieldInfo f) => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
     static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-    /// <summary>Whether a field of that type is serialized (and so copied).</summary>
+    /// <summary>Whether a field of that type is serialized (and so copied); no nested collections.</summary>
     static bool IsSerializableType(Type t, bool allowCollections = true)
     {
-        if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal))
+        if (t.IsArray || IsList(t))
         {
-            return true;
+            return allowCollections && (t.IsArray ? t.GetArrayRank() == 1 : true) && IsSerializableType(t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0], false);
         }
-        if (typeof(Object).IsAssignableFrom(t))
-        {
-            return true;
-        }
-        if (typeof(Delegate).IsAssignableFrom(t) || t.IsPointer || t.IsByRef)
-        {
-            return false;
-        }
-        if (t.IsArray)
-        {
-            return allowCollections && t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType(), false);
-        }
-        if (IsList(t))
-        {
-            return allowCollections && IsSerializableType(t.GetGenericArguments()[0], false);
-        }
-        if (t.IsValueType)
-        {
-            return true;
-        }
-        bool system = t.Namespace != null && (t.Namespace == "System" || t.Namespace.StartsWith("System.", StringComparison.Ordinal));
-        return t.IsClass && !system && t.IsDefined(typeof(SerializableAttribute), false);
+        return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || !typeof(Delegate).IsAssignableFrom(t) && IsSerializableClass(t);
     }
+
+    /// <summary>A [Serializable] class outside System, copied field by field.</summary>
+    static bool IsSerializableClass(Type t) => t.IsClass && !t.IsArray && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System", StringComparison.Ordinal);
 
     /// <summary>
     /// Unity's serializer never leaves a serialized field of a [Serializable] class null on a component:
@@ -168,8 +107,7 @@ internal static class Cloner
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 var ft = f.FieldType;
-                if (IsSerialized(f) && f.GetValue(target) == null && ft.IsClass && !ft.IsArray && !IsList(ft) && ft != typeof(string)
-                    && !typeof(Object).IsAssignableFrom(ft) && IsSerializableType(ft) && !ft.IsAbstract
+                if (IsSerialized(f) && !ft.IsAbstract && IsSerializableClass(ft) && f.GetValue(target) == null
                     && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                 {
                     var value = Activator.CreateInstance(ft, true);
@@ -180,8 +118,10 @@ internal static class Cloner
         }
     }
 
+    /// <summary>Copies the serialized fields, with the serialization callbacks around.</summary>
     static void CopyFields(object source, object target, Context ctx)
     {
+        (source as ISerializationCallbackReceiver)?.OnBeforeSerialize();
         for (var t = source.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
         {
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -192,6 +132,7 @@ internal static class Cloner
                 }
             }
         }
+        (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
     }
 
     static object CopyValue(object value, Context ctx)
@@ -247,15 +188,7 @@ internal static class Cloner
             instance = RuntimeHelpers.GetUninitializedObject(type);
         }
         ctx.Copies[value] = instance;
-        if (value is ISerializationCallbackReceiver before)
-        {
-            before.OnBeforeSerialize();
-        }
         CopyFields(value, instance, ctx);
-        if (instance is ISerializationCallbackReceiver after)
-        {
-            after.OnAfterDeserialize();
-        }
         return instance;
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for Unity's Component, Behaviour and MonoBehaviour (engine replacement; Unity cannot run here).
-using System;
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour.
 using System.Collections;
 
 namespace UnityEngine;
@@ -7,7 +6,6 @@ namespace UnityEngine;
 public class Component : Object
 {
     internal GameObject m_GameObject;
-    internal bool m_AwakeCalled;
 
     public GameObject gameObject => m_GameObject;
 
@@ -32,14 +30,7 @@ public class Component : Object
     {
     }
 
-    /// <summary>Instantiate: copies stand-in state that is not a serialized field.</summary>
-    internal virtual void CopyExtrasFrom(Component source)
-    {
-    }
-
     public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-
-    public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
 
     public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 
@@ -50,15 +41,11 @@ public class Component : Object
     public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
 
     public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-
-    public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
 }
 
 public class Behaviour : Component
 {
     internal bool m_Enabled = true;
-    /// <summary>True between the OnEnable and the OnDisable the engine sent.</summary>
-    internal bool m_EnabledMessaged;
 
     public bool enabled { get => m_Enabled; set => Engine.SetEnabled(this, value); }
 
@@ -67,6 +54,9 @@ public class Behaviour : Component
 
 public class MonoBehaviour : Behaviour
 {
+    internal bool m_AwakeCalled;
+    /// <summary>True between the OnEnable and the OnDisable the engine sent.</summary>
+    internal bool m_EnabledMessaged;
     internal bool m_Started;
 
     public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);

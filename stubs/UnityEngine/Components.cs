@@ -1,41 +1,17 @@
-// Stand-in for Unity's built-in components Camera, Canvas, Animator, Animation, ParticleSystem and TextMesh (engine replacement; Unity cannot run here).
+// Stand-in for Unity's built-in components Camera, Canvas, Animator, Animation, ParticleSystem and TextMesh.
 using System.Collections.Generic;
 
 namespace UnityEngine;
 
 public class Camera : Behaviour
 {
-    [SerializeField] float m_OrthographicSize = 5f;
-
-    public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-
-    /// <summary>The first active and enabled camera in the hierarchy, or null.</summary>
-    public static Camera main
-    {
-        get
-        {
-            foreach (var root in Engine.Roots)
-            {
-                foreach (var cam in root.GetComponentsInChildren<Camera>())
-                {
-                    if (cam.isActiveAndEnabled)
-                    {
-                        return cam;
-                    }
-                }
-            }
-            return null;
-        }
-    }
 }
 
 /// <summary>A root canvas is sized to the screen (bottom-left corner at 0,0).</summary>
 [RequireComponent(typeof(RectTransform))]
 public sealed class Canvas : Behaviour
 {
-    [SerializeField] Camera m_WorldCamera;
-
-    public Camera worldCamera { get => m_WorldCamera; set => m_WorldCamera = value; }
+    public Camera worldCamera { get; set; }
 
     internal override void OnAdded()
     {
@@ -60,14 +36,15 @@ public struct AnimatorStateInfo
 
 /// <summary>
 /// Records what is asked of it. Stand-in extras: CurrentState (the last state played),
-/// StateLengths (clip length per state, default 1 s), Bools and Triggers (by hash).
+/// StateLengths (clip length per state, default 1 s), Triggers (by hash).
 /// </summary>
 public class Animator : Behaviour
 {
+    readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
+
     public float speed { get; set; } = 1f;
     public string CurrentState { get; private set; }
     public Dictionary<string, float> StateLengths { get; } = new Dictionary<string, float>();
-    public Dictionary<int, bool> Bools { get; } = new Dictionary<int, bool>();
     public List<int> Triggers { get; } = new List<int>();
 
     /// <summary>A stable hash of the name (FNV-1a).</summary>
@@ -94,36 +71,21 @@ public class Animator : Behaviour
 
     public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
     {
-        float length = 1f;
-        if (CurrentState != null && StateLengths.TryGetValue(CurrentState, out var l))
-        {
-            length = l;
-        }
-        return new AnimatorStateInfo { length = length };
+        return new AnimatorStateInfo { length = CurrentState != null && StateLengths.TryGetValue(CurrentState, out var l) ? l : 1f };
     }
 
-    public void SetBool(string name, bool value) { Bools[StringToHash(name)] = value; }
-    public void SetBool(int id, bool value) { Bools[id] = value; }
-    public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-    public bool GetBool(int id) { return Bools.TryGetValue(id, out var v) && v; }
-    public void SetTrigger(string name) { Triggers.Add(StringToHash(name)); }
-    public void SetTrigger(int id) { Triggers.Add(id); }
-
-    internal override void CopyExtrasFrom(Component source)
-    {
-        foreach (var pair in ((Animator)source).StateLengths)
-        {
-            StateLengths[pair.Key] = pair.Value;
-        }
-    }
+    public void SetBool(string name, bool value) => bools[StringToHash(name)] = value;
+    public void SetBool(int id, bool value) => bools[id] = value;
+    public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out var v) && v;
+    public void SetTrigger(string name) => Triggers.Add(StringToHash(name));
+    public void SetTrigger(int id) => Triggers.Add(id);
 }
 
-/// <summary>Play makes isPlaying true until the clip's length (ClipLengths, default 1 s, stand-in extra) has passed.</summary>
+/// <summary>Play makes isPlaying true for a second; CurrentClip (stand-in extra) is the last clip played.</summary>
 public class Animation : Behaviour
 {
     double m_PlayEnd = double.NegativeInfinity;
 
-    public Dictionary<string, float> ClipLengths { get; } = new Dictionary<string, float>();
     public string CurrentClip { get; private set; }
 
     public bool isPlaying => Time.s_Time < m_PlayEnd;
@@ -131,26 +93,19 @@ public class Animation : Behaviour
     public bool Play(string animation)
     {
         CurrentClip = animation;
-        m_PlayEnd = Time.s_Time + (ClipLengths.TryGetValue(animation, out var l) ? l : 1f);
+        m_PlayEnd = Time.s_Time + 1f;
         return true;
-    }
-
-    internal override void CopyExtrasFrom(Component source)
-    {
-        foreach (var pair in ((Animation)source).ClipLengths)
-        {
-            ClipLengths[pair.Key] = pair.Value;
-        }
     }
 }
 
-/// <summary>Simulates nothing; stand-in extras EmittedCount and IsPlaying record the calls.</summary>
+/// <summary>Simulates nothing; the stand-in extra EmittedCount records the calls.</summary>
 public class ParticleSystem : Component
 {
     public int EmittedCount { get; private set; }
-    public bool IsPlaying { get; private set; }
 
-    public void Play() => IsPlaying = true;
+    public void Play()
+    {
+    }
 
     public void Emit(int count) => EmittedCount += count;
 }

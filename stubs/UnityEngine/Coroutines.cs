@@ -1,15 +1,11 @@
-// Stand-in for Unity's coroutines: Coroutine, YieldInstruction, WaitForSeconds, AsyncOperation and the runner (engine replacement; Unity cannot run here).
+// Stand-in for Unity's coroutines: Coroutine, WaitForSeconds, AsyncOperation and the runner.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public class YieldInstruction
-{
-}
-
-public sealed class WaitForSeconds : YieldInstruction
+public sealed class WaitForSeconds
 {
     internal readonly float m_Seconds;
 
@@ -19,31 +15,23 @@ public sealed class WaitForSeconds : YieldInstruction
     }
 }
 
-public class AsyncOperation : YieldInstruction
+/// <summary>A scene load; the scene is built in the next frame whatever these are set to.</summary>
+public class AsyncOperation
 {
-    internal bool m_Done;
-    internal float m_Progress;
-
-    public bool isDone { get { return m_Done; } }
-    public float progress { get { return m_Progress; } }
     public int priority { get; set; }
     public bool allowSceneActivation { get; set; } = true;
 }
 
-public sealed class Coroutine : YieldInstruction
+public sealed class Coroutine
 {
     internal MonoBehaviour m_Owner;
     internal IEnumerator m_Routine;
     internal bool m_Done;
-    // What the routine waits for; several may be set, all must be met.
+    // What the routine waits for: a later frame and, when set, a game time, a coroutine, a request.
     internal int m_WaitFrame;
-    internal double m_WaitUntil = double.NegativeInfinity;
+    internal double m_WaitUntil;
     internal Coroutine m_WaitFor;
-    internal Func<bool> m_WaitCondition;
-
-    internal Coroutine()
-    {
-    }
+    internal WWW m_WaitWww;
 }
 
 /// <summary>
@@ -56,13 +44,9 @@ internal static class Coroutines
 
     internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
     {
-        if (routine == null)
+        if (!owner.gameObject.activeInHierarchy)
         {
-            throw new NullReferenceException("routine is null");
-        }
-        if (Object.IsNull(owner) || !owner.gameObject.activeInHierarchy)
-        {
-            Debug.LogError("Coroutine couldn't be started because the game object '" + (owner != null ? owner.name : "null") + "' is inactive!");
+            Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
             return null;
         }
         var co = new Coroutine { m_Owner = owner, m_Routine = routine };
@@ -92,10 +76,7 @@ internal static class Coroutines
 
     internal static void Clear()
     {
-        foreach (var co in active)
-        {
-            co.m_Done = true;
-        }
+        active.ForEach(Stop);
         active.Clear();
     }
 
@@ -114,19 +95,8 @@ internal static class Coroutines
 
     static bool Ready(Coroutine co)
     {
-        if (co.m_Done || Time.frameCount <= co.m_WaitFrame)
-        {
-            return false;
-        }
-        if (Time.s_Time < co.m_WaitUntil - 1e-6)
-        {
-            return false;
-        }
-        if (co.m_WaitFor != null && !co.m_WaitFor.m_Done)
-        {
-            return false;
-        }
-        return co.m_WaitCondition == null || co.m_WaitCondition();
+        return !co.m_Done && Time.s_FrameCount > co.m_WaitFrame && Time.s_Time >= co.m_WaitUntil - 1e-6
+            && (co.m_WaitFor == null || co.m_WaitFor.m_Done) && (co.m_WaitWww == null || co.m_WaitWww.isDone);
     }
 
     static void Advance(Coroutine co)
@@ -139,7 +109,7 @@ internal static class Coroutines
         catch (Exception e)
         {
             Debug.LogException(e);
-            Finish(co, false);
+            co.m_Done = true;
             return;
         }
         if (co.m_Done)
@@ -148,52 +118,21 @@ internal static class Coroutines
         }
         if (!moved)
         {
-            Finish(co, true);
-            return;
-        }
-        SetWait(co, co.m_Routine.Current);
-    }
-
-    static void Finish(Coroutine co, bool resumeWaiters)
-    {
-        co.m_Done = true;
-        if (!resumeWaiters)
-        {
-            return;
-        }
-        // A routine waiting on this one goes on at once, as in Unity.
-        foreach (var other in active.ToArray())
-        {
-            if (ReferenceEquals(other.m_WaitFor, co) && Ready(other))
+            co.m_Done = true;
+            // A routine waiting on this one goes on at once, as in Unity.
+            foreach (var other in active.ToArray())
             {
-                Advance(other);
+                if (ReferenceEquals(other.m_WaitFor, co) && Ready(other))
+                {
+                    Advance(other);
+                }
             }
+            return;
         }
-    }
-
-    static void SetWait(Coroutine co, object instruction)
-    {
-        co.m_WaitFrame = Time.frameCount;
-        co.m_WaitUntil = double.NegativeInfinity;
-        co.m_WaitFor = null;
-        co.m_WaitCondition = null;
-        switch (instruction)
-        {
-            case WaitForSeconds w:
-                co.m_WaitUntil = Time.s_Time + w.m_Seconds;
-                break;
-            case Coroutine other:
-                co.m_WaitFor = other;
-                break;
-            case IEnumerator nested:
-                co.m_WaitFor = Start(co.m_Owner, nested);
-                break;
-            case WWW www:
-                co.m_WaitCondition = () => www.isDone;
-                break;
-            case AsyncOperation op:
-                co.m_WaitCondition = () => op.isDone;
-                break;
-        }
+        var instruction = co.m_Routine.Current;
+        co.m_WaitFrame = Time.s_FrameCount;
+        co.m_WaitUntil = instruction is WaitForSeconds w ? Time.s_Time + w.m_Seconds : 0;
+        co.m_WaitFor = instruction as Coroutine;
+        co.m_WaitWww = instruction as WWW;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine core: object registry, messages, activation and destruction (engine replacement; Unity cannot run here).
+// Stand-in for the Unity engine core: object registry, messages, activation and destruction.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,13 +15,7 @@ internal static class Engine
     internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
     internal static bool SuppressDimensionMessages;
 
-    struct PendingDestroy
-    {
-        public Object Target;
-        public double Due;
-    }
-
-    static readonly List<PendingDestroy> pendingDestroys = new List<PendingDestroy>();
+    static readonly List<(Object Target, double Due)> pendingDestroys = new List<(Object, double)>();
     static readonly Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
 
     /// <summary>
@@ -31,19 +25,16 @@ internal static class Engine
     static MethodInfo FindMessage(Type type, string name, object[] args)
     {
         var key = (type, name, args.Length);
-        lock (messageCache)
+        if (!messageCache.TryGetValue(key, out var found))
         {
-            if (!messageCache.TryGetValue(key, out var found))
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (var t = type; found == null && t != null; t = t.BaseType)
             {
-                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-                for (var t = type; found == null && t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
-                {
-                    found = t.GetMethods(flags).FirstOrDefault(m => m.Name == name && !m.IsGenericMethodDefinition && Takes(m.GetParameters(), args));
-                }
-                messageCache[key] = found;
+                found = t.GetMethods(flags).FirstOrDefault(m => m.Name == name && Takes(m.GetParameters(), args));
             }
-            return found;
+            messageCache[key] = found;
         }
+        return found;
     }
 
     static bool Takes(ParameterInfo[] parameters, object[] args) => parameters.Length == args.Length && parameters.Select((p, i) => p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok);
@@ -74,7 +65,7 @@ internal static class Engine
         }
         foreach (var c in go.m_Components.ToArray())
         {
-            if (c is MonoBehaviour mb && mb.m_EnabledMessaged && !mb.m_Destroyed)
+            if (c is MonoBehaviour mb && mb.m_EnabledMessaged)
             {
                 SendTo(mb, "OnRectTransformDimensionsChange");
             }
@@ -86,7 +77,7 @@ internal static class Engine
     {
         foreach (var mb in Behaviours.ToArray())
         {
-            if (!mb.m_Destroyed && mb.m_EnabledMessaged)
+            if (mb.m_EnabledMessaged)
             {
                 SendTo(mb, message, args);
             }
@@ -95,33 +86,15 @@ internal static class Engine
 
     internal static Component AddComponent(GameObject go, Type type)
     {
-        if (go.m_Destroyed)
-        {
-            throw new InvalidOperationException("Cannot add a component to a destroyed GameObject.");
-        }
-        if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
-        {
-            Debug.LogError("AddComponent: " + type + " is not a non-abstract Component type.");
-            return null;
-        }
         if (type == typeof(RectTransform))
         {
             return ToRectTransform(go);
         }
-        if (typeof(Transform).IsAssignableFrom(type))
-        {
-            return go.transform;
-        }
-        if (type.IsDefined(typeof(DisallowMultipleComponent), true) && go.GetComponent(type) != null)
-        {
-            Debug.LogWarning("The component " + type.Name + " can't be added because " + go.name + " already contains the same component.");
-            return null;
-        }
         foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
         {
-            foreach (var needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+            foreach (var needed in req.m_Types)
             {
-                if (needed != null && go.GetComponent(needed) == null)
+                if (go.GetComponent(needed) == null)
                 {
                     AddComponent(go, needed);
                 }
@@ -134,10 +107,6 @@ internal static class Engine
         if (c is MonoBehaviour mb)
         {
             Behaviours.Add(mb);
-        }
-        else
-        {
-            c.m_AwakeCalled = true;
         }
         c.OnAdded();
         if (go.m_ActiveInHierarchy)
@@ -158,7 +127,6 @@ internal static class Engine
         var localPos = old.localPosition;
         var rt = new RectTransform();
         rt.m_GameObject = go;
-        rt.m_AwakeCalled = true;
         rt.CopyLocalsFrom(old);
         rt.m_Parent = old.m_Parent;
         if (old.m_Parent != null)
@@ -245,15 +213,11 @@ internal static class Engine
         }
     }
 
-    /// <summary>Awake (first time) then OnEnable (when enabled) on a component of an active object.</summary>
+    /// <summary>Awake (first time) then OnEnable (when enabled) on a behaviour of an active object.</summary>
     static void Activate(Component c)
     {
         if (c.m_Destroyed || !(c is MonoBehaviour mb))
         {
-            if (c is Behaviour b)
-            {
-                b.m_EnabledMessaged = b.m_Enabled;
-            }
             return;
         }
         if (!mb.m_AwakeCalled)
@@ -274,17 +238,14 @@ internal static class Engine
 
     static void Deactivate(Component c)
     {
-        if (c is Behaviour b && b.m_EnabledMessaged)
+        if (c is MonoBehaviour mb)
         {
-            b.m_EnabledMessaged = false;
-            if (b is MonoBehaviour mb)
+            if (mb.m_EnabledMessaged)
             {
+                mb.m_EnabledMessaged = false;
                 SendTo(mb, "OnDisable");
             }
-        }
-        if (c is MonoBehaviour owner)
-        {
-            Coroutines.StopAll(owner);
+            Coroutines.StopAll(mb);
         }
     }
 
@@ -295,25 +256,10 @@ internal static class Engine
             return;
         }
         b.m_Enabled = value;
-        if (b.m_Destroyed || b.m_GameObject == null || !b.m_GameObject.m_ActiveInHierarchy || !b.m_AwakeCalled)
+        if (b is MonoBehaviour mb && mb.m_AwakeCalled && !mb.m_Destroyed && mb.m_GameObject.m_ActiveInHierarchy && value != mb.m_EnabledMessaged)
         {
-            return;
-        }
-        if (value && !b.m_EnabledMessaged)
-        {
-            b.m_EnabledMessaged = true;
-            if (b is MonoBehaviour mb)
-            {
-                SendTo(mb, "OnEnable");
-            }
-        }
-        else if (!value && b.m_EnabledMessaged)
-        {
-            b.m_EnabledMessaged = false;
-            if (b is MonoBehaviour mb)
-            {
-                SendTo(mb, "OnDisable");
-            }
+            mb.m_EnabledMessaged = value;
+            SendTo(mb, value ? "OnEnable" : "OnDisable");
         }
     }
 
@@ -323,7 +269,7 @@ internal static class Engine
         var snapshot = Behaviours.ToArray();
         foreach (var mb in snapshot)
         {
-            if (!mb.m_Destroyed && mb.m_EnabledMessaged && !mb.m_Started)
+            if (mb.m_EnabledMessaged && !mb.m_Started)
             {
                 mb.m_Started = true;
                 SendTo(mb, "Start");
@@ -331,7 +277,7 @@ internal static class Engine
         }
         foreach (var mb in snapshot)
         {
-            if (!mb.m_Destroyed && mb.m_EnabledMessaged && mb.m_Started)
+            if (mb.m_EnabledMessaged && mb.m_Started)
             {
                 SendTo(mb, "Update");
             }
@@ -353,115 +299,35 @@ internal static class Engine
         }
     }
 
-    internal static Object FindObjectOfType(Type type)
-    {
-        foreach (var root in Roots.ToArray())
-        {
-            var found = FindIn(root.m_Transform, type);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
-    }
-
-    static Object FindIn(Transform t, Type type)
-    {
-        var go = t.m_GameObject;
-        if (!go.activeInHierarchy)
-        {
-            return null;
-        }
-        if (type.IsInstanceOfType(go))
-        {
-            return go;
-        }
-        foreach (var c in go.m_Components)
-        {
-            if (type.IsInstanceOfType(c) && !c.m_Destroyed)
-            {
-                return c;
-            }
-        }
-        foreach (var child in t.m_Children)
-        {
-            var found = FindIn(child, type);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
-    }
-
-    internal static void ScheduleDestroy(Object target, float delay)
-    {
-        pendingDestroys.Add(new PendingDestroy { Target = target, Due = Time.s_Time + Math.Max(0f, delay) });
-    }
+    internal static void ScheduleDestroy(Object target, float delay) => pendingDestroys.Add((target, Time.s_Time + Math.Max(0f, delay)));
 
     /// <summary>Destroys what is due by now (run at the end of each frame).</summary>
     internal static void ProcessDestroys()
     {
-        for (int guard = 0; guard < 100; guard++)
+        for (int i; (i = pendingDestroys.FindIndex(p => p.Due <= Time.s_Time + 1e-6)) >= 0;)
         {
-            var due = new List<Object>();
-            pendingDestroys.RemoveAll(p =>
+            var o = pendingDestroys[i].Target;
+            pendingDestroys.RemoveAt(i);
+            if (o is GameObject go)
             {
-                if (p.Due <= Time.s_Time + 1e-6)
-                {
-                    due.Add(p.Target);
-                    return true;
-                }
-                return false;
-            });
-            if (due.Count == 0)
-            {
-                return;
-            }
-            foreach (var o in due)
-            {
-                DestroyNow(o);
-            }
-        }
-    }
-
-    internal static void DestroyNow(Object o)
-    {
-        if (o == null)
-        {
-            return;
-        }
-        switch (o)
-        {
-            case GameObject go:
                 DestroyGameObject(go);
-                break;
-            case Transform t:
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-                break;
-            case Component c:
-                DestroyComponent(c);
-                break;
-            default:
+            }
+            else
+            {
                 o.m_Destroyed = true;
-                break;
+            }
         }
     }
 
-    static void Subtree(Transform t, List<GameObject> list)
-    {
-        list.Add(t.m_GameObject);
-        foreach (var child in t.m_Children)
-        {
-            Subtree(child, list);
-        }
-    }
+    static List<GameObject> Subtree(GameObject go) => go.GetComponentsInChildren<Transform>(true).Select(t => t.m_GameObject).ToList();
 
     static void DestroyGameObject(GameObject go)
     {
-        var all = new List<GameObject>();
-        Subtree(go.m_Transform, all);
+        if (go.m_Destroyed)
+        {
+            return;
+        }
+        var all = Subtree(go);
         foreach (var g in all)
         {
             if (!g.m_ActiveInHierarchy)
@@ -502,34 +368,12 @@ internal static class Engine
         Behaviours.RemoveAll(b => b.m_Destroyed);
     }
 
-    static void DestroyComponent(Component c)
-    {
-        if (c.m_Destroyed)
-        {
-            return;
-        }
-        Deactivate(c);
-        if (c is MonoBehaviour mb && mb.m_AwakeCalled)
-        {
-            SendTo(mb, "OnDestroy");
-        }
-        c.m_Destroyed = true;
-        if (c is MonoBehaviour owner)
-        {
-            Coroutines.StopAll(owner);
-            Behaviours.Remove(owner);
-        }
-        c.m_GameObject.m_Components.Remove(c);
-    }
-
     /// <summary>Drops every object without messages (Host.Reset).</summary>
     internal static void Clear()
     {
         foreach (var root in Roots.ToArray())
         {
-            var all = new List<GameObject>();
-            Subtree(root.m_Transform, all);
-            foreach (var g in all)
+            foreach (var g in Subtree(root))
             {
                 foreach (var c in g.m_Components)
                 {
@@ -542,6 +386,5 @@ internal static class Engine
         Roots.Clear();
         Behaviours.Clear();
         pendingDestroys.Clear();
-        SuppressDimensionMessages = false;
     }
 }

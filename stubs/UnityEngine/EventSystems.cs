@@ -1,6 +1,6 @@
-// Stand-in for Unity's UnityEngine.EventSystems: handler interfaces, PointerEventData, UIBehaviour and a minimal pointer event system (engine replacement; Unity cannot run here).
+// Stand-in for Unity's UnityEngine.EventSystems: handler interfaces, PointerEventData, UIBehaviour and the pointer event dispatch.
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems;
@@ -41,34 +41,16 @@ public interface IEndDragHandler : IEventSystemHandler
 
 public class PointerEventData
 {
-    public enum InputButton
-    {
-        Left = 0,
-        Right = 1,
-        Middle = 2
-    }
-
     public Vector2 position { get; set; }
     public Vector2 pressPosition { get; set; }
-    public Vector2 delta { get; set; }
     public bool dragging { get; set; }
     public GameObject pointerEnter { get; set; }
     public GameObject pointerPress { get; set; }
-    public GameObject pointerDrag { get; set; }
-    public InputButton button { get; set; }
 }
 
 public abstract class UIBehaviour : MonoBehaviour
 {
-    protected virtual void Awake()
-    {
-    }
-
     protected virtual void OnEnable()
-    {
-    }
-
-    protected virtual void Start()
     {
     }
 
@@ -76,15 +58,9 @@ public abstract class UIBehaviour : MonoBehaviour
     {
     }
 
-    protected virtual void OnDestroy()
-    {
-    }
-
     protected virtual void OnRectTransformDimensionsChange()
     {
     }
-
-    public virtual bool IsActive() => isActiveAndEnabled;
 }
 
 /// <summary>
@@ -107,22 +83,15 @@ internal static class EventDispatch
         clickAtPress = null;
     }
 
-    internal static Rect ScreenRect(RectTransform rt)
+    /// <summary>Whether point lies within the screen bounds of the rect's corners.</summary>
+    static bool Contains(RectTransform rt, Vector2 point)
     {
         var corners = new Vector3[4];
         rt.GetWorldCorners(corners);
-        float x0 = corners[0].x, x1 = corners[0].x, y0 = corners[0].y, y1 = corners[0].y;
-        foreach (var c in corners)
-        {
-            x0 = Math.Min(x0, c.x);
-            x1 = Math.Max(x1, c.x);
-            y0 = Math.Min(y0, c.y);
-            y1 = Math.Max(y1, c.y);
-        }
-        return new Rect(x0, y0, x1 - x0, y1 - y0);
+        return corners.Min(c => c.x) <= point.x && point.x <= corners.Max(c => c.x) && corners.Min(c => c.y) <= point.y && point.y <= corners.Max(c => c.y);
     }
 
-    internal static GameObject Raycast(Vector2 point)
+    static GameObject Raycast(Vector2 point)
     {
         GameObject hit = null;
         foreach (var root in Engine.Roots.ToArray())
@@ -138,17 +107,9 @@ internal static class EventDispatch
         {
             return;
         }
-        foreach (var c in t.gameObject.m_Components)
+        if (t is RectTransform rt && t.GetComponents<Graphic>().Any(g => g.raycastTarget && g.enabled) && Contains(rt, point))
         {
-            if (c is Graphic g && g.raycastTarget && g.isActiveAndEnabled && t is RectTransform rt)
-            {
-                var r = ScreenRect(rt);
-                if (point.x >= r.xMin && point.x <= r.xMax && point.y >= r.yMin && point.y <= r.yMax)
-                {
-                    hit = t.gameObject;
-                    break;
-                }
-            }
+            hit = t.gameObject;
         }
         foreach (var child in t.m_Children)
         {
@@ -156,41 +117,36 @@ internal static class EventDispatch
         }
     }
 
-    static bool IsLive(Component c) => c is Behaviour b ? b.isActiveAndEnabled : !c.m_Destroyed && c.gameObject.activeInHierarchy;
+    static T[] Handlers<T>(GameObject go) => go.GetComponents<T>().Where(h => h is Behaviour b && b.isActiveAndEnabled).ToArray();
 
-    internal static GameObject GetHandler<T>(GameObject go) where T : class, IEventSystemHandler
+    /// <summary>The first object from go up the parent chain with a live handler of T.</summary>
+    static GameObject GetHandler<T>(GameObject go)
     {
         for (var t = go == null ? null : go.transform; t != null; t = t.parent)
         {
-            foreach (var c in t.gameObject.m_Components)
+            if (Handlers<T>(t.gameObject).Length > 0)
             {
-                if (c is T && IsLive(c))
-                {
-                    return t.gameObject;
-                }
+                return t.gameObject;
             }
         }
         return null;
     }
 
-    static void Execute<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
+    static void Execute<T>(GameObject target, Action<T> call)
     {
         if (target == null)
         {
             return;
         }
-        foreach (var c in target.m_Components.ToArray())
+        foreach (var handler in Handlers<T>(target))
         {
-            if (c is T handler && IsLive(c))
+            try
             {
-                try
-                {
-                    call(handler);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                call(handler);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
     }
@@ -203,20 +159,27 @@ internal static class EventDispatch
         clickAtPress = GetHandler<IPointerClickHandler>(hit);
         var down = GetHandler<IPointerDownHandler>(hit);
         current.pointerPress = down ?? clickAtPress;
-        current.pointerDrag = GetHandler<IDragHandler>(hit);
         Execute<IPointerDownHandler>(down, h => h.OnPointerDown(current));
+    }
+
+    /// <summary>The current pointer moved to point, or null when it is not pressed.</summary>
+    static PointerEventData MoveTo(Vector2 point)
+    {
+        if (current != null)
+        {
+            current.position = point;
+            current.pointerEnter = Raycast(point);
+        }
+        return current;
     }
 
     internal static void Move(Vector2 point)
     {
-        if (current == null)
+        var data = MoveTo(point);
+        if (data == null)
         {
             return;
         }
-        var data = current;
-        data.delta = point - data.position;
-        data.position = point;
-        data.pointerEnter = Raycast(point);
         if (!data.dragging && (point - data.pressPosition).magnitude > DragThreshold)
         {
             data.dragging = true;
@@ -224,21 +187,18 @@ internal static class EventDispatch
         }
         if (data.dragging)
         {
-            Execute<IDragHandler>(data.pointerDrag, h => h.OnDrag(data));
+            Execute<IDragHandler>(GetHandler<IDragHandler>(pressHit), h => h.OnDrag(data));
         }
     }
 
     internal static void Release(Vector2 point)
     {
-        if (current == null)
+        var data = MoveTo(point);
+        if (data == null)
         {
             return;
         }
-        var data = current;
-        data.delta = point - data.position;
-        data.position = point;
-        var hit = Raycast(point);
-        data.pointerEnter = hit;
+        var hit = data.pointerEnter;
         Execute<IPointerUpHandler>(GetHandler<IPointerUpHandler>(pressHit), h => h.OnPointerUp(data));
         if (data.dragging)
         {

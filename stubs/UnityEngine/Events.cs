@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events (UnityAction, UnityEvent) (engine replacement; Unity cannot run here).
+// Stand-in for Unity's UnityEngine.Events (UnityAction, UnityEvent).
 using System;
 using System.Collections.Generic;
 
@@ -12,34 +12,15 @@ public delegate void UnityAction<T0>(T0 arg0);
 [Serializable]
 public abstract class UnityEventBase
 {
-    [NonSerialized] internal List<Delegate> m_Listeners = new List<Delegate>();
+    internal List<Delegate> m_Listeners = new List<Delegate>();
 
     public void RemoveAllListeners() => m_Listeners.Clear();
-
-    internal void Add(Delegate listener)
-    {
-        if (listener != null)
-        {
-            m_Listeners.Add(listener);
-        }
-    }
-
-    internal void Remove(Delegate listener)
-    {
-        int i = m_Listeners.FindIndex(d => Equals(d, listener));
-        if (i >= 0)
-        {
-            m_Listeners.RemoveAt(i);
-        }
-    }
 }
 
 [Serializable]
 public class UnityEvent : UnityEventBase
 {
-    public void AddListener(UnityAction call) => Add(call);
-
-    public void RemoveListener(UnityAction call) => Remove(call);
+    public void AddListener(UnityAction call) => m_Listeners.Add(call);
 
     public void Invoke()
     {
@@ -53,9 +34,9 @@ public class UnityEvent : UnityEventBase
 [Serializable]
 public abstract class UnityEvent<T0> : UnityEventBase
 {
-    public void AddListener(UnityAction<T0> call) => Add(call);
+    public void AddListener(UnityAction<T0> call) => m_Listeners.Add(call);
 
-    public void RemoveListener(UnityAction<T0> call) => Remove(call);
+    public void RemoveListener(UnityAction<T0> call) => m_Listeners.Remove(call);
 
     public void Invoke(T0 arg0)
     {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's GameObject (engine replacement; Unity cannot run here).
+// Stand-in for Unity's GameObject.
 using System;
 using System.Collections.Generic;
 
@@ -23,15 +23,11 @@ public sealed class GameObject : Object
 
     public GameObject(string name, params Type[] components)
     {
-        bool rect = Array.Exists(components ?? Type.EmptyTypes, t => t == typeof(RectTransform));
-        Init(name, rect);
+        Init(name, Array.IndexOf(components, typeof(RectTransform)) >= 0);
         Engine.RefreshActive(this);
-        foreach (var type in components ?? Type.EmptyTypes)
+        foreach (var type in components)
         {
-            if (!typeof(Transform).IsAssignableFrom(type))
-            {
-                AddComponent(type);
-            }
+            AddComponent(type);
         }
     }
 
@@ -48,7 +44,6 @@ public sealed class GameObject : Object
         this.name = name;
         m_Transform = rectTransform ? new RectTransform() : new Transform();
         m_Transform.m_GameObject = this;
-        m_Transform.m_AwakeCalled = true;
         m_Components.Add(m_Transform);
         Engine.Roots.Add(this);
     }
@@ -74,29 +69,11 @@ public sealed class GameObject : Object
         }
     }
 
-    public T GetComponent<T>()
-    {
-        foreach (var c in m_Components)
-        {
-            if (c is T t && !c.m_Destroyed)
-            {
-                return t;
-            }
-        }
-        return default(T);
-    }
+    static T First<T>(T[] found) => found.Length > 0 ? found[0] : default(T);
 
-    public Component GetComponent(Type type)
-    {
-        foreach (var c in m_Components)
-        {
-            if (type.IsInstanceOfType(c) && !c.m_Destroyed)
-            {
-                return c;
-            }
-        }
-        return null;
-    }
+    public T GetComponent<T>() => First(GetComponents<T>());
+
+    public Component GetComponent(Type type) => Array.Find(GetComponents<Component>(), type.IsInstanceOfType);
 
     public T[] GetComponents<T>()
     {
@@ -114,71 +91,30 @@ public sealed class GameObject : Object
     public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
     /// <summary>Depth first, this object first; inactive objects only with includeInactive.</summary>
-    public T GetComponentInChildren<T>(bool includeInactive)
-    {
-        var list = new List<T>();
-        Collect(transform, includeInactive, list, true);
-        return list.Count > 0 ? list[0] : default(T);
-    }
+    public T GetComponentInChildren<T>(bool includeInactive) => First(GetComponentsInChildren<T>(includeInactive));
 
     public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
     public T[] GetComponentsInChildren<T>(bool includeInactive)
     {
         var list = new List<T>();
-        Collect(transform, includeInactive, list, false);
+        Collect(transform, includeInactive, list);
         return list.ToArray();
     }
 
-    static bool Collect<T>(Transform t, bool includeInactive, List<T> list, bool firstOnly)
+    static void Collect<T>(Transform t, bool includeInactive, List<T> list)
     {
-        var go = t.gameObject;
-        if (!includeInactive && !go.activeInHierarchy)
+        if (includeInactive || t.gameObject.activeInHierarchy)
         {
-            return false;
-        }
-        foreach (var c in go.m_Components)
-        {
-            if (c is T found && !c.m_Destroyed)
+            list.AddRange(t.gameObject.GetComponents<T>());
+            foreach (var child in t.m_Children)
             {
-                list.Add(found);
-                if (firstOnly)
-                {
-                    return true;
-                }
+                Collect(child, includeInactive, list);
             }
         }
-        foreach (var child in t.m_Children)
-        {
-            if (Collect(child, includeInactive, list, firstOnly) && firstOnly)
-            {
-                return true;
-            }
-        }
-        return false;
     }
 
-    public T GetComponentInParent<T>()
-    {
-        for (var t = transform; t != null; t = t.m_Parent)
-        {
-            if (!t.gameObject.activeInHierarchy)
-            {
-                continue;
-            }
-            var found = t.gameObject.GetComponent<T>();
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return default(T);
-    }
-
-    public T AddComponent<T>() where T : Component
-    {
-        return (T)AddComponent(typeof(T));
-    }
+    public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
     public Component AddComponent(Type componentType) => Engine.AddComponent(this, componentType);
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Time, Debug, Application, PlayerPrefs, Screen, Input, Gizmos and TextAnchor (engine replacement; Unity cannot run here).
+// Stand-in for Unity's Time, Debug, Application, PlayerPrefs, Screen, Input and Gizmos.
 using System;
 using System.Collections.Generic;
 
@@ -8,20 +8,16 @@ namespace UnityEngine;
 public static class Time
 {
     internal static double s_Time;
-    internal static double s_LevelStart;
-    static float s_DeltaTime;
-    static int s_FrameCount;
+    internal static int s_FrameCount;
 
-    public static float deltaTime { get { return s_DeltaTime; } }
-    public static float unscaledDeltaTime { get { return s_DeltaTime; } }
-    public static float time { get { return (float)s_Time; } }
-    public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelStart); } }
-    public static float realtimeSinceStartup { get { return (float)s_Time; } }
-    public static int frameCount { get { return s_FrameCount; } }
+    public static float deltaTime { get; private set; }
+    /// <summary>No scene is ever reloaded, so the same as realtimeSinceStartup.</summary>
+    public static float timeSinceLevelLoad => (float)s_Time;
+    public static float realtimeSinceStartup => (float)s_Time;
 
     internal static void Advance(float delta)
     {
-        s_DeltaTime = delta;
+        deltaTime = delta;
         s_Time += delta;
         s_FrameCount++;
     }
@@ -29,13 +25,12 @@ public static class Time
     internal static void Reset()
     {
         s_Time = 0;
-        s_LevelStart = 0;
-        s_DeltaTime = 0;
+        deltaTime = 0;
         s_FrameCount = 0;
     }
 }
 
-/// <summary>Writes to the console and to Host.Logs ("[Log] ", "[Warning] ", "[Error] ", "[Exception] ").</summary>
+/// <summary>Writes to the console and to Host.Logs ("[Warning] ", "[Error] ", "[Exception] ").</summary>
 public static class Debug
 {
     static void Write(string kind, object message)
@@ -45,17 +40,9 @@ public static class Debug
         Console.WriteLine(line);
     }
 
-    public static void Log(object message) => Write("Log", message);
-
-    public static void Log(object message, Object context) => Write("Log", message);
-
     public static void LogWarning(object message) => Write("Warning", message);
 
-    public static void LogWarning(object message, Object context) => Write("Warning", message);
-
     public static void LogError(object message) => Write("Error", message);
-
-    public static void LogError(object message, Object context) => Write("Error", message);
 
     public static void LogException(Exception exception) => Write("Exception", exception);
 }
@@ -72,24 +59,13 @@ public static class PlayerPrefs
 {
     static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-    public static bool HasKey(string key) { return values.ContainsKey(key); }
-    public static void DeleteKey(string key) { values.Remove(key); }
-    public static void DeleteAll() { values.Clear(); }
-    public static void Save() { }
+    public static bool HasKey(string key) => values.ContainsKey(key);
+    public static void SetString(string key, string value) => values[key] = value ?? "";
+    public static void SetInt(string key, int value) => values[key] = value;
+    public static string GetString(string key) => values.TryGetValue(key, out var v) && v is string s ? s : "";
+    public static int GetInt(string key) => values.TryGetValue(key, out var v) && v is int i ? i : 0;
 
-    public static void SetString(string key, string value) { values[key] = value ?? ""; }
-    public static void SetInt(string key, int value) { values[key] = value; }
-    public static void SetFloat(string key, float value) { values[key] = value; }
-
-    public static string GetString(string key) { return GetString(key, ""); }
-    public static int GetInt(string key) { return GetInt(key, 0); }
-    public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
-    public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-
-    public static int GetInt(string key, int defaultValue) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-
-    public static float GetFloat(string key, float defaultValue) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
+    internal static void DeleteAll() => values.Clear();
 }
 
 /// <summary>Set by the host (Host.SetScreenSize); 1280x720 after Host.Reset.</summary>
@@ -104,25 +80,17 @@ public static class Input
 {
     internal static bool s_Down;
     internal static bool s_Up;
-    internal static bool s_Held;
 
     public static Vector3 mousePosition { get; internal set; }
 
-    public static bool GetMouseButtonDown(int button) { return button == 0 && s_Down; }
-    public static bool GetMouseButtonUp(int button) { return button == 0 && s_Up; }
-    public static bool GetMouseButton(int button) { return button == 0 && s_Held; }
+    public static bool GetMouseButtonDown(int button) => button == 0 && s_Down;
+    public static bool GetMouseButtonUp(int button) => button == 0 && s_Up;
 
-    internal static void EndFrame()
-    {
-        s_Down = false;
-        s_Up = false;
-    }
+    internal static void EndFrame() => s_Down = s_Up = false;
 
     internal static void Reset()
     {
-        s_Down = false;
-        s_Up = false;
-        s_Held = false;
+        EndFrame();
         mousePosition = Vector3.zero;
     }
 }
@@ -135,17 +103,4 @@ public static class Gizmos
     public static void DrawLine(Vector3 from, Vector3 to)
     {
     }
-}
-
-public enum TextAnchor
-{
-    UpperLeft = 0,
-    UpperCenter = 1,
-    UpperRight = 2,
-    MiddleLeft = 3,
-    MiddleCenter = 4,
-    MiddleRight = 5,
-    LowerLeft = 6,
-    LowerCenter = 7,
-    LowerRight = 8
 }

@@ -1,6 +1,6 @@
-// Stand-in for Unity's Object and its asset types Sprite, Texture, Texture2D, Material, ScriptableObject (engine replacement; Unity cannot run here).
+// Stand-in for Unity's Object and its asset types Sprite, Texture, Texture2D, Material, ScriptableObject.
 using System;
-using System.Runtime.CompilerServices;
+using System.Linq;
 
 namespace UnityEngine;
 
@@ -19,14 +19,7 @@ public class Object
 
     internal virtual void SetName(string value) => m_Name = value ?? "";
 
-    public static T Instantiate<T>(T original) where T : Object
-    {
-        if (IsNull(original))
-        {
-            throw new ArgumentException("The Object you want to instantiate is null.");
-        }
-        return (T)Cloner.Clone(original);
-    }
+    public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original);
 
     public static void Destroy(Object obj) => Destroy(obj, 0f);
 
@@ -38,48 +31,18 @@ public class Object
         }
     }
 
-    public static void DontDestroyOnLoad(Object target)
-    {
-    }
-
-    public static Object FindObjectOfType(Type type) => Engine.FindObjectOfType(type);
-
-    public static T FindObjectOfType<T>() where T : Object
-    {
-        return (T)Engine.FindObjectOfType(typeof(T));
-    }
-
-    internal Object ShallowCopy() => (Object)MemberwiseClone();
+    /// <summary>The first component of that type in the active hierarchy, depth first.</summary>
+    public static Object FindObjectOfType(Type type) => Engine.Roots.ToArray().SelectMany(r => r.GetComponentsInChildren<Component>()).FirstOrDefault(type.IsInstanceOfType);
 
     internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
 
     public static implicit operator bool(Object exists) => !IsNull(exists);
 
-    public static bool operator ==(Object x, Object y)
-    {
-        bool xNull = IsNull(x), yNull = IsNull(y);
-        if (xNull || yNull)
-        {
-            return xNull && yNull;
-        }
-        return ReferenceEquals(x, y);
-    }
+    public static bool operator ==(Object x, Object y) => IsNull(x) ? IsNull(y) : ReferenceEquals(x, y);
 
-    public static bool operator !=(Object x, Object y)
-    {
-        return !(x == y);
-    }
+    public static bool operator !=(Object x, Object y) => !(x == y);
 
-    public override bool Equals(object other)
-    {
-        if (other == null)
-        {
-            return m_Destroyed;
-        }
-        return ReferenceEquals(this, other);
-    }
-
-    public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
+    public override bool Equals(object other) => other == null ? m_Destroyed : ReferenceEquals(this, other);
 
     public override string ToString() => name + " (" + GetType().FullName + ")";
 }
@@ -88,12 +51,7 @@ public class ScriptableObject : Object
 {
     public static T CreateInstance<T>() where T : ScriptableObject
     {
-        return (T)CreateInstance(typeof(T));
-    }
-
-    public static ScriptableObject CreateInstance(Type type)
-    {
-        var so = (ScriptableObject)Activator.CreateInstance(type, true);
+        var so = (T)Activator.CreateInstance(typeof(T), true);
         Engine.SendTo(so, "Awake");
         Engine.SendTo(so, "OnEnable");
         return so;
@@ -102,20 +60,12 @@ public class ScriptableObject : Object
 
 public class Texture : Object
 {
-    public virtual int width { get; set; }
-    public virtual int height { get; set; }
 }
 
 public class Texture2D : Texture
 {
-    public Texture2D()
-    {
-    }
-
     public Texture2D(int width, int height)
     {
-        this.width = width;
-        this.height = height;
     }
 }
 
@@ -125,10 +75,6 @@ public class Sprite : Object
 
 public class Material : Object
 {
-    public Material()
-    {
-    }
-
     public Material(string name)
     {
         this.name = name;

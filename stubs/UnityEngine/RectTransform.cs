@@ -1,5 +1,4 @@
-// Stand-in for Unity's RectTransform and RectTransformUtility (engine replacement; Unity cannot run here).
-using System;
+// Stand-in for Unity's RectTransform and RectTransformUtility.
 
 namespace UnityEngine;
 
@@ -25,10 +24,7 @@ public sealed class RectTransform : Transform
     {
     }
 
-    Vector2 ParentSize
-    {
-        get { return m_Parent is RectTransform p ? p.rect.size : Vector2.zero; }
-    }
+    Vector2 ParentSize => m_Parent is RectTransform p ? p.rect.size : Vector2.zero;
 
     internal Vector2 SizeFor(Vector2 parentSize) => m_SizeDelta + Vector2.Scale(m_AnchorMax - m_AnchorMin, parentSize);
 
@@ -70,45 +66,21 @@ public sealed class RectTransform : Transform
 
     public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
-    public Vector2 anchorMin
-    {
-        get { return m_AnchorMin; }
-        set
-        {
-            var old = rect.size;
-            m_AnchorMin = value;
-            OnSizeMaybeChanged(old);
-        }
-    }
+    public Vector2 anchorMin { get => m_AnchorMin; set => SetSize(value, m_AnchorMax, m_SizeDelta); }
 
-    public Vector2 anchorMax
-    {
-        get { return m_AnchorMax; }
-        set
-        {
-            var old = rect.size;
-            m_AnchorMax = value;
-            OnSizeMaybeChanged(old);
-        }
-    }
+    public Vector2 anchorMax { get => m_AnchorMax; set => SetSize(m_AnchorMin, value, m_SizeDelta); }
 
-    internal void SetAnchors(Vector2 min, Vector2 max)
+    public Vector2 sizeDelta { get => m_SizeDelta; set => SetSize(m_AnchorMin, m_AnchorMax, value); }
+
+    internal void SetAnchors(Vector2 min, Vector2 max) => SetSize(min, max, m_SizeDelta);
+
+    void SetSize(Vector2 anchorMin, Vector2 anchorMax, Vector2 sizeDelta)
     {
         var old = rect.size;
-        m_AnchorMin = min;
-        m_AnchorMax = max;
+        m_AnchorMin = anchorMin;
+        m_AnchorMax = anchorMax;
+        m_SizeDelta = sizeDelta;
         OnSizeMaybeChanged(old);
-    }
-
-    public Vector2 sizeDelta
-    {
-        get { return m_SizeDelta; }
-        set
-        {
-            var old = rect.size;
-            m_SizeDelta = value;
-            OnSizeMaybeChanged(old);
-        }
     }
 
     public void SetSizeWithCurrentAnchors(Axis axis, float size)
@@ -123,10 +95,10 @@ public sealed class RectTransform : Transform
     public void GetWorldCorners(Vector3[] fourCornersArray)
     {
         var r = rect;
-        fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-        fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
+        fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y));
+        fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.yMax));
         fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-        fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
+        fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.y));
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Serialization attributes (engine replacement; Unity cannot run here).
+// Stand-in for Unity's UnityEngine.Serialization attributes.
 using System;
 
 namespace UnityEngine.Serialization;
@@ -8,8 +8,5 @@ public class FormerlySerializedAsAttribute : Attribute
 {
     public FormerlySerializedAsAttribute(string oldName)
     {
-        this.oldName = oldName;
     }
-
-    public string oldName { get; }
 }

@@ -1,11 +1,10 @@
-// Stand-in for Unity's Transform (engine replacement; Unity cannot run here).
+// Stand-in for Unity's Transform.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     internal Transform m_Parent;
     internal readonly List<Transform> m_Children = new List<Transform>();
@@ -17,26 +16,11 @@ public class Transform : Component, IEnumerable
     {
     }
 
-    public Transform parent { get => m_Parent; set => SetParent(value, true); }
-
-    public Transform root
-    {
-        get
-        {
-            var t = this;
-            while (t.m_Parent != null)
-            {
-                t = t.m_Parent;
-            }
-            return t;
-        }
-    }
+    public Transform parent => m_Parent;
 
     public int childCount => m_Children.Count;
 
     public Transform GetChild(int index) => m_Children[index];
-
-    public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
     public Vector3 localPosition { get => GetLocalPosition(); set => SetLocalPosition(value); }
 
@@ -48,13 +32,11 @@ public class Transform : Component, IEnumerable
 
     public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
 
-    public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
+    public Vector3 localEulerAngles => m_LocalRotation.eulerAngles;
 
     public Vector3 position { get => m_Parent == null ? localPosition : m_Parent.TransformPoint(localPosition); set => localPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
 
     public Quaternion rotation { get => m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; set => m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
-
-    public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 
     /// <summary>Product of the scales up the chain (rotation not taken into account).</summary>
     public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
@@ -96,11 +78,6 @@ public class Transform : Component, IEnumerable
     {
         if (ReferenceEquals(parent, m_Parent) || m_Destroyed)
         {
-            return;
-        }
-        if (parent != null && parent.IsChildOf(this))
-        {
-            Debug.LogError("Cannot make " + name + " a child of its own descendant " + parent.name);
             return;
         }
         var worldPos = position;
@@ -160,42 +137,22 @@ public class Transform : Component, IEnumerable
         }
     }
 
-    public int GetSiblingIndex()
-    {
-        if (m_Parent != null)
-        {
-            return m_Parent.m_Children.IndexOf(this);
-        }
-        int index = 0;
-        foreach (var go in Engine.Roots)
-        {
-            if (ReferenceEquals(go, gameObject))
-            {
-                return index;
-            }
-            index++;
-        }
-        return 0;
-    }
+    /// <summary>The index among the parent's children (0 for a root).</summary>
+    public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0;
 
+    /// <summary>Moves this among the parent's children (a root stays where it is).</summary>
     public void SetSiblingIndex(int index)
     {
         if (m_Parent != null)
         {
             var list = m_Parent.m_Children;
             list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
+            list.Insert(Math.Clamp(index, 0, list.Count), this);
             Engine.MarkLayoutDirty(m_Parent);
-        }
-        else if (Engine.Roots.Remove(gameObject))
-        {
-            Engine.Roots.Insert(Math.Max(0, Math.Min(index, Engine.Roots.Count)), gameObject);
         }
     }
 
     public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
 
     /// <summary>Copies the local values (used by Instantiate).</summary>
     internal virtual void CopyLocalsFrom(Transform source)

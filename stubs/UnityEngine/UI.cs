@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI components Graphic, Image, Text, RawImage, Button and ScrollRect (engine replacement; Unity cannot run here).
+// Stand-in for Unity's uGUI components Graphic, Image, Text, RawImage, Button and ScrollRect.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -17,14 +17,12 @@ public abstract class Graphic : UIBehaviour
 
     public static Material defaultGraphicMaterial => s_DefaultMaterial ?? (s_DefaultMaterial = new Material("Default UI Material"));
 
-    public virtual Color color { get => m_Color; set => m_Color = value; }
+    public Color color { get => m_Color; set => m_Color = value; }
 
     /// <summary>The material set, or the shared default one when none is.</summary>
-    public virtual Material material { get => m_Material != null ? m_Material : defaultGraphicMaterial; set => m_Material = value; }
+    public Material material { get => m_Material != null ? m_Material : defaultGraphicMaterial; set => m_Material = value; }
 
-    public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-
-    public RectTransform rectTransform => transform as RectTransform;
+    public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
 }
 
 public class Image : Graphic
@@ -46,7 +44,7 @@ public class Text : Graphic
     [SerializeField] string m_Text = "";
     [SerializeField] int m_FontSize = 14;
 
-    public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+    public string text { get => m_Text; set => m_Text = value ?? ""; }
 
     public int fontSize { get => m_FontSize; set => m_FontSize = value; }
 }
@@ -63,13 +61,13 @@ public class Button : UIBehaviour, IPointerClickHandler
     [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
     [SerializeField] bool m_Interactable = true;
 
-    public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+    public ButtonClickedEvent onClick => m_OnClick;
 
     public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
     public virtual void OnPointerClick(PointerEventData eventData)
     {
-        if (IsActive() && m_Interactable)
+        if (isActiveAndEnabled && m_Interactable)
         {
             m_OnClick.Invoke();
         }
@@ -91,28 +89,26 @@ public class ScrollRect : UIBehaviour
     [SerializeField] RectTransform m_Content;
     [SerializeField] RectTransform m_Viewport;
     [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-    Vector2 m_Velocity;
     Vector2 m_NormalizedPosition = new Vector2(0, 1);
 
     public RectTransform content { get => m_Content; set => m_Content = value; }
 
-    public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
+    public RectTransform viewport => m_Viewport;
 
-    public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
+    public Vector2 velocity { get; set; }
 
-    public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+    public ScrollRectEvent onValueChanged => m_OnValueChanged;
 
     public Vector2 normalizedPosition
     {
-        get { return m_NormalizedPosition; }
+        get => m_NormalizedPosition;
         set
         {
-            if (value.x == m_NormalizedPosition.x && value.y == m_NormalizedPosition.y)
+            if (value != m_NormalizedPosition)
             {
-                return;
+                m_NormalizedPosition = value;
+                m_OnValueChanged.Invoke(value);
             }
-            m_NormalizedPosition = value;
-            m_OnValueChanged.Invoke(value);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
-using Mimenia.JSON;
 
 namespace Mimenia.SDK
 {
@@ -15,21 +14,17 @@ namespace Mimenia.SDK
     {
         /// <summary>
         /// The value under _key converted to T (numbers between numeric types, enums from numbers);
-        /// _defaultValue when the object or key is missing or the value does not convert.
+        /// _defaultValue when the object or key is missing.
         /// </summary>
         public static T Get<T>(this JsonObject _data, string _key, T _defaultValue = default(T))
         {
             object value;
-            if (_data == null || _key == null || !_data.TryGetValue(_key, out value))
-            {
-                return _defaultValue;
-            }
-            return value.Cast(_defaultValue);
+            return _data != null && _data.TryGetValue(_key, out value) ? value.Cast(_defaultValue) : _defaultValue;
         }
 
         /// <summary>
         /// JSON text of a value: null, bool, string, numbers, enums (as numbers), dictionaries (as
-        /// objects), other collections (as arrays) and ISerializable&lt;JsonObject&gt; (through Serialize).
+        /// objects) and other collections (as arrays).
         /// </summary>
         public static string ToJson(object _value)
         {
@@ -45,30 +40,17 @@ namespace Mimenia.SDK
 
         /// <summary>
         /// Parses JSON text whose root is an object. Integral numbers become long, others double;
-        /// nested objects and arrays become JsonObject and JsonArray. Null or blank text gives null;
-        /// malformed text or a root that is not an object raises a FormatException.
+        /// nested objects and arrays become JsonObject and JsonArray. Empty text gives null.
         /// </summary>
         public static JsonObject Parse(string _text)
         {
-            if (string.IsNullOrWhiteSpace(_text))
+            if (_text == "")
             {
                 return null;
             }
-            try
+            using (JsonDocument document = JsonDocument.Parse(_text))
             {
-                using (JsonDocument document = JsonDocument.Parse(_text, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }))
-                {
-                    JsonObject result = Read(document.RootElement) as JsonObject;
-                    if (result == null)
-                    {
-                        throw new FormatException("JSON root is not an object");
-                    }
-                    return result;
-                }
-            }
-            catch (JsonException e)
-            {
-                throw new FormatException("Bad JSON: " + e.Message, e);
+                return (JsonObject)Read(document.RootElement);
             }
         }
 
@@ -121,28 +103,13 @@ namespace Mimenia.SDK
                     _writer.WriteNumberValue(Convert.ToInt64(e));
                     break;
                 case float f:
-                    _writer.WriteNumberValue(float.IsNaN(f) || float.IsInfinity(f) ? 0f : f);
+                    _writer.WriteNumberValue(f);
                     break;
                 case double d:
-                    _writer.WriteNumberValue(double.IsNaN(d) || double.IsInfinity(d) ? 0d : d);
+                    _writer.WriteNumberValue(d);
                     break;
-                case decimal m:
-                    _writer.WriteNumberValue(m);
-                    break;
-                case ulong u:
-                    _writer.WriteNumberValue(u);
-                    break;
-                case sbyte _:
-                case byte _:
-                case short _:
-                case ushort _:
-                case int _:
-                case uint _:
-                case long _:
+                case IConvertible:
                     _writer.WriteNumberValue(Convert.ToInt64(_value));
-                    break;
-                case ISerializable<JsonObject> serializable:
-                    Write(_writer, serializable.Serialize());
                     break;
                 case IDictionary dictionary:
                     _writer.WriteStartObject();
@@ -153,16 +120,13 @@ namespace Mimenia.SDK
                     }
                     _writer.WriteEndObject();
                     break;
-                case IEnumerable enumerable:
+                default:
                     _writer.WriteStartArray();
-                    foreach (object item in enumerable)
+                    foreach (object item in (IEnumerable)_value)
                     {
                         Write(_writer, item);
                     }
                     _writer.WriteEndArray();
-                    break;
-                default:
-                    _writer.WriteStringValue(_value.ToString());
                     break;
             }
         }

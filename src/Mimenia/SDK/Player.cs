@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text.Json;
 using Assets.Scripts.Core;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.IAP;
@@ -63,12 +64,11 @@ namespace Mimenia.SDK
             get
             {
                 PlayerExperience experience = PlayerExperience.instance;
-                PlayerItems items = Items;
-                if (experience == null || experience.levels == null || items == null || ItemDatabase.instance == null)
+                if (experience == null)
                 {
                     return 1;
                 }
-                int exp = items.ItemCount(ItemDatabase.instance.expId);
+                int exp = Items.ItemCount(ItemDatabase.instance.expId);
                 int result = 1;
                 while (result <= experience.levels.Length && exp >= experience.levels[result - 1])
                 {
@@ -87,8 +87,8 @@ namespace Mimenia.SDK
             {
                 if (string.IsNullOrEmpty(userId) && isLocal)
                 {
-                    userId = PlayerPrefs.HasKey(UserIdKey) ? PlayerPrefs.GetString(UserIdKey) : null;
-                    if (string.IsNullOrEmpty(userId))
+                    userId = PlayerPrefs.GetString(UserIdKey);
+                    if (userId == "")
                     {
                         userId = Guid.NewGuid().ToString("N");
                         PlayerPrefs.SetString(UserIdKey, userId);
@@ -135,21 +135,15 @@ namespace Mimenia.SDK
             long today = Today;
             JsonObject data = new JsonObject();
             IsDateChangedNow = today != day;
-            try
+            foreach (PlayerStored part in GetComponents<PlayerStored>())
             {
-                foreach (PlayerStored part in GetComponents<PlayerStored>())
+                if (part.CanSave())
                 {
-                    if (part.CanSave())
-                    {
-                        data[part.GetNameShort()] = part.Serialize();
-                    }
+                    data[part.GetNameShort()] = part.Serialize();
                 }
-                PlayerData.Serialize(this, data);
             }
-            finally
-            {
-                IsDateChangedNow = false;
-            }
+            PlayerData.Serialize(this, data);
+            IsDateChangedNow = false;
             data[DateKey] = today;
             day = today;
             PlayerPrefs.SetString(SaveKey, JSONHelper.ToJson(data));
@@ -165,24 +159,18 @@ namespace Mimenia.SDK
             day = Today;
             IsDateChanged = _data.ContainsKey(DateKey) && _data.Get(DateKey, day) < day;
             isLoading = true;
-            try
+            OnBeforeLoad.Execute(this, _isFirstLoad);
+            PlayerStored[] parts = GetComponents<PlayerStored>();
+            foreach (PlayerStored part in parts)
             {
-                OnBeforeLoad.Execute(this, _isFirstLoad);
-                PlayerStored[] parts = GetComponents<PlayerStored>();
-                foreach (PlayerStored part in parts)
-                {
-                    part.BeforeDeserialize(_data.Get<JsonObject>(part.GetNameShort()));
-                }
-                foreach (PlayerStored part in parts)
-                {
-                    part.Deserialize(_data.Get<JsonObject>(part.GetNameShort()));
-                }
-                PlayerData.Deserialize(this, _data);
+                part.BeforeDeserialize(_data.Get<JsonObject>(part.GetNameShort()));
             }
-            finally
+            foreach (PlayerStored part in parts)
             {
-                isLoading = false;
+                part.Deserialize(_data.Get<JsonObject>(part.GetNameShort()));
             }
+            PlayerData.Deserialize(this, _data);
+            isLoading = false;
             loaded = true;
             OnAfterLoaded.Execute(this, _isFirstLoad);
             if (IsCurrent())
@@ -193,20 +181,11 @@ namespace Mimenia.SDK
         }
 
         /// <summary>
-        /// Loads the save kept in PlayerPrefs "data_0"; an absent or damaged save loads as empty.
+        /// Loads the save kept in PlayerPrefs "data_0"; an absent save loads as empty.
         /// </summary>
         public void LoadLocal()
         {
-            JsonObject data = null;
-            try
-            {
-                data = JSONHelper.Parse(PlayerPrefs.GetString(SaveKey));
-            }
-            catch (FormatException e)
-            {
-                Debug.LogError("The save is damaged and is not loaded: " + e.Message);
-            }
-            Load(data, !loaded);
+            Load(JSONHelper.Parse(PlayerPrefs.GetString(SaveKey)), !loaded);
         }
 
         /// <summary>
@@ -215,7 +194,7 @@ namespace Mimenia.SDK
         /// </summary>
         public static Coroutine LoadFriend(string _userId)
         {
-            return Current != null ? Current.StartCoroutineSafe(Current.LoadFriendRoutine(_userId)) : null;
+            return Current.StartCoroutineSafe(Current.LoadFriendRoutine(_userId));
         }
 
         private IEnumerator LoadFriendRoutine(string _userId)
@@ -229,7 +208,7 @@ namespace Mimenia.SDK
             {
                 data = string.IsNullOrEmpty(www.error) ? JSONHelper.Parse(www.text) : null;
             }
-            catch (FormatException e)
+            catch (JsonException e)
             {
                 Debug.LogWarning(e.Message);
             }

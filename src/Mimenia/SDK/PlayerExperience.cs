@@ -28,7 +28,7 @@ namespace Mimenia.SDK
 
         public static void check()
         {
-            if (instance != null && Player.Current != null)
+            if (instance != null)
             {
                 instance.Check(Player.Current);
             }
@@ -39,9 +39,7 @@ namespace Mimenia.SDK
         /// </summary>
         public static List<Item> BasicReward(int _level)
         {
-            return instance == null
-                ? new List<Item>()
-                : new List<Item>(ItemDynamic.AsItems(instance.reward, new Expression.Arg("L", _level)));
+            return new List<Item>(ItemDynamic.AsItems(instance.reward, new Expression.Arg("L", _level)));
         }
 
         /// <summary>
@@ -49,10 +47,6 @@ namespace Mimenia.SDK
         /// </summary>
         public static void ApplyRewardEffects()
         {
-            if (instance == null || Player.Current == null)
-            {
-                return;
-            }
             PlayerItems items = Player.Current.Items;
             foreach (PlayerItems.EffectStack stack in instance.rewardEffects)
             {
@@ -65,10 +59,6 @@ namespace Mimenia.SDK
         {
             instance = this;
             Player.OnAfterLoaded += OnPlayerLoaded;
-            if (Player.Current != null && ItemDatabase.instance != null)
-            {
-                checkedLevel = Player.Current.level;
-            }
         }
 
         private void OnDestroy()

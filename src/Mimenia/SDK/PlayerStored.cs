@@ -13,7 +13,12 @@ namespace Mimenia.SDK
         public Player Player => player ? player : (player = GetComponent<Player>());
 
         public abstract string GetNameShort();
-        public abstract string GetNameFull();
+
+        public virtual string GetNameFull()
+        {
+            return GetNameShort();
+        }
+
         public abstract bool CanSave();
         public abstract void BeforeDeserialize(JsonObject _data);
         public abstract void Deserialize(JsonObject _data);

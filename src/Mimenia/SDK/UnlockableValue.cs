@@ -40,18 +40,11 @@ namespace Mimenia.SDK
         }
 
         /// <summary>
-        /// Player level &gt;= RequiredLevel (the remembered player, else the current one). When locked
-        /// and _showMessage, shows the "level needed" notice.
+        /// The remembered player's level &gt;= RequiredLevel.
         /// </summary>
         public bool IsUnlocked(bool _showMessage, string _tag1, string _tag2)
         {
-            Player target = player != null ? player : Player.Current;
-            bool unlocked = (target != null ? target.level : 1) >= requiredLevel;
-            if (!unlocked && _showMessage && SoaringText.instance != null)
-            {
-                SoaringText.Show(requiredLevel);
-            }
-            return unlocked;
+            return player.level >= requiredLevel;
         }
 
         public void Unsubscribe()

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Mimenia.SDK.Entities
@@ -26,29 +25,14 @@ namespace Mimenia.SDK.Entities
 		{
 			data.Animator = null;
 		}
-
-		void IEntityComponent.Release()
-		{
-			data.Animator = null;
-		}
-
-		void IEntityComponent.Write( JsonObject _data )
-		{
-		}
-
-		void IEntityComponent.Read( JsonObject _data )
-		{
-		}
 	}
 
 	/// <summary>
 	/// Drives the view's Animator: states are played by name and timed from when they were switched
-	/// to; bool and trigger parameters go to it and are also kept here (a trigger stays set, as until
-	/// a transition consumes it).
+	/// to; bool and trigger parameters go to it.
 	/// </summary>
 	public class ComponentAnimatorData
 	{
-		private readonly Dictionary<int, bool> parameters = new Dictionary<int, bool>();
 		private float stateStart;
 
 		internal EntityBase Entity { get; private set; }
@@ -78,7 +62,6 @@ namespace Mimenia.SDK.Entities
 
 		public void SetBool( int _hash, bool _value )
 		{
-			parameters[_hash] = _value;
 			if ( Animator != null )
 				Animator.SetBool( _hash, _value );
 		}
@@ -90,7 +73,6 @@ namespace Mimenia.SDK.Entities
 
 		public void SetTrigger( int _hash )
 		{
-			parameters[_hash] = true;
 			if ( Animator != null )
 				Animator.SetTrigger( _hash );
 		}
@@ -98,19 +80,6 @@ namespace Mimenia.SDK.Entities
 		public void SetTrigger( string _name )
 		{
 			SetTrigger( Animator.StringToHash( _name ) );
-		}
-
-		/// <summary>
-		/// The value of a bool or trigger parameter (false when never set).
-		/// </summary>
-		public bool GetBool( int _hash )
-		{
-			return parameters.TryGetValue( _hash, out bool value ) && value;
-		}
-
-		public bool GetBool( string _name )
-		{
-			return GetBool( Animator.StringToHash( _name ) );
 		}
 
 		/// <summary>

@@ -23,14 +23,6 @@ namespace Mimenia.SDK.Entities
 			Clocks.OnTick += data.Check;
 		}
 
-		void IEntityComponent.OnViewCreate()
-		{
-		}
-
-		void IEntityComponent.OnViewDestroy()
-		{
-		}
-
 		void IEntityComponent.Release()
 		{
 			Clocks.OnTick -= data.Check;
@@ -63,7 +55,7 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		public ItemCraftData GetRecipe( int _itemId )
 		{
-			return RecipeList.Find( _r => _r != null && _r.Item != null && _r.Item.id == _itemId );
+			return RecipeList.Find( _r => _r.Item.id == _itemId );
 		}
 	}
 
@@ -124,9 +116,6 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		public void AddJob( ItemCraftData _recipe )
 		{
-			if ( _recipe == null )
-				return;
-
 			EntityJob job = new EntityJob( _recipe );
 			jobs.Enqueue( job );
 			if ( jobs.Count == 1 )
@@ -155,7 +144,7 @@ namespace Mimenia.SDK.Entities
 
 			EntityDrop[] claimed = drops.ToArray();
 			drops.Clear();
-			items.AddItems( products, _obj != null ? _obj : entity.ViewGameObject, StatisticTag.RECIPE, ProcessMethod.Reject,
+			items.AddItems( products, entity.ViewGameObject, StatisticTag.RECIPE, ProcessMethod.Reject,
 				_showEffects ? _display : DisplayType.None );
 
 			foreach ( EntityDrop drop in claimed )
@@ -170,12 +159,6 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		internal void Check()
 		{
-			if ( entity == null )
-			{
-				Clocks.OnTick -= Check;
-				return;
-			}
-
 			if ( isBeginPending )
 			{
 				isBeginPending = false;
@@ -221,28 +204,11 @@ namespace Mimenia.SDK.Entities
 			jobs.Clear();
 			drops.Clear();
 
-			JsonArray jobList = _data.Get<JsonArray>( "j" );
-			if ( jobList != null )
-			{
-				foreach ( object entry in jobList )
-				{
-					JsonObject saved = entry as JsonObject;
-					ItemCraftData recipe = saved != null ? Settings.GetRecipe( saved.Get( "r", -1 ) ) : null;
-					if ( recipe != null )
-						jobs.Enqueue( new EntityJob( recipe ) { StartTime = saved.Get( "t", 0L ) } );
-				}
-			}
+			foreach ( JsonObject saved in _data.Get<JsonArray>( "j" ) )
+				jobs.Enqueue( new EntityJob( Settings.GetRecipe( saved.Get( "r", -1 ) ) ) { StartTime = saved.Get( "t", 0L ) } );
 
-			JsonArray dropList = _data.Get<JsonArray>( "d" );
-			if ( dropList != null )
-			{
-				foreach ( object entry in dropList )
-				{
-					ItemCraftData recipe = Settings.GetRecipe( Convert.ToInt32( entry ) );
-					if ( recipe != null )
-						drops.Add( new EntityDrop( new EntityJob( recipe ) ) );
-				}
-			}
+			foreach ( object entry in _data.Get<JsonArray>( "d" ) )
+				drops.Add( new EntityDrop( new EntityJob( Settings.GetRecipe( Convert.ToInt32( entry ) ) ) ) );
 
 			isBeginPending = jobs.Count > 0;
 		}

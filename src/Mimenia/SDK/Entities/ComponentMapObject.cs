@@ -13,7 +13,6 @@ namespace Mimenia.SDK.Entities
 	public class ComponentMapObject : MonoBehaviour, IMapObject, IEntityComponent
 	{
 		private ComponentMapObjectData data;
-		private bool isRegistered;
 
 		GameObject IMapObject.gameObject => data.Entity.ViewGameObject;
 		Transform IMapObject.transform => data.Entity.ViewObjectTransform;
@@ -35,10 +34,6 @@ namespace Mimenia.SDK.Entities
 
 		void IEntityComponent.OnViewCreate()
 		{
-			if ( isRegistered )
-				return;
-
-			isRegistered = true;
 			GameCamera.Register( this );
 		}
 
@@ -52,21 +47,9 @@ namespace Mimenia.SDK.Entities
 			Unregister();
 		}
 
-		void IEntityComponent.Write( JsonObject _data )
-		{
-		}
-
-		void IEntityComponent.Read( JsonObject _data )
-		{
-		}
-
 		private void Unregister()
 		{
 			data.Deselect();
-			if ( !isRegistered )
-				return;
-
-			isRegistered = false;
 			GameCamera.Unregister( this );
 		}
 	}
@@ -87,17 +70,7 @@ namespace Mimenia.SDK.Entities
 		public bool IsDraggable { get; set; } = true;
 		public bool IsDynamic { get; set; }
 
-		/// <summary>
-		/// The EntityData's size, (1, 1, 1) when none is set.
-		/// </summary>
-		public Vector3 MapSize
-		{
-			get
-			{
-				Vector3 size = Entity.EntityData.size;
-				return size.sqrMagnitude > 0f ? size : Vector3.one;
-			}
-		}
+		public Vector3 MapSize => Entity.EntityData.size;
 
 		public bool IsClickable
 		{
@@ -144,8 +117,7 @@ namespace Mimenia.SDK.Entities
 			if ( !IsClickable )
 				return;
 
-			Player player = Entity.Player;
-			bool isCurrent = player != null && player.IsCurrent();
+			bool isCurrent = Entity.Player.IsCurrent();
 
 			if ( selected == this )
 			{
@@ -170,7 +142,7 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		private void OpenWindow()
 		{
-			if ( string.IsNullOrEmpty( Entity.EntityData.Window ) || !GUIManager.Instance )
+			if ( string.IsNullOrEmpty( Entity.EntityData.Window ) )
 				return;
 
 			foreach ( WindowBase window in GUIManager.Instance.GetComponentsInChildren<WindowBase>( true ) )

@@ -6,17 +6,32 @@ namespace Mimenia.SDK.Entities
 {
 	/// <summary>
 	/// A Component* behaviour of an entity's logic object: it builds the entity's data object for
-	/// GetData, follows the view and writes its part of the save.
+	/// GetData and may follow the view and write its part of the save.
 	/// </summary>
 	internal interface IEntityComponent
 	{
 		object Data { get; }
 		void Build( EntityBase _entity );
-		void OnViewCreate();
-		void OnViewDestroy();
-		void Release();
-		void Write( JsonObject _data );
-		void Read( JsonObject _data );
+
+		void OnViewCreate()
+		{
+		}
+
+		void OnViewDestroy()
+		{
+		}
+
+		void Release()
+		{
+		}
+
+		void Write( JsonObject _data )
+		{
+		}
+
+		void Read( JsonObject _data )
+		{
+		}
 	}
 
 	/// <summary>
@@ -33,7 +48,7 @@ namespace Mimenia.SDK.Entities
 
 		public EntityData EntityData { get; private set; }
 		public PlayerEntities Controller { get; private set; }
-		public Player Player => Controller != null ? Controller.Player : null;
+		public Player Player => Controller.Player;
 		public int ID { get; private set; }
 
 		/// <summary>
@@ -104,11 +119,9 @@ namespace Mimenia.SDK.Entities
 		private bool isDestroyed;
 
 		/// <summary>
-		/// Makes an entity of _data for _controller's player: its logic object (a copy of the data's
-		/// logic prefab, or a new object with the EntityClass) with its components,
-		/// Init, Deserialize(_save) when a save is given, registration and OnEntityCreate, then the
-		/// view at _position with the first state set, and Start. While the controller loads, the
-		/// view, state and Start wait until every entity of the load exists.
+		/// Makes an entity of _data: its logic object (a copy of the logic prefab, or a new object
+		/// with EntityClass) and components, Init, Deserialize(_save), OnEntityCreate, then the view
+		/// at _position, the first state and Start (after the whole load while the controller loads).
 		/// </summary>
 		public static EntityBase Create( EntityData _data, Vector3 _position, JsonObject _save, PlayerEntities _controller )
 		{
@@ -117,9 +130,6 @@ namespace Mimenia.SDK.Entities
 
 		internal static EntityBase Create( EntityData _data, Vector3 _position, JsonObject _save, PlayerEntities _controller, int _defaultId )
 		{
-			if ( _data == null || _controller == null )
-				return null;
-
 			EntityBase template = _data.logicPrefab;
 			Type type = template != null ? template.GetType() : GetEntityType( _data.EntityClass );
 			GameObject go = template != null ? Instantiate( template.gameObject ) : new GameObject();
@@ -170,23 +180,9 @@ namespace Mimenia.SDK.Entities
 				return typeof( EntityDefault );
 
 			if ( !entityTypes.TryGetValue( _name, out Type type ) )
-			{
-				foreach ( Type t in typeof( EntityBase ).Assembly.GetTypes() )
-				{
-					if ( ( t.Name == _name || t.FullName == _name ) && !t.IsAbstract && typeof( EntityBase ).IsAssignableFrom( t ) )
-					{
-						type = t;
-						break;
-					}
-				}
+				entityTypes[_name] = type = Array.Find( typeof( EntityBase ).Assembly.GetTypes(), _t => _t.Name == _name && typeof( EntityBase ).IsAssignableFrom( _t ) );
 
-				if ( type == null )
-					Debug.LogError( "Entity class not found: " + _name );
-
-				entityTypes[_name] = type;
-			}
-
-			return type ?? typeof( EntityDefault );
+			return type;
 		}
 
 		/// <summary>
@@ -246,7 +242,7 @@ namespace Mimenia.SDK.Entities
 
 		protected T GetSettings<T>() where T : class
 		{
-			return EntityData != null ? EntityData.GetSettings<T>() : null;
+			return EntityData.GetSettings<T>();
 		}
 
 		protected T GetViewComponentInChildren<T>() where T : Component
@@ -260,15 +256,13 @@ namespace Mimenia.SDK.Entities
 		}
 
 		/// <summary>
-		/// Moves the view to _position, or makes it there when there is none: ViewObjectInstantiate,
-		/// an EntityView on its root, the components and IEntityView parts told, OnViewEnable, then
-		/// the current state set again so that it applies to the new view. Only the shown player's
-		/// entities get views.
+		/// Moves the view to _position, or makes it there (only for the shown player): an EntityView
+		/// on its root, the components and IEntityView parts told, OnViewEnable, the state set again.
 		/// </summary>
 		public void ViewObjectCreate( Vector3 _position )
 		{
 			ViewObjectPosition = _position;
-			if ( ViewObject != null || isDestroyed || Controller == null || !Controller.IsShown )
+			if ( ViewObject != null || isDestroyed || !Controller.IsShown )
 				return;
 
 			GameObject go = ViewObjectInstantiate( EntityData );
@@ -357,8 +351,7 @@ namespace Mimenia.SDK.Entities
 
 			isDestroyed = true;
 			OnEntityDestroy.Execute( this, _isClearing );
-			if ( Controller != null )
-				Controller.Remove( this, _isClearing );
+			Controller.Remove( this, _isClearing );
 
 			if ( _removeViewObject )
 			{
@@ -407,9 +400,6 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		public virtual void Deserialize( JsonObject _data )
 		{
-			if ( _data == null )
-				return;
-
 			if ( _data.ContainsKey( "x" ) )
 				position = new Vector3( _data.Get( "x", 0f ), _data.Get( "y", 0f ), _data.Get( "z", 0f ) );
 

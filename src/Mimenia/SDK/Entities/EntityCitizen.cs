@@ -34,9 +34,7 @@ namespace Mimenia.SDK.Entities
 
 		public void PlayHello()
 		{
-			ComponentAnimatorData anim = GetData<ComponentAnimatorData>();
-			if ( anim != null )
-				anim.SwitchToState( "hello" );
+			GetData<ComponentAnimatorData>().SwitchToState( "hello" );
 		}
 	}
 }

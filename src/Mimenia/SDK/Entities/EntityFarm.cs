@@ -14,14 +14,9 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		public static bool IsAllSpent( int _itemId )
 		{
-			if ( Player.Current == null )
-				return true;
-
 			foreach ( EntityFarm farm in Player.Current.Entities.GetEntities<EntityFarm>() )
 			{
 				ComponentJobQueueData queue = farm.GetData<ComponentJobQueueData>();
-				if ( queue == null )
-					continue;
 
 				foreach ( EntityJob job in queue.GetJobs() )
 				{

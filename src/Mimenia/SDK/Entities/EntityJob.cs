@@ -33,7 +33,7 @@ namespace Mimenia.SDK.Entities
 
 		public static explicit operator Item( EntityProduction _production )
 		{
-			return _production == null ? null : new Item( _production.Product );
+			return new Item( _production.Product );
 		}
 	}
 

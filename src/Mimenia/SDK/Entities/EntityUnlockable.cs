@@ -44,7 +44,7 @@ namespace Mimenia.SDK.Entities
 
 		private void CheckUnlock()
 		{
-			if ( isUnlocked || !IsRepaired || Player == null || !Player.IsCurrent() || Player.level < GetUnlockLevel() )
+			if ( isUnlocked || !IsRepaired || !Player.IsCurrent() || Player.level < GetUnlockLevel() )
 				return;
 
 			isUnlocked = true;

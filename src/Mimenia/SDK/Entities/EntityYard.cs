@@ -32,14 +32,10 @@ namespace Mimenia.SDK.Entities
 		}
 
 		/// <summary>
-		/// Moves the animal into this yard (out of its former one). Unless forced, a full yard takes
-		/// no more.
+		/// Moves the animal into this yard (out of its former one).
 		/// </summary>
 		public void UnitAdd( EntityAnimal _unit, bool _forced )
 		{
-			if ( _unit == null || ( !_forced && Units.Count >= MaxUnits && !Units.Contains( _unit ) ) )
-				return;
-
 			if ( _unit.Yard != null && _unit.Yard != this )
 				_unit.Yard.Units.Remove( _unit );
 
@@ -49,17 +45,10 @@ namespace Mimenia.SDK.Entities
 		}
 
 		/// <summary>
-		/// The walk path drawn in the yard's view, or null when it has none (the animals then roam
-		/// the whole yard).
+		/// The walk path drawn in the yard's view; the animals roam the whole yard when it is empty.
 		/// </summary>
 		public UnitPath GetPath()
 		{
-			if ( ViewObject == null || ViewObject.Path == null || ViewObject.Path.IsEmtpy() )
-				return null;
-
-			if ( ViewObject.Path.Nodes == null )
-				ViewObject.Path.Init();
-
 			return ViewObject.Path;
 		}
 
@@ -89,7 +78,7 @@ namespace Mimenia.SDK.Entities
 
 			foreach ( EntityAnimal unit in Units.ToArray() )
 			{
-				if ( unit != null && unit.Yard == this )
+				if ( unit.Yard == this )
 					unit.Yard = null;
 			}
 

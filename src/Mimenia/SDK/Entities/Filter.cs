@@ -11,9 +11,6 @@ namespace Mimenia.SDK.Entities
 	{
 		public static TLocal GetLocals( EntityData _data )
 		{
-			if ( _data == null )
-				return null;
-
 			ComponentFilterSettings settings = _data.GetSettings<ComponentFilterSettings>();
 			return settings != null ? settings.GetValue<TLocal>() : null;
 		}
@@ -61,33 +58,23 @@ namespace Mimenia.SDK.Entities
 		}
 
 		/// <summary>
-		/// A reference is returned when it is a T; a number is converted to T (int, byte, float,
-		/// bool, enums). A missing key or a value that does not convert gives the default.
+		/// A reference is returned as it is; a number is converted to T (int, float, bool, enums). A
+		/// missing key gives the default.
 		/// </summary>
 		public T GetValue<T>( string _key, T _defaultValue )
 		{
-			Entry entry = Entries.Find( _e => _e != null && _e.Key == _key );
+			Entry entry = Entries.Find( _e => _e.Key == _key );
 			if ( entry == null )
 				return _defaultValue;
 
 			if ( entry.Reference != null )
-				return entry.Reference is T reference ? reference : _defaultValue;
+				return ( T ) ( object ) entry.Reference;
 
 			Type type = typeof( T );
 			if ( type.IsEnum )
 				return ( T ) Enum.ToObject( type, ( long ) entry.Number );
 
-			if ( !typeof( IConvertible ).IsAssignableFrom( type ) )
-				return _defaultValue;
-
-			try
-			{
-				return ( T ) Convert.ChangeType( entry.Number, type );
-			}
-			catch ( Exception )
-			{
-				return _defaultValue;
-			}
+			return ( T ) Convert.ChangeType( entry.Number, type );
 		}
 	}
 

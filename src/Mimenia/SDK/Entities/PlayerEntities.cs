@@ -5,16 +5,13 @@ using UnityEngine;
 namespace Mimenia.SDK.Entities
 {
 	/// <summary>
-	/// The entities of a player's farm (the controller): their logic objects are its children. The
-	/// map's own entities (defaults) are made on every load, with ids 1..n, and take what their save
-	/// holds; entities placed in play come from the save. Views exist only while the player is the
-	/// one shown (Player.Active).
-	/// Save: { "e": [entity saves], "rm": [ids of removed defaults], "st": [data ids in storage] }.
+	/// The entities of a player's farm, their logic objects its children. The map's own entities
+	/// (defaults, ids 1..n) are made on every load and take what their save holds; the others come
+	/// from the save. Views exist only while the player is Player.Active.
 	/// </summary>
 	public class PlayerEntities : PlayerStored
 	{
 		public const string NameShort = "en";
-		public const string NameFull = "Entities";
 
 		[Serializable]
 		public class DefaultEntity
@@ -41,11 +38,6 @@ namespace Mimenia.SDK.Entities
 			return NameShort;
 		}
 
-		public override string GetNameFull()
-		{
-			return NameFull;
-		}
-
 		public override bool CanSave()
 		{
 			return true;
@@ -66,7 +58,7 @@ namespace Mimenia.SDK.Entities
 			List<T> result = new List<T>();
 			foreach ( EntityBase entity in entities )
 			{
-				if ( entity is T found && found != null )
+				if ( entity is T found )
 					result.Add( found );
 			}
 
@@ -75,7 +67,7 @@ namespace Mimenia.SDK.Entities
 
 		public EntityBase GetEntity( EntityData _data )
 		{
-			return entities.Find( _e => _e != null && _e.EntityData == _data );
+			return entities.Find( _e => _e.EntityData == _data );
 		}
 
 		/// <summary>
@@ -83,7 +75,7 @@ namespace Mimenia.SDK.Entities
 		/// </summary>
 		public EntityBase GetEntity( string _tag )
 		{
-			return entities.Find( _e => _e != null && _e.EntityData != null && _e.EntityData.name == _tag );
+			return entities.Find( _e => _e.EntityData.name == _tag );
 		}
 
 		/// <summary>
@@ -102,7 +94,7 @@ namespace Mimenia.SDK.Entities
 			List<EntityBase> own = new List<EntityBase>( entities );
 			foreach ( EntityBase entity in own )
 			{
-				if ( entity != null && entity.Controller == this )
+				if ( entity.Controller == this )
 					entity.Destroy( true );
 			}
 
@@ -143,13 +135,10 @@ namespace Mimenia.SDK.Entities
 			JsonArray saveList = _data.Get<JsonArray>( "e" );
 			if ( saveList != null )
 			{
-				foreach ( object save in saveList )
+				foreach ( JsonObject save in saveList )
 				{
-					if ( save is JsonObject entitySave )
-					{
-						saves.Add( entitySave );
-						lastId = Mathf.Max( lastId, entitySave.Get( "eID", 0 ) );
-					}
+					saves.Add( save );
+					lastId = Mathf.Max( lastId, save.Get( "eID", 0 ) );
 				}
 			}
 
@@ -158,7 +147,7 @@ namespace Mimenia.SDK.Entities
 			for ( int i = 0; i < defaults.Count; i++ )
 			{
 				int id = i + 1;
-				if ( removedDefaults.Contains( id ) || defaults[i] == null || defaults[i].Data == null )
+				if ( removedDefaults.Contains( id ) )
 					continue;
 
 				JsonObject save = saves.Find( _s => _s.Get( "eID", 0 ) == id );
@@ -192,7 +181,7 @@ namespace Mimenia.SDK.Entities
 			JsonArray saves = new JsonArray( entities.Count );
 			foreach ( EntityBase entity in entities )
 			{
-				if ( entity == null || entity.IsTemporary )
+				if ( entity.IsTemporary )
 					continue;
 
 				JsonObject save = entity.Serialize();
@@ -246,7 +235,7 @@ namespace Mimenia.SDK.Entities
 			if ( data != null )
 				return data;
 
-			DefaultEntity placed = defaults.Find( _d => _d != null && _d.Data != null && _d.Data.id == _id );
+			DefaultEntity placed = defaults.Find( _d => _d.Data.id == _id );
 			return placed != null ? placed.Data : null;
 		}
 

@@ -7,8 +7,7 @@ namespace Mimenia.SDK.GUI
     {
         public static TT GetElement<TT>() where TT : T
         {
-            var manager = GUIManager.Instance;
-            return manager ? manager.GetComponentInChildren<TT>(true) : default(TT);
+            return GUIManager.Instance.GetComponentInChildren<TT>(true);
         }
     }
 }

@@ -10,19 +10,11 @@ namespace Mimenia.SDK.GUI
     /// </summary>
     public class GUIManager : MonoBehaviour
     {
-        private static GUIManager instance;
-
-        /// <summary>
-        /// Set in Awake; found in the scene when asked for before that.
-        /// </summary>
-        public static GUIManager Instance
-        {
-            get { return instance ? instance : (instance = (GUIManager)FindObjectOfType(typeof(GUIManager))); }
-        }
+        public static GUIManager Instance { get; private set; }
 
         public static UnityEngine.Canvas Canvas
         {
-            get { return Instance ? Instance.canvas : null; }
+            get { return Instance.canvas; }
         }
 
         /// <summary>
@@ -30,7 +22,7 @@ namespace Mimenia.SDK.GUI
         /// </summary>
         public static UnityEngine.Camera Camera
         {
-            get { return Canvas ? Canvas.worldCamera : null; }
+            get { return Canvas.worldCamera; }
         }
 
         public static bool isLandscape = true;
@@ -41,17 +33,14 @@ namespace Mimenia.SDK.GUI
 
         [SerializeField] private UnityEngine.Canvas canvas;
 
-        private readonly List<WindowBase> windows = new List<WindowBase>();
         private readonly Queue<Action> queue = new Queue<Action>();
 
         private void Awake()
         {
-            instance = this;
+            Instance = this;
             if (canvas == null)
                 canvas = GetComponent<UnityEngine.Canvas>();
-            WindowBase.Opened.RemoveAll(_w => !_w);
             isLandscape = Screen.width >= Screen.height;
-            FindWindows();
         }
 
         /// <summary>
@@ -59,70 +48,42 @@ namespace Mimenia.SDK.GUI
         /// </summary>
         private void Start()
         {
-            foreach (var window in windows)
+            foreach (var window in GetComponentsInChildren<WindowBase>(true))
             {
-                if (window && !window.IsOpened && window.gameObject.activeSelf)
+                if (!window.IsOpened)
                     window.gameObject.SetActive(false);
             }
-        }
-
-        private void OnDestroy()
-        {
-            if (instance == this)
-                instance = null;
         }
 
         private void OnRectTransformDimensionsChange()
         {
             isLandscape = Screen.width >= Screen.height;
-            DropDestroyed(ref OnDimentionChangeGlobal);
             OnDimentionChangeGlobal.Execute();
         }
 
-        private void FindWindows()
-        {
-            windows.Clear();
-            windows.AddRange(GetComponentsInChildren<WindowBase>(true));
-        }
-
         /// <summary>
-        /// The first window of type T (or derived) under this manager; windows added later are found
-        /// by a new search.
+        /// The first window of type T (or derived) under this manager.
         /// </summary>
         public T GetWindow<T>() where T : WindowBase
         {
-            for (int pass = 0; pass < 2; pass++)
-            {
-                foreach (var window in windows)
-                {
-                    if (window && window is T)
-                        return (T)window;
-                }
-                FindWindows();
-            }
-            return null;
+            return GetComponentInChildren<T>(true);
         }
 
         public void OpenWindow<T>() where T : WindowBase
         {
-            var window = GetWindow<T>();
-            if (window != null)
-                window.Open();
+            GetWindow<T>().Open();
         }
 
         public void CloseWindow<T>() where T : WindowBase
         {
-            var window = GetWindow<T>();
-            if (window != null)
-                window.Close();
+            GetWindow<T>().Close();
         }
 
         public void CloseAllWindows(bool _animated = true)
         {
             foreach (var window in WindowBase.Opened.ToArray())
             {
-                if (window)
-                    window.Close();
+                window.Close();
             }
         }
 
@@ -131,7 +92,6 @@ namespace Mimenia.SDK.GUI
         /// </summary>
         public bool AnyWindowsOpened()
         {
-            WindowBase.Opened.RemoveAll(_w => !_w);
             return WindowBase.Opened.Exists(_w => (_w.Settings & WindowBase.WindowSettings.Secondary) == 0);
         }
 
@@ -141,8 +101,6 @@ namespace Mimenia.SDK.GUI
         /// </summary>
         public void CallInQueue(Action _action)
         {
-            if (_action == null)
-                return;
             queue.Enqueue(_action);
             RunQueue();
         }
@@ -155,32 +113,13 @@ namespace Mimenia.SDK.GUI
 
         internal static void RaiseOpened(WindowBase _window)
         {
-            DropDestroyed(ref OnWindowOpened);
             OnWindowOpened.Execute(_window);
         }
 
         internal static void RaiseClosed(WindowBase _window)
         {
-            DropDestroyed(ref OnWindowClosed);
             OnWindowClosed.Execute(_window);
-            if (Instance)
-                Instance.RunQueue();
-        }
-
-        /// <summary>
-        /// Removes the handlers of destroyed objects from a static event, so objects that went
-        /// without unsubscribing are not called.
-        /// </summary>
-        internal static void DropDestroyed<T>(ref T _event) where T : Delegate
-        {
-            if (_event == null)
-                return;
-            foreach (var handler in _event.GetInvocationList())
-            {
-                var owner = handler.Target as UnityEngine.Object;
-                if (!ReferenceEquals(owner, null) && !owner)
-                    _event = (T)Delegate.Remove(_event, handler);
-            }
+            Instance.RunQueue();
         }
     }
 }

@@ -20,9 +20,7 @@ namespace Mimenia.SDK.GUI
             set
             {
                 active = value;
-                var target = image != null ? image : GetComponent<Image>();
-                if (target != null)
-                    target.sprite = active ? onSprite : offSprite;
+                image.sprite = active ? onSprite : offSprite;
             }
         }
     }

@@ -12,39 +12,20 @@ namespace Mimenia.SDK.GUI
         [Serializable]
         public class BundlePreview
         {
-            [Tooltip("Тег пакета; пустой - подходит любому пакету этой валюты")]
+            [Tooltip("Тег пакета")]
             public string tag;
-            public int id;
             public GameObject prefab;
         }
 
         [SerializeField] private BundlePreview[] bundlePreviews = new BundlePreview[0];
 
         /// <summary>
-        /// The preview configured for the good: an entry with its tag, else an untagged entry of its
-        /// id; null when there is none or no bank window.
+        /// The preview configured for the good's tag; null when there is none.
         /// </summary>
         public static GameObject GetPrefab(VirtualGood _good)
         {
-            var manager = GUIManager.Instance;
-            var bank = manager ? manager.GetWindow<UIBank>() : null;
-            if (bank == null || _good == null)
-                return null;
-
-            BundlePreview byId = null;
-            foreach (var preview in bank.bundlePreviews)
-            {
-                if (!string.IsNullOrEmpty(preview.tag))
-                {
-                    if (preview.tag == _good.tag)
-                        return preview.prefab;
-                }
-                else if (byId == null && preview.id == _good.id)
-                {
-                    byId = preview;
-                }
-            }
-            return byId != null ? byId.prefab : null;
+            var preview = Array.Find(GUIManager.Instance.GetWindow<UIBank>().bundlePreviews, _p => _p.tag == _good.tag);
+            return preview != null ? preview.prefab : null;
         }
     }
 }

@@ -47,8 +47,7 @@ namespace Mimenia.SDK.GUI
             targetJob = null;
             targetJobs = null;
 
-            if (_entity != null)
-                SetTargets(_entity);
+            SetTargets(_entity);
             if (targets == null && target != null)
                 targets = new[] { target };
             if (target == null && targets != null && targets.Length > 0)
@@ -75,18 +74,13 @@ namespace Mimenia.SDK.GUI
             Fill(info);
 
             var progress = GUIElement<WindowBase>.GetElement<UIProgressInterface>();
-            if (progress != null)
-            {
-                if (info.ProgressbarTargets != null)
-                    progress.Show(info.ProgressbarTargets);
-                else
-                    progress.Close();
-            }
+            if (info.ProgressbarTargets != null)
+                progress.Show(info.ProgressbarTargets);
+            else
+                progress.Close();
 
             foreach (var job in targetJobs)
             {
-                if (job == null)
-                    continue;
                 job.OnProduceBegin += OnProduceBegin;
                 job.OnProduceFinish += OnProduceEnd;
             }
@@ -101,14 +95,9 @@ namespace Mimenia.SDK.GUI
         private void Fill(FeedUIResult _info)
         {
             var category = target.EntityData.Category;
-            if (basket != null)
-            {
-                basket.gameObject.SetActive(_info.HarvestActive);
-                if (_info.HarvestActive)
-                    basket.Init(_info.HarvestSprite, category, true);
-            }
-            if (recipes == null)
-                return;
+            basket.gameObject.SetActive(_info.HarvestActive);
+            if (_info.HarvestActive)
+                basket.Init(_info.HarvestSprite, category, true);
             recipes.Clear();
             recipes.gameObject.SetActive(_info.RecipesActive);
             if (!_info.RecipesActive || _info.Receipes == null)
@@ -143,9 +132,7 @@ namespace Mimenia.SDK.GUI
             IsDragging = false;
             CollectedItem.Clear();
             StartQueueClear();
-            var progress = GUIElement<WindowBase>.GetElement<UIProgressInterface>();
-            if (progress != null)
-                progress.Close();
+            GUIElement<WindowBase>.GetElement<UIProgressInterface>().Close();
             base.OnClose();
         }
 
@@ -155,8 +142,6 @@ namespace Mimenia.SDK.GUI
                 return;
             foreach (var job in targetJobs)
             {
-                if (job == null)
-                    continue;
                 job.OnProduceBegin -= OnProduceBegin;
                 job.OnProduceFinish -= OnProduceEnd;
             }
@@ -207,16 +192,13 @@ namespace Mimenia.SDK.GUI
         /// </summary>
         protected void HidePanelAndItems()
         {
-            if (panel != null && panel.activeSelf && !HoldsDraggedIcon(panel))
+            if (panel.activeSelf && !HoldsDraggedIcon(panel))
             {
                 panel.SetActive(false);
                 hiddenItems.Add(panel);
             }
-            if (recipes != null)
-            {
-                foreach (var item in recipes)
-                    HideItem(item as DragItemPrefab);
-            }
+            foreach (var item in recipes)
+                HideItem((DragItemPrefab)item);
             HideItem(basket);
         }
 
@@ -232,7 +214,7 @@ namespace Mimenia.SDK.GUI
 
         private void HideItem(DragItemPrefab _item)
         {
-            if (_item == null || _item.IsDragging || !_item.gameObject.activeSelf)
+            if (_item.IsDragging || !_item.gameObject.activeSelf)
                 return;
             _item.gameObject.SetActive(false);
             hiddenItems.Add(_item.gameObject);
@@ -242,8 +224,7 @@ namespace Mimenia.SDK.GUI
         {
             foreach (var item in hiddenItems)
             {
-                if (item)
-                    item.SetActive(true);
+                item.SetActive(true);
             }
             hiddenItems.Clear();
         }
@@ -263,12 +244,10 @@ namespace Mimenia.SDK.GUI
         /// </summary>
         protected void StartQueueAdd(EntityBase entity, Sprite icon)
         {
-            if (entity == null)
-                return;
             if (startQueue == null)
                 startQueue = new List<EntityBase>();
             startQueue.AddOnce(entity);
-            Bubbles.ShowCustom(BubbleNodeOf(entity), StartQueueBubble, Bubbles.BDrop(icon));
+            Bubbles.ShowCustom(entity.BubbleNode, StartQueueBubble, Bubbles.BDrop(icon));
         }
 
         /// <summary>
@@ -280,11 +259,9 @@ namespace Mimenia.SDK.GUI
                 return;
             foreach (var entity in startQueue)
             {
-                if (entity == null)
-                    continue;
                 var data = entity.GetData<ComponentJobQueueData>();
-                var recipe = data != null ? data.Settings.GetRecipe(recipeId) : null;
-                if (recipe != null && Player.Current.Items.RemoveItems(recipe.Components, entity.ViewGameObject, StatisticTag.RECIPE, DisplayType.Normal))
+                var recipe = data.Settings.GetRecipe(recipeId);
+                if (Player.Current.Items.RemoveItems(recipe.Components, entity.ViewGameObject, StatisticTag.RECIPE, DisplayType.Normal))
                     data.AddJob(recipe);
             }
         }
@@ -295,15 +272,9 @@ namespace Mimenia.SDK.GUI
                 return;
             foreach (var entity in startQueue)
             {
-                if (entity != null)
-                    Bubbles.HideAll(BubbleNodeOf(entity));
+                Bubbles.HideAll(entity.BubbleNode);
             }
             startQueue = null;
-        }
-
-        private static Transform BubbleNodeOf(EntityBase _entity)
-        {
-            return _entity.BubbleNode != null ? _entity.BubbleNode : _entity.ViewObjectTransform;
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Mimenia.SDK.Entities;
 using UnityEngine;
 
@@ -37,8 +36,7 @@ namespace Mimenia.SDK.GUI
                 bars[i].gameObject.SetActive(data != null);
                 if (data == null)
                     continue;
-                Queue<EntityJob> jobs = data.GetJobs();
-                bars[i].Set(jobs != null ? jobs.Count : 0, data.GetQueueSlots() + 1);
+                bars[i].Set(data.GetJobs().Count, data.GetQueueSlots() + 1);
             }
         }
     }

@@ -20,9 +20,6 @@ namespace Mimenia.SDK.GUI
 
         public static void Show(WindowBase _window, Mode _mode)
         {
-            if (_window == null)
-                return;
-
             GameObject background;
             if (!shown.TryGetValue(_window, out background))
                 _window.OnThisClosed += () => Hide(_window);

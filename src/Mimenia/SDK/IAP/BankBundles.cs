@@ -27,7 +27,7 @@ namespace Mimenia.SDK.IAP
         public int sale;
         public long offerTime;
 
-        public string _baseTag => baseGood != null ? baseGood.tag : null;
+        public string _baseTag => baseGood.tag;
     }
 
     /// <summary>
@@ -45,12 +45,7 @@ namespace Mimenia.SDK.IAP
         /// </summary>
         public static VirtualGood getBySKU(string _sku)
         {
-            var good = Goods.Find(_g => _g.tag == _sku);
-            if (good == null)
-            {
-                good = Offers.Find(_o => _o.myGood != null && _o.myGood.tag == _sku)?.myGood;
-            }
-            return good;
+            return Goods.Find(_g => _g.tag == _sku) ?? Offers.Find(_o => _o.myGood.tag == _sku)?.myGood;
         }
 
         public static void AddBuy(string _sku)

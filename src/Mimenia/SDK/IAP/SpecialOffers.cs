@@ -33,7 +33,7 @@ namespace Mimenia.SDK.IAP
             {
                 return;
             }
-            var offer = BankBundles.Offers.Find(_o => _o.myGood != null && _o.baseGood != null && BankBundles.GetBuyCount(_o.myGood.tag) == 0);
+            var offer = BankBundles.Offers.Find(_o => BankBundles.GetBuyCount(_o.myGood.tag) == 0);
             if (offer != null)
             {
                 Begin(offer);

@@ -12,11 +12,11 @@ namespace Mimenia.SDK.Items
         private const int SecondsPerGem = 60;
 
         /// <summary>
-        /// Gems for _item.Count units, at least 1 for any positive count; 0 for no item.
+        /// Gems for _item.Count units, at least 1 for any positive count.
         /// </summary>
         public static int ItemPrice(Item _item)
         {
-            if (_item == null || _item.Data == null || _item.Count <= 0)
+            if (_item.Count <= 0)
             {
                 return 0;
             }

@@ -4,23 +4,10 @@ namespace Mimenia.SDK.Networking
 {
     public static class ServerConfig
     {
-        private const string DefaultServer = "http://localhost:8765/";
-
         /// <summary>
-        /// The game server's address from the environment variable GAME_SERVER_URL, ending with "/".
+        /// The game server's address (ending with "/") from the environment variable GAME_SERVER_URL.
         /// </summary>
-        public static string uServer
-        {
-            get
-            {
-                var url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-                if (string.IsNullOrEmpty(url))
-                {
-                    return DefaultServer;
-                }
-                return url.EndsWith("/") ? url : url + "/";
-            }
-        }
+        public static string uServer => Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://localhost:8765/";
 
         public const string uProfile = "profile";
     }

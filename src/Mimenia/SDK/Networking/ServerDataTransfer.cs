@@ -7,14 +7,12 @@ namespace Mimenia.SDK.Networking
 {
     public enum ServerModeName
     {
-        PROFILE,
-        SAVE
+        PROFILE
     }
 
     public enum StoreParamName
     {
-        USER_ID,
-        DATA
+        USER_ID
     }
 
     public class MessageArgs : Dictionary<StoreParamName, object>
@@ -31,12 +29,9 @@ namespace Mimenia.SDK.Networking
         {
             var form = new WWWForm();
             form.AddField("mode", _mode.ToString().ToLowerInvariant());
-            if (_args != null)
+            foreach (var arg in _args)
             {
-                foreach (var arg in _args)
-                {
-                    form.AddField(arg.Key.ToString().ToLowerInvariant(), Convert.ToString(arg.Value, CultureInfo.InvariantCulture));
-                }
+                form.AddField(arg.Key.ToString().ToLowerInvariant(), Convert.ToString(arg.Value, CultureInfo.InvariantCulture));
             }
             return form;
         }

@@ -17,10 +17,7 @@ namespace Mimenia.SDK.Plugins
         /// </summary>
         public static void ShowBank(int _itemId, StatisticTag _tag = StatisticTag.NONE)
         {
-            if (GUIManager.Instance != null)
-            {
-                GUIManager.Instance.OpenWindow<UIBank>();
-            }
+            GUIManager.Instance.OpenWindow<UIBank>();
         }
 
         public static void PurchaseShortage(Item _item, StatisticTag _tag, Action _onSuccess, Action _onFail, GameObject _object)

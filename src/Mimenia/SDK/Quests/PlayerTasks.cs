@@ -17,11 +17,6 @@ namespace Mimenia.SDK.Quests
             return "ts";
         }
 
-        public override string GetNameFull()
-        {
-            return "Tasks";
-        }
-
         public override bool CanSave()
         {
             return false;
@@ -38,12 +33,7 @@ namespace Mimenia.SDK.Quests
 
         public override JsonObject Serialize()
         {
-            JsonArray list = new JsonArray(quests.Count);
-            foreach (QuestInfo quest in quests)
-            {
-                list.Add(quest.Serialize());
-            }
-            return new JsonObject { { "q", list } };
+            return new JsonObject();
         }
 
         /// <summary>
@@ -59,10 +49,6 @@ namespace Mimenia.SDK.Quests
         /// </summary>
         public QuestInfo AddQuest(JsonObject _data)
         {
-            if (_data == null)
-            {
-                return null;
-            }
             QuestInfo quest = new QuestInfo();
             quest.Deserialize(_data);
             return Register(quest);

@@ -61,29 +61,13 @@ namespace Mimenia.SDK.Quests
             Tasks.Clear();
             Rewards.Clear();
             IsComplete = _data.Get("d", false);
-            foreach (JsonObject task in Each(_data.Get<JsonArray>("t")))
+            foreach (JsonObject task in _data.Get<JsonArray>("t"))
             {
                 Tasks.Add(new QuestTask { id = task.Get("n", -1), Count = task.Get("c", 0) });
             }
-            foreach (JsonObject reward in Each(_data.Get<JsonArray>("r")))
+            foreach (JsonObject reward in _data.Get<JsonArray>("r"))
             {
                 Rewards.Add(new QuestReward { id = reward.Get("n", -1), Count = reward.Get("c", 0), Visibility = reward.Get("v", QuestRewardVisibility.Visible) });
-            }
-        }
-
-        private static IEnumerable<JsonObject> Each(JsonArray _array)
-        {
-            if (_array == null)
-            {
-                yield break;
-            }
-            foreach (object item in _array)
-            {
-                JsonObject data = item as JsonObject;
-                if (data != null)
-                {
-                    yield return data;
-                }
             }
         }
     }

@@ -78,7 +78,7 @@ namespace Mimenia.SDK.Skills
 
         public static implicit operator int(UpgradeableValue _value)
         {
-            return _value == null ? 0 : _value.ValueAt(_value.level);
+            return _value.ValueAt(_value.level);
         }
 
         private int ValueAt(int _level)

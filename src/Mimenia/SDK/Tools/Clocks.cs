@@ -65,8 +65,7 @@ namespace Mimenia.SDK.Tools
         }
 
         /// <summary>
-        /// Calls _callback once, on the first tick at or after _time. An owner may hold several
-        /// subscriptions; those of a destroyed owner are dropped.
+        /// Calls _callback once, on the first tick at or after _time.
         /// </summary>
         public static void Subscribe(object _owner, long _time, Action _callback)
         {
@@ -104,7 +103,6 @@ namespace Mimenia.SDK.Tools
         private static void Tick(long _now)
         {
             onTick.Execute();
-            subscriptions.RemoveAll(_s => _s.Owner is UnityEngine.Object owner && owner == null);
             foreach (Subscription subscription in subscriptions.FindAll(_s => _s.Time <= _now))
             {
                 // Skipped when an earlier callback of this tick already unsubscribed it.

@@ -9,6 +9,5 @@ namespace Mimenia.SDK.Tutorial
     [Serializable]
     public abstract class TutorialAction : TutorialStage
     {
-        public const string Name = "Action";
     }
 }

@@ -92,38 +92,32 @@ namespace Mimenia.SDK.Tutorial
                 return;
             }
             isBusy = true;
-            try
+            while (isRunning)
             {
-                while (isRunning)
+                TutorialStage stage = currentStage;
+                if (stage == null)
                 {
-                    TutorialStage stage = currentStage;
-                    if (stage == null)
-                    {
-                        Finish();
-                    }
-                    else if (stage.IsStarted)
-                    {
-                        if (!stage.IsComplete)
-                        {
-                            break;
-                        }
-                        stage.Stop();
-                        index++;
-                    }
-                    else if (conditions.TrueForAll(_condition => _condition()))
-                    {
-                        stage.Start(this);
-                    }
-                    else
+                    Finish();
+                }
+                else if (stage.IsStarted)
+                {
+                    if (!stage.IsComplete)
                     {
                         break;
                     }
+                    stage.Stop();
+                    index++;
+                }
+                else if (conditions.TrueForAll(_condition => _condition()))
+                {
+                    stage.Start(this);
+                }
+                else
+                {
+                    break;
                 }
             }
-            finally
-            {
-                isBusy = false;
-            }
+            isBusy = false;
         }
 
         public void RefreshLinks()

@@ -14,10 +14,6 @@ namespace Mimenia.SDK.Tutorial
         /// </summary>
         protected T GetTarget<T>() where T : class
         {
-            if (Owner == null)
-            {
-                return null;
-            }
             foreach (var target in Owner.Targets)
             {
                 T result = target as T;

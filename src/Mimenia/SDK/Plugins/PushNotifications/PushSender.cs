@@ -10,29 +10,13 @@ namespace Mimenia.SDK.Plugins.PushNotifications
     /// </summary>
     public class PushSender : MonoBehaviour
     {
-        private void OnApplicationPause(bool _paused)
-        {
-            if (_paused)
-            {
-                ScheduleMessages();
-            }
-        }
-
         private void OnApplicationFocus(bool _focused)
         {
-            if (!_focused)
-            {
-                ScheduleMessages();
-            }
-        }
-
-        private static void ScheduleMessages()
-        {
-            Notifications.CancelAll();
-            if (!Player.Current)
+            if (_focused)
             {
                 return;
             }
+            Notifications.CancelAll();
             foreach (var entity in Player.Current.Entities.GetEntities<EntityBase>())
             {
                 var messages = (entity as ISender)?.PushMessage();
