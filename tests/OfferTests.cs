@@ -33,8 +33,6 @@ public class OfferTests : SceneTest
         var window = Scene.Window<UISuperOfferInterface>();
         Scene.Set(window, "bundlePrefabParent", Scene.Go("bundle", window.transform).transform);
         var button = Scene.Add<UISpecialOfferButton>();
-        Scene.Start();
-        player.LoadLocal();
         BankBundles.Offers.Add(new OfferType
         {
             myGood = new VirtualGood { tag = "gems_10_sale", id = _id, amount = 20, price = "$1" },
@@ -42,6 +40,8 @@ public class OfferTests : SceneTest
             sale = 50,
             offerTime = _time
         });
+        Scene.Start();
+        player.LoadLocal();
         return (window, button);
     }
 
@@ -105,8 +105,6 @@ public class OfferTests : SceneTest
     {
         var (window, button) = Offer(3600);
 
-        SpecialOffers.CheckOffers();
-
         Assert.True(button.gameObject.activeSelf);
         Assert.Same(button.IconGems, button.Icon.sprite);
         Assert.Equal("1:00:00", button.Timer.text);
@@ -134,7 +132,6 @@ public class OfferTests : SceneTest
     public void OfferEndingWhileOpenClosesTheWindow()
     {
         var (window, button) = Offer(10);
-        SpecialOffers.CheckOffers();
 
         Host.Run(5, 1);
         Assert.Equal("0:05", Text(window, "timeText"));
@@ -150,7 +147,6 @@ public class OfferTests : SceneTest
     {
         var (_, button) = Offer(700, Scene.Coins);
         button.ColorLastSeconds = Color.red;
-        SpecialOffers.CheckOffers();
         var effect = button.LastSecondsEffect;
         Assert.Same(button.IconCoins, button.Icon.sprite);
 
@@ -173,7 +169,6 @@ public class OfferTests : SceneTest
     public void PaidPurchaseCreditsTheGoodAndTheOfferIsNotOfferedAgain()
     {
         var (window, _) = Offer(3600);
-        SpecialOffers.CheckOffers();
         Billing.Paid = true;
 
         Scene.Get<Button>(window, "buyNowButton").onClick.Invoke();
