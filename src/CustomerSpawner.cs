@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK.Tools;
+using UnityEngine;
 
 /// <summary>
 /// Positions for quest customers, up to MaxCustomers at once. Taking a position uses up one quest
@@ -77,5 +78,31 @@ public static class CustomerSpawner
 		isRefilling = false;
 		CurrentQuestPool++;
 		ScheduleRefill();
+	}
+}
+
+/// <summary>
+/// The town's walk paths, handed to every quest customer as it is created.
+/// </summary>
+public class CustomerPaths : MonoBehaviour
+{
+	[SerializeField] private UnitPath questPath = new UnitPath();
+	[SerializeField] private UnitPath walkPath = new UnitPath();
+
+	private void Awake()
+	{
+		questPath.Init();
+		walkPath.Init();
+		EntityNPC.OnNPCCreate += HandOn;
+	}
+
+	private void OnDestroy()
+	{
+		EntityNPC.OnNPCCreate -= HandOn;
+	}
+
+	private void HandOn( EntityNPC _npc )
+	{
+		( _npc as EntityCustomer )?.SetPath( questPath, walkPath );
 	}
 }

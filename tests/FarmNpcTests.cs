@@ -96,9 +96,10 @@ public class FarmNpcTests : SceneTest
     /// <summary>A customer entering at the walk area (10, 0), its quest area at (0, 5).</summary>
     EntityCustomer Customer(int _show = 1, int _quest = 1)
     {
-        var questPath = Path(0, 5);
-        var walkPath = Path(10, 0);
-        EntityNPC.OnNPCCreate += _npc => ((EntityCustomer)_npc).SetPath(questPath, walkPath);
+        var town = Scene.Go("town");
+        town.SetActive(false);
+        Scene.Set(Scene.Set(town.AddComponent<CustomerPaths>(), "questPath", Path(0, 5)), "walkPath", Path(10, 0));
+        town.SetActive(true);
         var data = Data("EntityCustomer", null, ("ShowLevel", _show, null), ("QuestLevel", _quest, null));
         data.GetSettings<ComponentFilterSettings>().Database = new FilterDatabaseLocalData { Entry = task };
         data.prefab.AddComponent<TownUnit>();
