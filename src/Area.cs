@@ -1,4 +1,5 @@
 using System;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 
@@ -49,6 +50,25 @@ public class Area : MonoBehaviour
 			unlockFinishTime = value;
 			isTimerEnded = false;
 		}
+	}
+
+	private void OnEnable()
+	{
+		EntityBase.OnEntityCreate += HandOn;
+	}
+
+	private void OnDisable()
+	{
+		EntityBase.OnEntityCreate -= HandOn;
+	}
+
+	/// <summary>
+	/// A mower whose data names this area (filter value "area") works in it.
+	/// </summary>
+	private void HandOn( EntityBase _entity )
+	{
+		if ( _entity is EntityMower mower && FilterValues.GetValue( mower.EntityData, "area", -1 ) == Index )
+			mower.Area = this;
 	}
 
 	private void Update()

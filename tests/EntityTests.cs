@@ -354,15 +354,15 @@ public class EntityTests : SceneTest
     {
         Farm();
         var area = Scene.Add<Area>();
+        area.Index = 2;
         area.ZoneBorder = Scene.Add<UnitPathPosition>();
         area.ZoneBorder.Size = new Vector2(6f, 6f);
         area.UnlockFinishTime = Clocks.time + 1000;
         var puff = Scene.Go("Puff", Scene.Assets.transform);
         PoolManager.Pools.Create("particles").CreatePrefabPool(new PrefabPool(puff.transform));
-        var data = Data("EntityMower");
+        var data = Data("EntityMower", Values(("area", 2, null)));
         var look = data.prefab.AddComponent<TownUnit>().appearance;
         look.IdleAnimationStates = new[] { new UnitAppearance.AnimationState { Value = "idle_a" } };
-        EntityBase.OnEntityCreate += _e => ((EntityMower)_e).Area = area;
         var mower = (EntityMower)Make(data);
         var unit = mower.ViewGameObject.GetComponent<TownUnit>();
         var states = new List<string>();
