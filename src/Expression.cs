@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// A formula over named arguments: numbers, names, + - * /, unary minus, parentheses and the
 /// functions min(a, b, ...) and max(a, b, ...). Names are case-sensitive ("C" and "c" differ).
-/// Bad syntax or an unknown name raises a FormatException; division by zero a DivideByZeroException.
+/// Bad syntax or an unknown name raises a FormatException.
 /// </summary>
 [Serializable]
 public class Expression
@@ -83,9 +83,7 @@ public class Expression
                 }
                 else if (Eat('/'))
                 {
-                    double divisor = Unary();
-                    if (divisor == 0) throw new DivideByZeroException("Division by zero in expression \"" + text + "\"");
-                    value /= divisor;
+                    value /= Unary();
                 }
                 else
                 {

@@ -263,15 +263,6 @@ public class GameCamera : MonoBehaviour
             center.z + (_screenPoint.y - Screen.height * 0.5f) * scale);
     }
 
-    public static Vector3 WorldToScreen(Vector3 _world)
-    {
-        Vector3 center;
-        float scale;
-        GetView(out center, out scale);
-        return new Vector3(Screen.width * 0.5f + (_world.x - center.x) / scale,
-            Screen.height * 0.5f + (_world.z - center.z) / scale, 0f);
-    }
-
     private static void GetView(out Vector3 _center, out float _scale)
     {
         _center = Instance.transform.position;

@@ -56,12 +56,12 @@ public class EntityTests : SceneTest
 
     private static void Tap(EntityBase _entity)
     {
-        Host.Tap(GameCamera.WorldToScreen(_entity.ViewObjectWorldPosition));
+        Host.Tap(Scene.ScreenPoint(_entity.ViewObjectWorldPosition));
     }
 
     private static void LongPress(EntityBase _entity)
     {
-        Vector2 point = GameCamera.WorldToScreen(_entity.ViewObjectWorldPosition);
+        Vector2 point = Scene.ScreenPoint(_entity.ViewObjectWorldPosition);
         Host.PointerDown(point);
         Host.Run(0.6f);
         Host.PointerUp(point);

@@ -68,7 +68,7 @@ public class FarmNpcTests : SceneTest
 
     void Add(int _id, int _count) => player.Items.AddItem(_id, _count, null, StatisticTag.NONE);
 
-    static void Tap(EntityBase _e) => Host.Tap(GameCamera.WorldToScreen(_e.ViewObjectWorldPosition));
+    static void Tap(EntityBase _e) => Host.Tap(Scene.ScreenPoint(_e.ViewObjectWorldPosition));
 
     void Reload()
     {

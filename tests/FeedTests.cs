@@ -75,7 +75,7 @@ public class FeedTests : SceneTest
         return data;
     }
 
-    static Vector2 Point(Component _c) => _c is EntityBase e ? (Vector2)GameCamera.WorldToScreen(e.ViewObjectWorldPosition) : _c.GetComponentInChildren<Image>().transform.position;
+    static Vector2 Point(Component _c) => _c is EntityBase e ? Scene.ScreenPoint(e.ViewObjectWorldPosition) : _c.GetComponentInChildren<Image>().transform.position;
 
     static void Press(Component _c)
     {

@@ -321,6 +321,5 @@ public class ItemsTests : SceneTest
         {
             Assert.Throws<FormatException>(() => Eval(bad));
         }
-        Assert.Throws<DivideByZeroException>(() => Eval("1 / (L - 2)"));
     }
 }

@@ -74,10 +74,8 @@ public class Animator : Behaviour
         return new AnimatorStateInfo { length = CurrentState != null && StateLengths.TryGetValue(CurrentState, out var l) ? l : 1f };
     }
 
-    public void SetBool(string name, bool value) => bools[StringToHash(name)] = value;
     public void SetBool(int id, bool value) => bools[id] = value;
     public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out var v) && v;
-    public void SetTrigger(string name) => Triggers.Add(StringToHash(name));
     public void SetTrigger(int id) => Triggers.Add(id);
 }
 

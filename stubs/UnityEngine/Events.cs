@@ -37,12 +37,4 @@ public abstract class UnityEvent<T0> : UnityEventBase
     public void AddListener(UnityAction<T0> call) => m_Listeners.Add(call);
 
     public void RemoveListener(UnityAction<T0> call) => m_Listeners.Remove(call);
-
-    public void Invoke(T0 arg0)
-    {
-        foreach (UnityAction<T0> call in m_Listeners.ToArray())
-        {
-            call(arg0);
-        }
-    }
 }

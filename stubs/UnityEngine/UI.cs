@@ -89,7 +89,6 @@ public class ScrollRect : UIBehaviour
     [SerializeField] RectTransform m_Content;
     [SerializeField] RectTransform m_Viewport;
     [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-    Vector2 m_NormalizedPosition = new Vector2(0, 1);
 
     public RectTransform content { get => m_Content; set => m_Content = value; }
 
@@ -98,17 +97,4 @@ public class ScrollRect : UIBehaviour
     public Vector2 velocity { get; set; }
 
     public ScrollRectEvent onValueChanged => m_OnValueChanged;
-
-    public Vector2 normalizedPosition
-    {
-        get => m_NormalizedPosition;
-        set
-        {
-            if (value != m_NormalizedPosition)
-            {
-                m_NormalizedPosition = value;
-                m_OnValueChanged.Invoke(value);
-            }
-        }
-    }
 }
