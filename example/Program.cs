@@ -84,7 +84,6 @@ public static class Program
         scene.SetActive(true);
         Host.Step();
         var player = Player.Current;
-        player.LoadLocal();
         player.Items.AddItem(3, 12, null, StatisticTag.NONE);
         player.Items.AddItem(4, 7, null, StatisticTag.NONE);
         player.Items.AddItem(5, 3, null, StatisticTag.NONE);

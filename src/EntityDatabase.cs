@@ -3,7 +3,7 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 
 /// <summary>
-/// All EntityData of the game, filled by the scene (or a test) at start; saves refer to entities by
+/// All EntityData of the game, as the scene's ItemDatabase holds them; saves refer to entities by
 /// their data id.
 /// </summary>
 public static class EntityDatabase
@@ -26,7 +26,7 @@ public static class EntityDatabase
 		public List<EntityCapacity> IncreasedCapacity = new List<EntityCapacity>();
 	}
 
-	public static readonly List<EntityData> Entries = new List<EntityData>();
+	public static List<EntityData> Entries => ItemDatabase.instance.entities;
 
 	public static EntityData Get( int _id )
 	{

@@ -2,13 +2,14 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// All item kinds of the game, looked up by id.
+/// All item kinds of the game, looked up by id, and the entity data of the game (EntityDatabase).
 /// </summary>
 public class ItemDatabase : MonoBehaviour
 {
     public static ItemDatabase instance;
 
     public List<ItemData> entries = new List<ItemData>();
+    public List<EntityData> entities = new List<EntityData>();
     public int expId;
     public int basicCurrencyId;
     public int bankCurrencyId;

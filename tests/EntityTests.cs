@@ -30,7 +30,6 @@ public class EntityTests : SceneTest
         player = Scene.Player();
         Scene.Set(player.Entities, "defaults", _defaults.ToList());
         Scene.Start();
-        player.LoadLocal();
     }
 
     private static EntityData Data(string _class, params object[] _settings)
@@ -293,7 +292,7 @@ public class EntityTests : SceneTest
         Farm();
         var data = Rock(true);
         data.id = 7;
-        EntityDatabase.Entries.Add(data);
+        Scene.Set(ItemDatabase.instance, "entities", new List<EntityData> { data });
         var rock = (EntityComplexCollectable)Make(data, 2f, 3f);
         Assert.Null(rock.ViewObject);
 

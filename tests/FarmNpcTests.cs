@@ -20,11 +20,12 @@ public class FarmNpcTests : SceneTest
     const int Flower = 3, Bolt = 4;
     Player player;
     TaskData task;
+    readonly List<EntityData> entities = new List<EntityData>();
 
     /// <summary>Items, levels 2 and 3 at 10 and 20 experience, a task (2 flowers for 10 coins and a bolt), barn and shed (10) storages, and the loaded player with the given map entities.</summary>
     void Farm(params EntityData[] _defaults)
     {
-        Scene.Database(Scene.Item(Flower, "flower", ItemCategory.Crop), Scene.Item(Bolt, "bolt", ItemCategory.Material));
+        Scene.Set(Scene.Database(Scene.Item(Flower, "flower", ItemCategory.Crop), Scene.Item(Bolt, "bolt", ItemCategory.Material)), "entities", entities);
         Scene.Add<PlayerExperience>().levels = new[] { 10, 20 };
         task = ScriptableObject.CreateInstance<TaskData>();
         task.id = 1;
@@ -41,14 +42,13 @@ public class FarmNpcTests : SceneTest
         player = Scene.Player(("barn", 500, new[] { ItemCategory.None, ItemCategory.Currency, ItemCategory.Crop }), ("shed", 10, new[] { ItemCategory.Material }));
         Scene.Set(player.Entities, "defaults", _defaults.Select(_d => new PlayerEntities.DefaultEntity { Data = _d, Position = new Vector3(5, 0, 5) }).ToList());
         Scene.Start();
-        player.LoadLocal();
     }
 
-    static EntityData Data(string _name, EntityBase _logic, params (string Key, float Number, Object Ref)[] _values)
+    EntityData Data(string _name, EntityBase _logic, params (string Key, float Number, Object Ref)[] _values)
     {
         var data = ScriptableObject.CreateInstance<EntityData>();
         data.name = data.EntityClass = _name;
-        data.id = EntityDatabase.Entries.Count + 1;
+        data.id = entities.Count + 1;
         if (_logic)
         {
             _logic.gameObject.SetActive(false);
@@ -58,7 +58,7 @@ public class FarmNpcTests : SceneTest
         var values = new FilterValuesLocalData();
         values.Entries.AddRange(_values.Select(_v => new FilterValuesLocalData.Entry { Key = _v.Key, Number = _v.Number, Reference = _v.Ref }));
         data.settings.Add(new ComponentFilterSettings { Values = values });
-        EntityDatabase.Entries.Add(data);
+        entities.Add(data);
         return data;
     }
 

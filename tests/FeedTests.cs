@@ -35,7 +35,6 @@ public class FeedTests : SceneTest
         hint.gameObject.AddComponent<RectTransform>();
         Scene.ListOf<ItemPrefab>(Scene.Get<GUIList>(hint, "componentsItems"));
         Scene.Start();
-        player.LoadLocal();
         ShopWindow.OnShow += _e => shown = _e;
         hen = Entity("hen", EntityCategory.Animal, "EntityAnimal", new ComponentJobQueueSettings
         {

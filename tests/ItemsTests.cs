@@ -51,7 +51,6 @@ public class ItemsTests : SceneTest
     private void Start()
     {
         Scene.Start();
-        player.LoadLocal();
     }
 
     private static StorageCategories Category(ItemCategory _category) => new StorageCategories { Name = _category.ToString(), Filters = new[] { new StorageCategories.Filter { ItemFilter = 1 << (int)_category, IncludeUntagged = true } } };
@@ -199,8 +198,8 @@ public class ItemsTests : SceneTest
     {
         Build(_start: false);
         var requester = player.gameObject.AddComponent<Requester>();
+        Scene.Set(Scene.Window<UIBank>(), "goods", new[] { new VirtualGood { tag = "gems_100", id = Scene.Gems, amount = 100 } });
         Start();
-        BankBundles.Goods.Add(new VirtualGood { tag = "gems_100", id = Scene.Gems, amount = 100 });
 
         Assert.True(Items.AddItem(Wheat, 5, null, StatisticTag.NONE));
         Assert.True(Items.AddItem(Plank, 4, null, StatisticTag.NONE));

@@ -12,10 +12,9 @@ public class OfferTests : SceneTest
     private static QuitWindow Quit(bool _banners)
     {
         Scene.Database();
-        var player = Scene.Player();
+        Scene.Player();
         var window = Scene.Window<QuitWindow>();
         Scene.Start();
-        player.LoadLocal();
         if (_banners)
         {
             BannerSource.Banners = BannerSource.File = new object();
@@ -26,22 +25,21 @@ public class OfferTests : SceneTest
     private static (UISuperOfferInterface, UISpecialOfferButton) Offer(long _time, int _id = Scene.Gems)
     {
         Scene.Database();
-        var player = Scene.Player();
+        Scene.Player();
         var bank = Scene.Window<UIBank>();
         var pack = Scene.Go("pack", Scene.Assets.transform);
         Scene.Set(bank, "bundlePreviews", new[] { new UIBank.BundlePreview { tag = "gems_10", prefab = pack } });
         var window = Scene.Window<UISuperOfferInterface>();
         Scene.Set(window, "bundlePrefabParent", Scene.Go("bundle", window.transform).transform);
         var button = Scene.Add<UISpecialOfferButton>();
-        BankBundles.Offers.Add(new OfferType
+        Scene.Set(bank, "offers", new[] { new OfferType
         {
             myGood = new VirtualGood { tag = "gems_10_sale", id = _id, amount = 20, price = "$1" },
             baseGood = new VirtualGood { tag = "gems_10", id = Scene.Gems, amount = 10, price = "$2" },
             sale = 50,
             offerTime = _time
-        });
+        } });
         Scene.Start();
-        player.LoadLocal();
         return (window, button);
     }
 

@@ -59,9 +59,8 @@ public class QuestsTests : SceneTest
         bar = Scene.Add<UIActiveQuest>();
         Scene.ListOf<UiActiveQuestButton>(Scene.Get<GUIList>(bar, "questGuiList"));
         popup = Scene.Add<UIQuestNotification>();
-        Scene.Start();
         PlayerPrefs.SetString("data_0", "{\"qs\":" + _save + "}");
-        player.LoadLocal();
+        Scene.Start();
     }
 
     GameObject Giver()

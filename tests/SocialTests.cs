@@ -34,7 +34,6 @@ public class SocialTests : SceneTest
         Scene.Database(_items);
         var player = Scene.Player();
         Scene.Start();
-        player.LoadLocal();
         return player;
     }
 
@@ -182,7 +181,7 @@ public class SocialTests : SceneTest
         Host.Step();
         Assert.True(G<RawImage>(card, "image").texture && !Shown(noImage));
         player.LoadLocal();
-        Assert.False(card.IsOpened);
+        Assert.Equal((false, player), (card.IsOpened, Player.Active));
     });
 
     [Fact]
@@ -228,10 +227,10 @@ public class SocialTests : SceneTest
         jam.Level = 2;
         var barn = ScriptableObject.CreateInstance<EntityData>();
         barn.shopPacks = new[] { new EntityData.ShopPack { Level = 2 }, new EntityData.ShopPack { Level = 3, Count = 2 } };
-        EntityDatabase.Entries.Add(barn);
         var w = LevelUp();
         var other = Scene.Window<WindowBase>();
         var player = Begin(jam);
+        Scene.Set(ItemDatabase.instance, "entities", new[] { barn }.ToList());
         var effects = 0;
         player.Items.ItemUpdatedEventEnd += (_id, _count, _o, _type, _first) => effects += _id == Scene.Coins ? _count : 0;
 
@@ -245,8 +244,10 @@ public class SocialTests : SceneTest
         var share = G<CheckBoxButton>(w, "checkBoxButton");
         Assert.True(share.Active && Shown(share.transform.parent));
         Click(w, "takeButton");
-        Assert.Equal((2, 25), (SignIn.PostedLevels.Single(), effects));
+        Assert.Equal((2, 10), (SignIn.PostedLevels.Single(), effects));
         Assert.Equal((true, "Level 3!", "+2"), (w.IsOpened, Txt(w, "levelText"), Slots(w, "newItemPanel").Single()));
+        Click(w, "takeButton");
+        Assert.Equal(25, effects);
     }
 
     [Fact]

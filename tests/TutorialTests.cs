@@ -59,7 +59,6 @@ public class TutorialTests : SceneTest
         Scene.Database();
         var player = Scene.Player();
         Scene.Start();
-        player.LoadLocal();
         return player;
     }
 

@@ -181,10 +181,12 @@ namespace Mimenia.SDK
         }
 
         /// <summary>
-        /// Loads the save kept in PlayerPrefs "data_0"; an absent save loads as empty.
+        /// Shows the local farm again and loads the save kept in PlayerPrefs "data_0"; an absent
+        /// save loads as empty.
         /// </summary>
         public void LoadLocal()
         {
+            SetActive(this);
             Load(JSONHelper.Parse(PlayerPrefs.GetString(SaveKey)), !loaded);
         }
 
@@ -240,6 +242,17 @@ namespace Mimenia.SDK
             {
                 Current = this;
                 Clocks.OnTick += CheckDay;
+            }
+        }
+
+        /// <summary>
+        /// The local player loads its save when the game starts.
+        /// </summary>
+        private void Start()
+        {
+            if (isLocal)
+            {
+                LoadLocal();
             }
         }
 

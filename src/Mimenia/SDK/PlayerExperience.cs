@@ -43,16 +43,16 @@ namespace Mimenia.SDK
         }
 
         /// <summary>
-        /// Plays the held-back item effects of the rewards given since the last call.
+        /// Plays the held-back item effects of the oldest level's reward not yet shown: each level-up
+        /// window, opened in level order, plays its own level's on close.
         /// </summary>
         public static void ApplyRewardEffects()
         {
-            PlayerItems items = Player.Current.Items;
-            foreach (PlayerItems.EffectStack stack in instance.rewardEffects)
+            if (instance.rewardEffects.Count > 0)
             {
-                items.EffectDelayExecute(stack);
+                Player.Current.Items.EffectDelayExecute(instance.rewardEffects[0]);
+                instance.rewardEffects.RemoveAt(0);
             }
-            instance.rewardEffects.Clear();
         }
 
         private void Awake()

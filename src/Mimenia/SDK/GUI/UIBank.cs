@@ -5,7 +5,8 @@ using UnityEngine;
 namespace Mimenia.SDK.GUI
 {
     /// <summary>
-    /// The bank window; it holds the bundle preview prefab of each virtual good.
+    /// The bank window; it holds the bundle preview prefab of each virtual good, and the bank's goods
+    /// and special offers, which it registers in BankBundles when it awakes.
     /// </summary>
     public class UIBank : WindowBase
     {
@@ -18,6 +19,15 @@ namespace Mimenia.SDK.GUI
         }
 
         [SerializeField] private BundlePreview[] bundlePreviews = new BundlePreview[0];
+        [SerializeField] private VirtualGood[] goods = new VirtualGood[0];
+        [SerializeField] private OfferType[] offers = new OfferType[0];
+
+        protected override void Awake()
+        {
+            base.Awake();
+            BankBundles.Goods.AddRange(goods);
+            BankBundles.Offers.AddRange(offers);
+        }
 
         /// <summary>
         /// The preview configured for the good's tag; null when there is none.

@@ -31,7 +31,8 @@ namespace Mimenia.SDK.IAP
     }
 
     /// <summary>
-    /// The bank's goods and special offers, registered by the bank, and the purchases made.
+    /// The bank's goods and special offers, registered by the bank window (UIBank) when it awakes,
+    /// and the purchases made.
     /// </summary>
     public static class BankBundles
     {
