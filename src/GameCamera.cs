@@ -4,6 +4,7 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Interfaces;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// Top-down camera over the farm: turns pointer presses into taps and long presses on the map
@@ -105,14 +106,14 @@ public class GameCamera : MonoBehaviour
 
     /// <summary>
     /// A press released within TapTime and TapDistance is a tap; held still for TapTime it is a
-    /// long press, fired once.
+    /// long press, fired once. A press over the interface reaches no map object.
     /// </summary>
     private void UpdatePointer()
     {
         Vector2 point = Input.mousePosition;
         if (Input.GetMouseButtonDown(0))
         {
-            isPressed = true;
+            isPressed = !EventSystem.current.IsPointerOverGameObject();
             isMoved = false;
             isLongPressed = false;
             pressPoint = point;
@@ -221,7 +222,7 @@ public class GameCamera : MonoBehaviour
     public static void Allow(object _owner, Restrictions _restrictions, List<EntityBase> _targets, params GameObject[] _uiTargets)
     {
         Disallow(_owner);
-        restrictionSets.Add(new RestrictionSet { Owner = _owner, Flags = _restrictions, Targets = _targets, UITargets = _uiTargets });
+        restrictionSets.Add(new RestrictionSet { Owner = _owner, Flags = _restrictions, Targets = _targets, UITargets = _uiTargets ?? new GameObject[0] });
     }
 
     public static void Disallow(object _owner)

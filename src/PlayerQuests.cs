@@ -93,9 +93,9 @@ public class PlayerQuests : PlayerStored
                 order.IsComplete = save.Get("c", false);
                 for (int i = 0; i < active; i++)
                 {
-                    order.Acts[i].Close();
+                    order.AllActs[i].Close();
                 }
-                order.Active = order.Acts[active];
+                order.Active = order.AllActs[active];
                 if (order.IsComplete)
                 {
                     order.Active.Close();
@@ -135,7 +135,7 @@ public class PlayerQuests : PlayerStored
             {
                 continue;
             }
-            JsonObject save = new JsonObject { { "id", quest.id }, { "a", order.Acts.IndexOf(order.Active) } };
+            JsonObject save = new JsonObject { { "id", quest.id }, { "a", order.AllActs.IndexOf(order.Active) } };
             if (order.IsComplete)
             {
                 save["c"] = true;
@@ -173,7 +173,7 @@ public class PlayerQuests : PlayerStored
         pending.RemoveAt(0);
         QuestActionsOrder order = quest.Order;
         order.Link(quest);
-        order.Active = order.Acts[0];
+        order.Active = order.AllActs[0];
         CBQuestManager.QuestBegin(order, true);
         order.Active.Activate(true);
         if (pending.Count > 0)
@@ -211,10 +211,10 @@ public class PlayerQuests : PlayerStored
         act.Close();
         items.RemoveItems(consumed, null, StatisticTag.NONE);
         items.AddItems(act.GetReward(), null, StatisticTag.NONE, ProcessMethod.NoCheck);
-        int next = _order.Acts.IndexOf(act) + 1;
-        if (next < _order.Acts.Count)
+        int next = _order.AllActs.IndexOf(act) + 1;
+        if (next < _order.AllActs.Count)
         {
-            _order.Active = _order.Acts[next];
+            _order.Active = _order.AllActs[next];
             CBQuestManager.QuestStage(_order, _order.Active);
             _order.Active.Activate(true);
         }

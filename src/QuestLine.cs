@@ -21,6 +21,7 @@ public class QuestLine : GUIItem
     {
         itemImage.sprite = obj.Icon;
         itemDescription.text = obj.Text;
+        SetActiveDivider(true);
         infoButton.onClick.RemoveAllListeners();
 
         // Counter hidden for single-step objectives; for example 3 / 5 shows, 0 / 1 does not.

@@ -292,13 +292,16 @@ public class FeedTests : SceneTest
     }
 
     [Fact]
-    public void RecipeHintListsComponentsAndTimeAndClosesWithItsPanel()
+    public void RecipeHintListsComponentsAndTimeAndClosesWithItsPanelAndThePressSkipsTheYardUnderIt()
     {
         var hens = Farm(1);
         panel.Init(hens[0]);
+        var yardTapped = false;
+        yard.GetData<ComponentMapObjectData>().OnSelectFirst += _c => yardTapped = true;
         Press(Recipe);
         Release();
         Assert.True(hint.IsOpened);
+        Assert.False(yardTapped);
         Assert.Single(Scene.Get<GUIList>(hint, "componentsItems"));
         Assert.Equal(Mimenia.SDK.Tools.Clocks.SecToTime(10), Scene.Text(hint, "timeText").text);
 

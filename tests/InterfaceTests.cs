@@ -46,7 +46,7 @@ public class InterfaceTests : SceneTest
         var scale = Scene.Get<TweenScale>(soaring, "scaleTweener");
 
         SoaringText.Show("hello");
-        Host.Tap(new Vector2(5, 5));
+        Host.Tap(new Vector2(200, 200));
         Assert.False(scale.enabled);
         Host.Run(0.15f);
         Assert.True(scale.enabled);

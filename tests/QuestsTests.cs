@@ -1,5 +1,6 @@
 using System.Linq;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
@@ -39,7 +40,7 @@ public class QuestsTests : SceneTest
         quest.Title = "quest" + _id;
         quest.icon = new Sprite();
         quest.GiverPrefab = giver;
-        quest.Order.Acts.AddRange(_acts);
+        quest.Order.AllActs.AddRange(_acts);
         return quest;
     }
 
@@ -117,6 +118,41 @@ public class QuestsTests : SceneTest
     }
 
     [Fact]
+    public void TwoActQuestShowsTheActsBegunSoFarAndAdvancesActByAct()
+    {
+        var (first, second) = (Act(Goal(Wheat, 2)), Act(Goal(Milk, 2, true)));
+        first.Rewards[0] = new Item(Scene.Coins, 5);
+        second.Rewards[0] = new Item(Scene.Gems, 1);
+        var quest = Quest(1, first, second);
+        Build("{\"q\":[{\"id\":1,\"a\":0}]}", quest);
+        var label = Button("takeRewardButton").GetComponentInChildren<Text>(true);
+        Add(Wheat, 2);
+        Assert.True(Shown(Bar.Single(), "indicatorDone"));
+
+        Scene.Get<Button>(Bar[0], "button").onClick.Invoke();
+        Host.Run(0.5f);
+        Assert.False(Shown(Lines.Single(), "divider"));
+        Assert.Equal("Take reward", label.text);
+        Button("takeRewardButton").onClick.Invoke();
+        Assert.Equal(5, player.Items.ItemCount(Scene.Coins));
+
+        Add(Milk, 4);
+        QuestsInterface.Show(quest.Order);
+        Host.Run(0.5f);
+        Assert.Equal(new[] { true, false }, Lines.Select(_l => Shown(_l, "divider")));
+        Assert.Equal("0 / 2", Scene.Text(Lines[1], "itemProgress").text);
+        Assert.Equal("Ok", label.text);
+        Button("takeRewardButton").onClick.Invoke();
+
+        player.Items.RemoveItem(Milk, 2, null, StatisticTag.NONE);
+        QuestsInterface.Show(quest.Order);
+        Host.Run(0.5f);
+        Button("takeRewardButton").onClick.Invoke();
+        Assert.Equal(1, player.Items.ItemCount(Scene.Gems));
+        Assert.True(quest.Order.IsComplete);
+    }
+
+    [Fact]
     public void InfoButtonClosesTheWindowsAndShowsWhereTheItemIsMade()
     {
         var quest = Quest(1, Act(Goal(Wheat, 5)));
@@ -175,7 +211,7 @@ public class QuestsTests : SceneTest
     }
 
     [Fact]
-    public void QuestWindowStepOpensTheWindowAndCompletesWhenItClosesWithoutGrantingTheReward()
+    public void QuestWindowStepOpensTheWindowLetsFarmTapsThroughAndCompletesWhenItClosesWithoutGrantingTheReward()
     {
         var act = Act(Goal(Wheat, 5));
         act.Stages.Add(new QuestActionQuestWindow());
@@ -183,9 +219,16 @@ public class QuestsTests : SceneTest
         Build("{\"p\":[1]}", quest);
         Add(Wheat, 5);
 
+        var (shed, spot) = (ScriptableObject.CreateInstance<EntityData>(), new Vector3(5, 0, 0));
+        shed.prefab = Scene.Go("shed", Scene.Assets.transform);
+        var tapped = false;
+        EntityBase.Create(shed, spot, null, player.Entities).GetData<ComponentMapObjectData>().OnSelectFirst += _c => tapped = true;
+
         player.Quests.QuestPendingBegin();
         Assert.True(window.IsOpened);
         Assert.False(act.IsConditionalStage);
+        Host.Tap(Scene.ScreenPoint(spot));
+        Assert.True(tapped);
         Host.Run(0.5f);
         Assert.Equal("Take reward", Button("takeRewardButton").GetComponentInChildren<Text>().text);
         Button("takeRewardButton").onClick.Invoke();

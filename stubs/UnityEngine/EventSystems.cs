@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.EventSystems: handler interfaces, PointerEventData, UIBehaviour and the pointer event dispatch.
+// Stand-in for Unity's UnityEngine.EventSystems: handler interfaces, PointerEventData, UIBehaviour, EventSystem and the pointer event dispatch.
 using System;
 using System.Linq;
 using UnityEngine.UI;
@@ -63,6 +63,14 @@ public abstract class UIBehaviour : MonoBehaviour
     }
 }
 
+public class EventSystem
+{
+    public static EventSystem current { get; } = new EventSystem();
+
+    /// <summary>Whether a raycast Graphic lies under the current pointer.</summary>
+    public bool IsPointerOverGameObject() => EventDispatch.Raycast(Input.mousePosition) != null;
+}
+
 /// <summary>
 /// The pointer part of Unity's event system, driven by Host's pointer calls. The target of a
 /// press is the topmost raycast Graphic under the point (later in depth-first hierarchy order is
@@ -91,7 +99,7 @@ internal static class EventDispatch
         return corners.Min(c => c.x) <= point.x && point.x <= corners.Max(c => c.x) && corners.Min(c => c.y) <= point.y && point.y <= corners.Max(c => c.y);
     }
 
-    static GameObject Raycast(Vector2 point)
+    internal static GameObject Raycast(Vector2 point)
     {
         GameObject hit = null;
         foreach (var root in Engine.Roots.ToArray())
