@@ -78,7 +78,7 @@ public class ShopHint : MonoBehaviour
 			hintDescription.text = productionList.Localize();
 			showRelated.gameObject.SetActive(false);
 			ComponentJobQueueSettings jobs = entity.GetSettings<ComponentJobQueueSettings>();
-			if (jobs.RecipeList != null && jobs.RecipeList.Count > 0)
+			if (jobs != null && jobs.RecipeList != null && jobs.RecipeList.Count > 0)
 			{
 				int i = 0;
 				descriptionItems.gameObject.SetActive(true);

@@ -1,17 +1,20 @@
-using System;
+using Mimenia.SDK.GUI;
+using UnityEngine;
 
 /// <summary>
-/// Entry point of the shop: asks whatever shows the shop to open it at the entity.
+/// The shop: a window that opens at an entity and shows that entity's hint.
 /// </summary>
-public static class ShopWindow
+public class ShopWindow : WindowBase
 {
-    /// <summary>
-    /// Raised with the entity the shop should show (null for the shop's start page).
-    /// </summary>
-    public static event Action<EntityData> OnShow;
+    [SerializeField] private ShopHint hint;
 
+    /// <summary>
+    /// Opens the shop at the entity (null for the shop's start page).
+    /// </summary>
     public static void Show(EntityData _entity)
     {
-        OnShow.Execute(_entity);
+        ShopWindow window = GUIManager.Instance.GetWindow<ShopWindow>();
+        if (window.Open())
+            window.hint.Init(_entity);
     }
 }

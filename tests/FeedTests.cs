@@ -16,7 +16,7 @@ public class FeedTests : SceneTest
     UIItemHint hint;
     EntityData hen;
     EntityYard yard;
-    EntityData shown;
+    ShopHint shopHint;
     ItemPrefab icon;
 
     EntityAnimal[] Farm(int _hens, int _slots = 0, int _barn = 50)
@@ -34,9 +34,10 @@ public class FeedTests : SceneTest
         hint = Scene.Window<UIItemHint>();
         hint.gameObject.AddComponent<RectTransform>();
         Scene.ListOf<ItemPrefab>(Scene.Get<GUIList>(hint, "componentsItems"));
+        shopHint = Scene.Get<ShopHint>(Scene.Window<ShopWindow>(), "hint");
+        Scene.ListOf<ItemPrefab>(Scene.Get<GUIList>(shopHint, "descriptionItems"));
         Scene.Start();
         player.LoadLocal();
-        ShopWindow.OnShow += _e => shown = _e;
         hen = Entity("hen", EntityCategory.Animal, "EntityAnimal", new ComponentJobQueueSettings
         {
             QueueSlots = _slots, CollectorImage = new Sprite(),
@@ -74,6 +75,8 @@ public class FeedTests : SceneTest
         data.settings.Add(_settings);
         return data;
     }
+
+    string ShopShows => GUIManager.Instance.GetWindow<ShopWindow>().IsOpened ? Scene.Text(shopHint, "hintName").text : null;
 
     static Vector2 Point(Component _c) => _c is EntityBase e ? Scene.ScreenPoint(e.ViewObjectWorldPosition) : _c.GetComponentInChildren<Image>().transform.position;
 
@@ -125,7 +128,7 @@ public class FeedTests : SceneTest
         Assert.False(panel.IsOpened);
 
         Host.Run(11, 0.5f);
-        Host.Tap(Point(yard));
+        Host.Tap(Point(hens[0]));
         Assert.True(Basket(panel).gameObject.activeSelf);
         Drag(Basket(panel), hens);
 
@@ -248,7 +251,7 @@ public class FeedTests : SceneTest
         Farm(0);
         panel.Init(yard);
         Assert.False(panel.IsOpened);
-        Assert.Same(hen, shown);
+        Assert.Equal("hen", ShopShows);
     }
 
     [Fact]
@@ -285,9 +288,12 @@ public class FeedTests : SceneTest
 
         var show = Scene.Get<Button>(hint, "ShowButton");
         Assert.True(show.gameObject.activeSelf);
-        show.onClick.Invoke();
+        show.gameObject.AddComponent<Image>().transform.localPosition = new Vector3(0, -200);
+        Host.Run(0.1f);
+        Host.Tap(Point(show));
 
         Assert.False(hint.IsOpened);
+        Assert.True(panel.IsOpened);
         Assert.Equal(hens[0].ViewObjectWorldPosition.x, GameCamera.Instance.transform.position.x);
     }
 
@@ -325,6 +331,25 @@ public class FeedTests : SceneTest
     }
 
     [Fact]
+    public void ClosedWindowHidesAfterItsAnimationUnlessReopenedAndAtOnceWhenAllCloseUnanimated()
+    {
+        Farm(0);
+        hint.Init(ItemDatabase.instance[Egg]);
+        hint.Close();
+        Host.Run(0.2f);
+        hint.Init(ItemDatabase.instance[Feed]);
+        Host.Run(0.2f);
+        Assert.True(hint.gameObject.activeSelf);
+        hint.Close();
+        Host.Run(0.35f);
+        Assert.False(hint.gameObject.activeSelf);
+
+        hint.Init(ItemDatabase.instance[Egg]);
+        GUIManager.Instance.CloseAllWindows(false);
+        Assert.False(hint.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void HintOpensBesideTheTapTowardsTheScreenCentre()
     {
         Farm(0);
@@ -340,10 +365,9 @@ public class FeedTests : SceneTest
 
     ShopHint Shop()
     {
-        var shop = Scene.Add<ShopHint>();
-        Scene.ListOf<ItemPrefab>(Scene.Get<GUIList>(shop, "descriptionItems"));
-        Scene.Set(shop, "animalLink", "max {0}");
-        return Scene.Set(shop, "yardLink", "needs yard");
+        ShopWindow.Show(null);
+        Scene.Set(shopHint, "animalLink", "max {0}");
+        return Scene.Set(shopHint, "yardLink", "needs yard");
     }
 
     static Sprite Shown(ShopHint _shop) => Scene.Get<Image>(Scene.Get<GUIList>(_shop, "descriptionItems").entries[0], "Image").sprite;
@@ -356,6 +380,9 @@ public class FeedTests : SceneTest
         shop.Init(hen);
         Assert.Equal("hen", Scene.Text(shop, "hintName").text);
         Assert.Same(ItemDatabase.instance[Egg].icon, Shown(shop));
+        shop.Init(Entity("bench", EntityCategory.None, "EntityDefault", null));
+        Assert.Equal("bench", Scene.Text(shop, "hintName").text);
+        Assert.False(Scene.Get<GUIList>(shop, "descriptionItems").gameObject.activeSelf);
 
         shop.Init(yard.EntityData);
         Assert.Equal("max 4", Scene.Text(shop, "hintDescription").text);
@@ -363,8 +390,7 @@ public class FeedTests : SceneTest
         Scene.Get<Button>(shop, "showRelated").onClick.Invoke();
         Host.Run(0.6f);
 
-        Assert.False(shop.gameObject.activeSelf);
-        Assert.Same(hen, shown);
+        Assert.Equal("hen", ShopShows);
     }
 
     [Fact]

@@ -121,15 +121,14 @@ public class QuestsTests : SceneTest
     {
         var quest = Quest(1, Act(Goal(Wheat, 5)));
         Build("{\"q\":[{\"id\":1,\"a\":0}]}", quest);
-        var shown = false;
-        ShopWindow.OnShow += _e => shown = true;
+        var shop = Scene.Window<ShopWindow>();
         QuestsInterface.Show(quest.Order);
         Host.Run(0.5f);
 
         Scene.Get<Button>(Lines[0], "infoButton").onClick.Invoke();
 
         Assert.False(window.IsOpened);
-        Assert.True(shown);
+        Assert.True(shop.IsOpened);
     }
 
     [Fact]

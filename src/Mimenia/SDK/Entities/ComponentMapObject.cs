@@ -56,7 +56,8 @@ namespace Mimenia.SDK.Entities
 
 	/// <summary>
 	/// Tap handling of a map object. A tap raises OnSelectFirst; when no handler returns true the
-	/// object becomes the selected one, and the next tap on it raises OnSelectSecond. Taps are
+	/// object becomes the selected one, and the next tap on it raises OnSelectSecond (a first tap
+	/// again once the window that tap opened has closed). Taps are
 	/// ignored while not clickable: the owner of the highest priority decides (clickable when
 	/// nobody has a say).
 	/// </summary>
@@ -65,6 +66,8 @@ namespace Mimenia.SDK.Entities
 		private static ComponentMapObjectData selected;
 
 		private readonly List<(object owner, bool value, int priority)> clickable = new List<(object owner, bool value, int priority)>();
+
+		private WindowBase window;
 
 		internal EntityBase Entity { get; private set; }
 		public bool IsDraggable { get; set; } = true;
@@ -119,7 +122,7 @@ namespace Mimenia.SDK.Entities
 
 			bool isCurrent = Entity.Player.IsCurrent();
 
-			if ( selected == this )
+			if ( selected == this && ( window == null || window.IsOpened ) )
 			{
 				OnSelectSecond.Execute( isCurrent );
 				return;
@@ -149,6 +152,7 @@ namespace Mimenia.SDK.Entities
 			{
 				if ( window.GetType().Name == Entity.EntityData.Window )
 				{
+					this.window = window;
 					window.Open( Entity );
 					return;
 				}

@@ -83,7 +83,7 @@ namespace Mimenia.SDK.GUI
         {
             foreach (var window in WindowBase.Opened.ToArray())
             {
-                window.Close();
+                window.Close(_animated);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Mimenia.SDK.Entities;
 using UnityEngine;
@@ -6,8 +7,9 @@ using UnityEngine;
 namespace Mimenia.SDK.GUI
 {
     /// <summary>
-    /// A window under the GUIManager. Open shows it and adds it to Opened; Close hides it and
-    /// removes it. Subclasses react in OnOpen/OnClose and may refuse in TryOpen/TryClose.
+    /// A window under the GUIManager. Open shows it and adds it to Opened; Close removes it and
+    /// hides it once its close animation (AnimationTime) is over. Subclasses react in
+    /// OnOpen/OnClose and may refuse in TryOpen/TryClose.
     /// </summary>
     public class WindowBase : MonoBehaviour
     {
@@ -32,6 +34,7 @@ namespace Mimenia.SDK.GUI
         public event Action OnThisClosed;
 
         private bool isOpened;
+        private Coroutine hiding;
 
         public WindowSettings Settings
         {
@@ -63,6 +66,9 @@ namespace Mimenia.SDK.GUI
                 return false;
 
             gameObject.SetActive(true);
+            // Reopened while its close animates, the window stays shown.
+            if (hiding != null)
+                StopCoroutine(hiding);
             isOpened = true;
             Opened.Add(this);
             OnOpen();
@@ -79,17 +85,34 @@ namespace Mimenia.SDK.GUI
 
         public void Close()
         {
+            Close(true);
+        }
+
+        /// <summary>
+        /// Not animated, the window is hidden at once.
+        /// </summary>
+        public void Close(bool _animated)
+        {
             if (!isOpened || !TryClose())
                 return;
 
             // Cleared first so a Close from inside OnClose does nothing; the window stays in
-            // Opened until it is hidden, so queued calls wait for it.
+            // Opened until OnClose is done, so calls queued there wait for it.
             isOpened = false;
             OnClose();
-            gameObject.SetActive(false);
+            if (_animated)
+                hiding = StartCoroutine(Hide());
+            else
+                gameObject.SetActive(false);
             Opened.Remove(this);
             OnThisClosed.Execute();
             GUIManager.RaiseClosed(this);
+        }
+
+        private IEnumerator Hide()
+        {
+            yield return new WaitForSeconds(AnimationTime);
+            gameObject.SetActive(false);
         }
 
         public virtual void OnOpen()
