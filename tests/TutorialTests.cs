@@ -101,6 +101,7 @@ public class TutorialTests : SceneTest
         Assert.True(window.OkButton.enabled);
         Assert.Equal("on", Scene.Get<Animator>(window, "okAnimator").CurrentState);
         window.OkButton.onClick.Invoke();
+        Host.Run(0.5f);
         Host.Tap(center);
 
         Assert.False(window.IsOpened);
