@@ -18,28 +18,26 @@ public class UnitAppearance : MonoBehaviour
 	[SerializeField]
 	private Animator animator;
 
-	private float stateStart;
-
 	public Animator Animator => animator != null ? animator : ( animator = GetComponentInChildren<Animator>( true ) );
 
 	/// <summary>
-	/// Plays the animator state and times it from now.
+	/// Plays the animator state.
 	/// </summary>
 	public void TriggerState( string _state )
 	{
-		stateStart = Time.timeSinceLevelLoad;
 		if ( Animator != null )
 			Animator.Play( _state );
 	}
 
 	/// <summary>
-	/// What is left of the current clip since the last TriggerState.
+	/// What is left of the clip of the Animator's current state.
 	/// </summary>
 	public float CurrentAnimationTimeLeft()
 	{
 		if ( Animator == null )
 			return 0f;
 
-		return Mathf.Max( 0f, Animator.GetCurrentAnimatorStateInfo( 0 ).length - ( Time.timeSinceLevelLoad - stateStart ) );
+		AnimatorStateInfo info = Animator.GetCurrentAnimatorStateInfo( 0 );
+		return Mathf.Max( 0f, info.length * ( 1f - info.normalizedTime ) );
 	}
 }

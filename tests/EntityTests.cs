@@ -152,13 +152,18 @@ public class EntityTests : SceneTest
         Assert.Same(yard.ViewObjectTransform, animal.ViewObjectTransform.parent);
         Assert.True(Anim(animal).GetBool("IsHungry"));
 
-        var start = animal.ViewObjectTransform.localPosition;
         animal.jobs.AddJob(recipe);
-        Host.Run(3f);
+        Tap(animal);
+        Tap(animal);
+        var start = animal.ViewObjectTransform.localPosition;
+        Host.Run(0.9f);
+        Assert.Equal(start, animal.ViewObjectTransform.localPosition);
+        Host.Run(2f);
         Assert.NotEqual(start, animal.ViewObjectTransform.localPosition);
         Assert.InRange(animal.ViewObjectTransform.localPosition.x, -1.875f, 1.875f);
         Host.Run(3f);
         Assert.True(Anim(animal).GetBool("IsReady"));
+        Assert.Equal(EntityState.IDLE, animal.CurrentEntityState);
 
         Tap(animal);
         Tap(animal);

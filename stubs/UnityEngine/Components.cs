@@ -32,15 +32,18 @@ public sealed class Canvas : Behaviour
 public struct AnimatorStateInfo
 {
     public float length { get; internal set; }
+    public float normalizedTime { get; internal set; }
 }
 
 /// <summary>
 /// Records what is asked of it. Stand-in extras: CurrentState (the last state played),
-/// StateLengths (clip length per state, default 1 s), Triggers (by hash).
+/// StateLengths (clip length per state, default 1 s), Triggers (by hash). A state is timed from
+/// when it was played, or from the last trigger (which leads to another state).
 /// </summary>
 public class Animator : Behaviour
 {
     readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
+    double m_StateStart;
 
     public float speed { get; set; } = 1f;
     public string CurrentState { get; private set; }
@@ -61,22 +64,33 @@ public class Animator : Behaviour
         }
     }
 
-    public void Play(string stateName) => CurrentState = stateName;
+    public void Play(string stateName) => Enter(stateName);
 
-    public void Play(string stateName, int layer) => CurrentState = stateName;
+    public void Play(string stateName, int layer) => Enter(stateName);
 
-    public void CrossFade(string stateName, float normalizedTransitionDuration) => CurrentState = stateName;
+    public void CrossFade(string stateName, float normalizedTransitionDuration) => Enter(stateName);
 
-    public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) => CurrentState = stateName;
+    public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) => Enter(stateName);
 
     public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
     {
-        return new AnimatorStateInfo { length = CurrentState != null && StateLengths.TryGetValue(CurrentState, out var l) ? l : 1f };
+        float length = CurrentState != null && StateLengths.TryGetValue(CurrentState, out var l) ? l : 1f;
+        return new AnimatorStateInfo { length = length, normalizedTime = (float)(Time.s_Time - m_StateStart) / length };
     }
 
     public void SetBool(int id, bool value) => bools[id] = value;
     public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out var v) && v;
-    public void SetTrigger(int id) => Triggers.Add(id);
+    public void SetTrigger(int id)
+    {
+        Triggers.Add(id);
+        m_StateStart = Time.s_Time;
+    }
+
+    void Enter(string stateName)
+    {
+        CurrentState = stateName;
+        m_StateStart = Time.s_Time;
+    }
 }
 
 /// <summary>Play makes isPlaying true for a second; CurrentClip (stand-in extra) is the last clip played.</summary>

@@ -61,7 +61,8 @@ namespace Mimenia.SDK.Entities
 
 	/// <summary>
 	/// A queue of jobs: the head job runs its recipe's time, then becomes a drop (its product) and
-	/// the next one starts where it ended. Drops wait until claimed into the owner player's items.
+	/// the next one starts where it ended; the entity is PRODUCE while a job runs, IDLE after. Drops
+	/// wait until claimed into the owner player's items.
 	/// </summary>
 	public class ComponentJobQueueData
 	{
@@ -121,6 +122,7 @@ namespace Mimenia.SDK.Entities
 			if ( jobs.Count == 1 )
 			{
 				job.StartTime = Clocks.time;
+				entity.CurrentEntityState = EntityState.PRODUCE;
 				OnProduceBegin.Execute( this, job );
 			}
 		}
@@ -170,11 +172,13 @@ namespace Mimenia.SDK.Entities
 			{
 				EntityJob job = jobs.Dequeue();
 				drops.Add( new EntityDrop( job ) );
+				entity.CurrentEntityState = EntityState.IDLE;
 				OnProduceFinish.Execute( this, job );
 
 				if ( jobs.Count > 0 )
 				{
 					jobs.Peek().StartTime = job.FinishTime;
+					entity.CurrentEntityState = EntityState.PRODUCE;
 					OnProduceBegin.Execute( this, jobs.Peek() );
 				}
 			}
