@@ -30,6 +30,8 @@ public class EntityMower : EntityBase {
 		Area.OnTimerEnd += OnTimerEnd;
 		Area.OnGlobalUnlocked += Check;
 		unit = ViewObject.GetComponent<TownUnit>();
+		// The mower walks in its border's space, where MoveStart picks its points.
+		ViewObjectTransform.SetParent(Area.ZoneBorder.transform);
 		MoveStart();
 	}
 	private void Check(Area area, bool unlocked) {

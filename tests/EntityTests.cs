@@ -362,6 +362,7 @@ public class EntityTests : SceneTest
         area.Index = 2;
         area.ZoneBorder = Scene.Add<UnitPathPosition>();
         area.ZoneBorder.Size = new Vector2(6f, 6f);
+        area.ZoneBorder.transform.position = new Vector3(10f, 0f, 0f);
         area.UnlockFinishTime = Clocks.time + 1000;
         var puff = Scene.Go("Puff", Scene.Assets.transform);
         PoolManager.Pools.Create("particles").CreatePrefabPool(new PrefabPool(puff.transform));
@@ -382,7 +383,7 @@ public class EntityTests : SceneTest
                 states.Add(Anim(mower).CurrentState);
         }
         Assert.Equal("work_3 stop stop stop stop idle_a work_3 stop", string.Join(" ", states));
-        Assert.InRange(unit.transform.position.x, -3f, 3f);
+        Assert.InRange(unit.transform.position.x, 7f, 13f);
 
         area.UnlockFinishTime = Clocks.time;
         Host.Step();
