@@ -310,9 +310,12 @@ public class EntityCustomer : EntityNPC {
 					}
 				}
 				// AWAY has no view; the timer, started after the view is gone (its OnViewDisable stops
-				// timers), brings the customer back through OnTimer.
+				// timers), brings the customer back through OnTimer when its cooldown ends. With no
+				// quest to take it waits for the pool to grow instead (OnQuestPoolChanged).
 				ViewObjectDestroy();
-				StartTimer(false);
+				if (nextTimer > Clocks.time || CanTakeQuest()) {
+					StartTimer(false);
+				}
 				if (!IsInitializing) {
 					ClickerObjectBase.PlayPuff(ViewObjectWorldPosition + Vector3.up * map.MapSize.y * 0.5f, "Puff");
 				}

@@ -134,14 +134,17 @@ public class FarmNpcTests : SceneTest
     }
 
     [Fact]
-    public void CustomerWithoutQuestInPoolStaysAwayWalksOutSadAndPoolGrowthCallsItIn()
+    public void CustomerWithoutQuestInPoolStaysAwayUntilPoolGrowthCallsItIn()
     {
         Farm();
         CustomerSpawner.CurrentQuestPool = 0;
         var customer = Customer();
         Assert.Equal(EntityState.AWAY, customer.CurrentEntityState);
-        Host.Run(1);
-        Assert.Equal(EntityState.MOVE_OUT_SAD, customer.CurrentEntityState);
+        for (int i = 0; i < 1800; i++)
+        {
+            Host.Step();
+            Assert.Equal(EntityState.AWAY, customer.CurrentEntityState);
+        }
         CustomerSpawner.CurrentQuestPool = 1;
         Assert.Equal(EntityState.MOVE_IN, customer.CurrentEntityState);
         Host.Run(8, 0.1f);
