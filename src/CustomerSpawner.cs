@@ -36,9 +36,13 @@ public static class CustomerSpawner
 		}
 	}
 
+	/// <summary>
+	/// A place is the customer's by its farm and id, so a customer made again by a load finds the
+	/// place kept while its farm was cleared.
+	/// </summary>
 	public static bool IsActive( EntityCustomer _customer )
 	{
-		return ActivePool.Contains( _customer );
+		return ActivePool.Exists( _c => IsSame( _c, _customer ) );
 	}
 
 	public static bool CanTakePosition( EntityCustomer _customer, bool _forced = false )
@@ -61,7 +65,12 @@ public static class CustomerSpawner
 
 	public static void FreePosition( EntityCustomer _customer )
 	{
-		ActivePool.Remove( _customer );
+		ActivePool.RemoveAll( _c => IsSame( _c, _customer ) );
+	}
+
+	private static bool IsSame( EntityCustomer _a, EntityCustomer _b )
+	{
+		return _a.Controller == _b.Controller && _a.ID == _b.ID;
 	}
 
 	private static void ScheduleRefill()

@@ -163,11 +163,27 @@ public class FarmNpcTests : SceneTest
         Host.Run(8, 0.1f);
         var quest = JSONHelper.ToJson(One<EntityCustomer>().Quest.Serialize());
         CustomerSpawner.MaxCustomers = _max;
+        One<EntityCustomer>().ViewObjectDestroy(); // as when another farm is shown: the place is freed
         Reload();
         var customer = One<EntityCustomer>();
         Assert.Equal(_state, customer.CurrentEntityState);
         Assert.Equal(_max > 0 ? quest : null, customer.Quest == null ? null : JSONHelper.ToJson(customer.Quest.Serialize()));
         Assert.NotNull(customer.ViewObject);
+    }
+
+    [Fact]
+    public void ReloadedCustomersFindTheirKeptPlacesAndKeepTheirQuests()
+    {
+        Farm();
+        Customer();
+        Customer();
+        Host.Run(8, 0.1f);
+        string Quests() => string.Join(" ", player.Entities.GetEntities<EntityCustomer>().Select(_c => _c.CurrentEntityState + (_c.Quest == null ? "" : JSONHelper.ToJson(_c.Quest.Serialize()))));
+        var quests = Quests();
+        Reload();
+        Assert.Equal(quests, Quests());
+        Reload();
+        Assert.Equal(quests, Quests());
     }
 
     [Fact]
