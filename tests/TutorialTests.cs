@@ -32,7 +32,7 @@ public class TutorialTests : SceneTest
         tutorial.Stages.AddRange(_stages);
         if (_player)
         {
-            tutorial.Targets.AddRange(_player.Entities.GetEntities<EntityBase>());
+            Scene.Set(tutorial, "targetData", _player.Entities.GetEntities<EntityBase>().ConvertAll(_e => _e.EntityData));
         }
         tutorial.Run();
         return tutorial;

@@ -19,6 +19,7 @@ namespace Mimenia.SDK.Tutorial
         public List<TutorialStage> Stages = new List<TutorialStage>();
         [SerializeField] private List<GameObject> uiTargets = new List<GameObject>();
         [SerializeField] private Transform node;
+        [SerializeField] private List<EntityData> targetData = new List<EntityData>();
         private List<EntityBase> targets = new List<EntityBase>();
         private List<Func<bool>> conditions = new List<Func<bool>>();
 
@@ -169,9 +170,13 @@ namespace Mimenia.SDK.Tutorial
         {
         }
 
+        /// <summary>
+        /// Finds the player's entities that targetData names (missing ones are skipped) and starts.
+        /// </summary>
         private void BeginRun()
         {
             isRunning = true;
+            targets = targetData.ConvertAll(_data => Player.Current.Entities.GetEntity(_data)).FindAll(_entity => _entity != null);
             RefreshLinks();
             OnStartEvent.Execute(this);
             OnGlobalStartEvent.Execute(this);
