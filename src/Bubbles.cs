@@ -31,10 +31,12 @@ public static class Bubbles
 
     /// <summary>
     /// Shows a bubble (an object with an Image) of the type under the node, replacing one of that
-    /// type already there.
+    /// type already there; none without a node.
     /// </summary>
     public static void ShowCustom(Transform _node, string _type, Bubble _content)
     {
+        if (_node == null)
+            return;
         shown.RemoveAll(_b => !_b);
         GameObject bubble = shown.Find(_b => _b.transform.parent == _node && _b.name == _type);
         if (bubble == null)

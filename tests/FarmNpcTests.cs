@@ -273,6 +273,8 @@ public class FarmNpcTests : SceneTest
         player.LoadLocal();
         var daily = One<EntityDaily>();
         Assert.Equal((_position, false, _listLength), (daily.BonusPosition, daily.IsCollected, daily.BonusList.Length));
+        var bubbles = (List<GameObject>)typeof(Bubbles).GetField("shown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Equal(new[] { daily.BubbleNode }, bubbles.Select(_b => _b.transform.parent));
     }
 
     // ---- Export dock ----
