@@ -151,13 +151,18 @@ public class EntityTests : SceneTest
         Assert.Same(yard.ViewObjectTransform, animal.ViewObjectTransform.parent);
         Assert.True(Anim(animal).GetBool("IsHungry"));
 
-        var start = animal.ViewObjectTransform.localPosition;
         animal.jobs.AddJob(recipe);
-        Host.Run(3f);
+        Tap(animal);
+        Tap(animal);
+        var start = animal.ViewObjectTransform.localPosition;
+        Host.Run(0.9f);
+        Assert.Equal(start, animal.ViewObjectTransform.localPosition);
+        Host.Run(2f);
         Assert.NotEqual(start, animal.ViewObjectTransform.localPosition);
         Assert.InRange(animal.ViewObjectTransform.localPosition.x, -1.875f, 1.875f);
         Host.Run(3f);
         Assert.True(Anim(animal).GetBool("IsReady"));
+        Assert.Equal(EntityState.IDLE, animal.CurrentEntityState);
 
         Tap(animal);
         Tap(animal);
@@ -356,6 +361,7 @@ public class EntityTests : SceneTest
         area.Index = 2;
         area.ZoneBorder = Scene.Add<UnitPathPosition>();
         area.ZoneBorder.Size = new Vector2(6f, 6f);
+        area.ZoneBorder.transform.position = new Vector3(10f, 0f, 0f);
         area.UnlockFinishTime = Clocks.time + 1000;
         var puff = Scene.Go("Puff", Scene.Assets.transform);
         PoolManager.Pools.Create("particles").CreatePrefabPool(new PrefabPool(puff.transform));
@@ -376,7 +382,7 @@ public class EntityTests : SceneTest
                 states.Add(Anim(mower).CurrentState);
         }
         Assert.Equal("work_3 stop stop stop stop idle_a work_3 stop", string.Join(" ", states));
-        Assert.InRange(unit.transform.position.x, -3f, 3f);
+        Assert.InRange(unit.transform.position.x, 7f, 13f);
 
         area.UnlockFinishTime = Clocks.time;
         Host.Step();

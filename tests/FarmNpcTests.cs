@@ -134,14 +134,17 @@ public class FarmNpcTests : SceneTest
     }
 
     [Fact]
-    public void CustomerWithoutQuestInPoolStaysAwayWalksOutSadAndPoolGrowthCallsItIn()
+    public void CustomerWithoutQuestInPoolStaysAwayUntilPoolGrowthCallsItIn()
     {
         Farm();
         CustomerSpawner.CurrentQuestPool = 0;
         var customer = Customer();
         Assert.Equal(EntityState.AWAY, customer.CurrentEntityState);
-        Host.Run(1);
-        Assert.Equal(EntityState.MOVE_OUT_SAD, customer.CurrentEntityState);
+        for (int i = 0; i < 1800; i++)
+        {
+            Host.Step();
+            Assert.Equal(EntityState.AWAY, customer.CurrentEntityState);
+        }
         CustomerSpawner.CurrentQuestPool = 1;
         Assert.Equal(EntityState.MOVE_IN, customer.CurrentEntityState);
         Host.Run(8, 0.1f);
@@ -160,11 +163,27 @@ public class FarmNpcTests : SceneTest
         Host.Run(8, 0.1f);
         var quest = JSONHelper.ToJson(One<EntityCustomer>().Quest.Serialize());
         CustomerSpawner.MaxCustomers = _max;
+        One<EntityCustomer>().ViewObjectDestroy(); // as when another farm is shown: the place is freed
         Reload();
         var customer = One<EntityCustomer>();
         Assert.Equal(_state, customer.CurrentEntityState);
         Assert.Equal(_max > 0 ? quest : null, customer.Quest == null ? null : JSONHelper.ToJson(customer.Quest.Serialize()));
         Assert.NotNull(customer.ViewObject);
+    }
+
+    [Fact]
+    public void ReloadedCustomersFindTheirKeptPlacesAndKeepTheirQuests()
+    {
+        Farm();
+        Customer();
+        Customer();
+        Host.Run(8, 0.1f);
+        string Quests() => string.Join(" ", player.Entities.GetEntities<EntityCustomer>().Select(_c => _c.CurrentEntityState + (_c.Quest == null ? "" : JSONHelper.ToJson(_c.Quest.Serialize()))));
+        var quests = Quests();
+        Reload();
+        Assert.Equal(quests, Quests());
+        Reload();
+        Assert.Equal(quests, Quests());
     }
 
     [Fact]
@@ -254,6 +273,8 @@ public class FarmNpcTests : SceneTest
         player.LoadLocal();
         var daily = One<EntityDaily>();
         Assert.Equal((_position, false, _listLength), (daily.BonusPosition, daily.IsCollected, daily.BonusList.Length));
+        var bubbles = (List<GameObject>)typeof(Bubbles).GetField("shown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Equal(new[] { daily.BubbleNode }, bubbles.Select(_b => _b.transform.parent));
     }
 
     // ---- Export dock ----
