@@ -98,7 +98,7 @@ public class Unit : MonoBehaviour
 			if ( _path.Nodes == null )
 				_path.Init();
 
-			UnitPathPosition first = _start != null ? _start : _path.GetNext( null, null );
+			UnitPathPosition first = _start != null ? _start : _path.GetFirst();
 			path = _path;
 			isWalkingAround = true;
 			SetNode( first );

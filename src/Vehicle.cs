@@ -135,10 +135,7 @@ public class Vehicle : MonoBehaviour
 
 	private void Tell( Action<IVehicleMoveReactor> _call )
 	{
-		foreach ( MonoBehaviour behaviour in GetComponentsInChildren<MonoBehaviour>( true ) )
-		{
-			if ( behaviour is IVehicleMoveReactor reactor )
-				_call( reactor );
-		}
+		foreach ( IVehicleMoveReactor reactor in GetComponentsInChildren<IVehicleMoveReactor>( true ) )
+			_call( reactor );
 	}
 }

@@ -6,10 +6,5 @@ namespace Services
     {
         public static object Banners;
         public static object File;
-
-        public static void Reset()
-        {
-            Banners = File = null;
-        }
     }
 }

@@ -14,11 +14,5 @@ namespace Services
             Requested.Add(_sku);
             _onResult?.Invoke(Paid);
         }
-
-        public static void Reset()
-        {
-            Paid = false;
-            Requested.Clear();
-        }
     }
 }

@@ -18,11 +18,5 @@ namespace Mimenia.SDK.Tools
         {
             OpenedURLs.Add(_url);
         }
-
-        public static void Reset()
-        {
-            QuitRequested = false;
-            OpenedURLs.Clear();
-        }
     }
 }

@@ -10,10 +10,6 @@ namespace Services
     {
         public record Friend(string Id, string Name, int Level);
 
-        /// <summary>
-        /// Whether Login succeeds.
-        /// </summary>
-        public static bool AcceptsLogin = true;
         public static bool GroupPageAvailable = true;
 
         public static bool LoggedIn;
@@ -24,8 +20,8 @@ namespace Services
 
         public static void Login(Action<bool> _onResult)
         {
-            LoggedIn |= AcceptsLogin;
-            _onResult?.Invoke(AcceptsLogin);
+            LoggedIn = true;
+            _onResult?.Invoke(true);
         }
 
         public static void Logout()
@@ -58,15 +54,6 @@ namespace Services
         public static Texture2D LoadPhoto(string _id)
         {
             return new Texture2D(1, 1);
-        }
-
-        public static void Reset()
-        {
-            AcceptsLogin = GroupPageAvailable = true;
-            LoggedIn = false;
-            Friends.Clear();
-            PostedLevels.Clear();
-            AppRequests = GroupPageOpens = 0;
         }
     }
 }

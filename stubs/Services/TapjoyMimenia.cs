@@ -10,11 +10,5 @@ namespace Mimenia.SDK.Plugins
         {
             OffersShown++;
         }
-
-        public static void Reset()
-        {
-            OffersCached = false;
-            OffersShown = 0;
-        }
     }
 }

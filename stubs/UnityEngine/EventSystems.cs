@@ -220,8 +220,6 @@ internal static class EventDispatch
                 Execute<IPointerClickHandler>(click, h => h.OnPointerClick(data));
             }
         }
-        current = null;
-        pressHit = null;
-        clickAtPress = null;
+        Reset();
     }
 }

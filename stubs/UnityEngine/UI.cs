@@ -75,8 +75,7 @@ public class Button : UIBehaviour, IPointerClickHandler
 }
 
 /// <summary>
-/// Keeps content, viewport, velocity and a normalized position (default 0,1: the start);
-/// setting a different normalized position raises onValueChanged. Scrolls nothing by itself.
+/// Keeps content, viewport and velocity. Scrolls nothing by itself; onValueChanged is never raised.
 /// </summary>
 [RequireComponent(typeof(RectTransform))]
 public class ScrollRect : UIBehaviour

@@ -120,11 +120,14 @@ namespace Mimenia.SDK.Entities
 			EntityJob job = new EntityJob( _recipe );
 			jobs.Enqueue( job );
 			if ( jobs.Count == 1 )
-			{
-				job.StartTime = Clocks.time;
-				entity.CurrentEntityState = EntityState.PRODUCE;
-				OnProduceBegin.Execute( this, job );
-			}
+				Begin( job, Clocks.time );
+		}
+
+		private void Begin( EntityJob _job, long _start )
+		{
+			_job.StartTime = _start;
+			entity.CurrentEntityState = EntityState.PRODUCE;
+			OnProduceBegin.Execute( this, _job );
 		}
 
 		/// <summary>
@@ -176,11 +179,7 @@ namespace Mimenia.SDK.Entities
 				OnProduceFinish.Execute( this, job );
 
 				if ( jobs.Count > 0 )
-				{
-					jobs.Peek().StartTime = job.FinishTime;
-					entity.CurrentEntityState = EntityState.PRODUCE;
-					OnProduceBegin.Execute( this, jobs.Peek() );
-				}
+					Begin( jobs.Peek(), job.FinishTime );
 			}
 		}
 

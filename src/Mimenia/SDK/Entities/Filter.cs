@@ -70,11 +70,7 @@ namespace Mimenia.SDK.Entities
 			if ( entry.Reference != null )
 				return ( T ) ( object ) entry.Reference;
 
-			Type type = typeof( T );
-			if ( type.IsEnum )
-				return ( T ) Enum.ToObject( type, ( long ) entry.Number );
-
-			return ( T ) Convert.ChangeType( entry.Number, type );
+			return entry.Number.Cast( _defaultValue );
 		}
 	}
 
