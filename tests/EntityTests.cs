@@ -41,21 +41,9 @@ public class EntityTests : SceneTest
         return data;
     }
 
-    private static ComponentFilterSettings Values(params (string Key, float Number, Object Ref)[] _values)
-    {
-        var values = new FilterValuesLocalData();
-        values.Entries.AddRange(_values.Select(_v => new FilterValuesLocalData.Entry { Key = _v.Key, Number = _v.Number, Reference = _v.Ref }));
-        return new ComponentFilterSettings { Values = values };
-    }
-
     private EntityBase Make(EntityData _data, float _x = 0f, float _z = 0f)
     {
         return EntityBase.Create(_data, new Vector3(_x, 0f, _z), null, player.Entities);
-    }
-
-    private static void Tap(EntityBase _entity)
-    {
-        Host.Tap(Scene.ScreenPoint(_entity.ViewObjectWorldPosition));
     }
 
     private static void LongPress(EntityBase _entity)
@@ -82,7 +70,7 @@ public class EntityTests : SceneTest
         logic.ClearSteps = new[] { new EntityComplexCollectable.ClearStep { ItemRequired = new[] { Axe } }, new EntityComplexCollectable.ClearStep { ItemRequired = new[] { Saw } } };
         logic.AutoAdvanceStages = _autoAdvance;
         Scene.Set(logic, "isForcedHidden", _hidden);
-        var data = Data("rock", Values());
+        var data = Data("rock", Scene.Values());
         data.logicPrefab = logic;
         var modes = Scene.Add<ModeSwitcher>(data.prefab.transform);
         Scene.Set(modes, "modes", new[] { Scene.Go("0", modes.transform), Scene.Go("1", modes.transform), Scene.Go("2", modes.transform) });
@@ -108,8 +96,8 @@ public class EntityTests : SceneTest
         map.OnSelectFirst += _current => { log.Add("first " + _current); return false; };
         map.OnSelectSecond += _current => log.Add("second " + _current);
 
-        Tap(entity);
-        Tap(entity);
+        Scene.Tap(entity);
+        Scene.Tap(entity);
 
         Assert.Equal(new[] { "pre", "first True", "pre", "second True" }, log);
     }
@@ -125,11 +113,11 @@ public class EntityTests : SceneTest
 
         map.IsClickableSet(this, false);
         map.IsClickableSet("tutorial", true, 5);
-        Tap(entity);
+        Scene.Tap(entity);
         map.IsClickableReset("tutorial");
-        Tap(entity);
+        Scene.Tap(entity);
         map.IsClickableReset(this);
-        Tap(entity);
+        Scene.Tap(entity);
 
         Assert.Equal(2, taps);
     }
@@ -140,7 +128,7 @@ public class EntityTests : SceneTest
         Farm();
         var recipe = new ItemCraftData { Item = new Item(Milk, 1), Time = 5 };
         var animalData = Data("EntityAnimal", new ComponentJobQueueSettings { RecipeList = { recipe } });
-        var yardData = Data("EntityYard", Values(("animal", 0, animalData), ("max", 2, null)));
+        var yardData = Data("EntityYard", Scene.Values(("animal", 0, animalData), ("max", 2, null)));
         yardData.size = new Vector3(4f, 1f, 4f);
         var yard = (EntityYard)Make(yardData, 10f, 0f);
         var animal = (EntityAnimal)Make(animalData, 2f, 0f);
@@ -152,8 +140,8 @@ public class EntityTests : SceneTest
         Assert.True(Anim(animal).GetBool("IsHungry"));
 
         animal.jobs.AddJob(recipe);
-        Tap(animal);
-        Tap(animal);
+        Scene.Tap(animal);
+        Scene.Tap(animal);
         var start = animal.ViewObjectTransform.localPosition;
         Host.Run(0.9f);
         Assert.Equal(start, animal.ViewObjectTransform.localPosition);
@@ -164,8 +152,8 @@ public class EntityTests : SceneTest
         Assert.True(Anim(animal).GetBool("IsReady"));
         Assert.Equal(EntityState.IDLE, animal.CurrentEntityState);
 
-        Tap(animal);
-        Tap(animal);
+        Scene.Tap(animal);
+        Scene.Tap(animal);
         Assert.Contains(Animator.StringToHash("Click"), Anim(animal).Triggers);
         Assert.False(yardSelected);
         LongPress(animal);
@@ -179,7 +167,7 @@ public class EntityTests : SceneTest
         EntityData cow = Data("EntityAnimal"), pig = Data("EntityAnimal");
         EntityYard Yard(EntityData _animal, float _x)
         {
-            var data = Data("EntityYard", Values(("animal", 0, _animal), ("max", 1, null)));
+            var data = Data("EntityYard", Scene.Values(("animal", 0, _animal), ("max", 1, null)));
             data.size = new Vector3(4f, 1f, 4f);
             return (EntityYard)Make(data, _x);
         }
@@ -196,7 +184,7 @@ public class EntityTests : SceneTest
         bool selected = false;
         near.GetData<ComponentMapObjectData>().OnSelectFirst += _current => selected = true;
         third.PassAllClicksToYard = true;
-        Tap(third);
+        Scene.Tap(third);
         Assert.True(selected);
     }
 
@@ -204,12 +192,12 @@ public class EntityTests : SceneTest
     public void CollectableShowsLevelNeededThenSpendsToolsLivesAndGoes()
     {
         Farm();
-        var garbage = (EntityGarbage)Make(Data("EntityGarbage", Values(("Lives", 2, null), ("Required", 0, ItemDatabase.instance[Axe]))));
+        var garbage = (EntityGarbage)Make(Data("EntityGarbage", Scene.Values(("Lives", 2, null), ("Required", 0, ItemDatabase.instance[Axe]))));
         var shown = new List<(int, GameObject)>();
         player.Items.ItemUpdatedEventEnd += (_id, _count, _obj, _type, _first) => shown.Add((_id, _obj));
         EntityCollectable.OnCollect += (_c, _forced) => player.Items.AddItem(Scene.Coins, 5, _c.ViewGameObject, StatisticTag.NONE);
 
-        Tap(garbage);
+        Scene.Tap(garbage);
         Assert.Equal("Level 3 needed", Soaring);
 
         player.Items.AddItem(Scene.Exp, 20, null, StatisticTag.NONE);
@@ -237,7 +225,7 @@ public class EntityTests : SceneTest
     public void CollectIsAllOrNothing()
     {
         Farm();
-        var garbage = (EntityGarbage)Make(Data("EntityGarbage", Values(("Lives", 3, null), ("Required", 0, ItemDatabase.instance[Saw]))));
+        var garbage = (EntityGarbage)Make(Data("EntityGarbage", Scene.Values(("Lives", 3, null), ("Required", 0, ItemDatabase.instance[Saw]))));
         bool allow = false;
         EntityCollectable.OnCollect += (_c, _forced) => allow;
 
@@ -318,7 +306,7 @@ public class EntityTests : SceneTest
     [Fact]
     public void DefaultGarbageSavesOnlyItsLivesDeltaAndStaysGoneOnceCleared()
     {
-        Farm(new PlayerEntities.DefaultEntity { Data = Data("EntityGarbage", Values(("Lives", 3, null))), Position = Vector3.one });
+        Farm(new PlayerEntities.DefaultEntity { Data = Data("EntityGarbage", Scene.Values(("Lives", 3, null))), Position = Vector3.one });
         var garbage = player.Entities.GetEntities<EntityGarbage>()[0];
         player.Save();
         Assert.Empty(Saved());
@@ -348,7 +336,7 @@ public class EntityTests : SceneTest
         Farm();
         var locked = Make(Data("EntityLocked"));
 
-        Tap(locked);
+        Scene.Tap(locked);
 
         Assert.Equal("Level 3 needed", Soaring);
     }
@@ -365,7 +353,7 @@ public class EntityTests : SceneTest
         area.UnlockFinishTime = Clocks.time + 1000;
         var puff = Scene.Go("Puff", Scene.Assets.transform);
         PoolManager.Pools.Create("particles").CreatePrefabPool(new PrefabPool(puff.transform));
-        var data = Data("EntityMower", Values(("area", 2, null)));
+        var data = Data("EntityMower", Scene.Values(("area", 2, null)));
         var look = data.prefab.AddComponent<TownUnit>().appearance;
         look.IdleAnimationStates = new[] { new UnitAppearance.AnimationState { Value = "idle_a" } };
         var mower = (EntityMower)Make(data);
@@ -373,7 +361,7 @@ public class EntityTests : SceneTest
         var states = new List<string>();
         unit.OnStop += _u => states.Add("stop");
 
-        Tap(mower);
+        Scene.Tap(mower);
         Assert.Same(area, AreaManager.Selected);
         for (int i = 0; i < 900 && states.Count(_s => _s == "stop") < 5; i++)
         {

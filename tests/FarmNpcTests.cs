@@ -55,9 +55,7 @@ public class FarmNpcTests : SceneTest
             data.logicPrefab = _logic;
         }
         data.prefab = Scene.Go(_name, Scene.Assets.transform, typeof(Animator));
-        var values = new FilterValuesLocalData();
-        values.Entries.AddRange(_values.Select(_v => new FilterValuesLocalData.Entry { Key = _v.Key, Number = _v.Number, Reference = _v.Ref }));
-        data.settings.Add(new ComponentFilterSettings { Values = values });
+        data.settings.Add(Scene.Values(_values));
         entities.Add(data);
         return data;
     }
@@ -67,8 +65,6 @@ public class FarmNpcTests : SceneTest
     int Count(int _id) => player.Items.ItemCount(_id);
 
     void Add(int _id, int _count) => player.Items.AddItem(_id, _count, null, StatisticTag.NONE);
-
-    static void Tap(EntityBase _e) => Host.Tap(Scene.ScreenPoint(_e.ViewObjectWorldPosition));
 
     void Reload()
     {
@@ -311,7 +307,7 @@ public class FarmNpcTests : SceneTest
     /// <summary>Takes the first free shipment, waits for new orders and fills them.</summary>
     void Send()
     {
-        Tap(dock);
+        Scene.Tap(dock);
         Host.Run(2.1f);
         Add(Flower, 4);
         Assert.True(dock.TryCompleteRequest(0));
@@ -340,7 +336,7 @@ public class FarmNpcTests : SceneTest
         Assert.Equal(new Vector3(5, 0, 25), ship.transform.position);
         Host.SetFocus(false);
         Assert.Equal(new Notifications.Notification("port", 110, Language.Get("NOTIF_train")), Notifications.Scheduled.Single());
-        Tap(dock);
+        Scene.Tap(dock);
         Assert.Equal("1:50", Scene.Text(Dialog.GetComponentInChildren<UIDialogTimerProgressbar>(), "timeText").text);
         Assert.Single(Dialog.GetComponentInChildren<UIDialogItemList>().GetComponentsInChildren<ItemPrefab>());
         Host.Run(115);
@@ -348,7 +344,7 @@ public class FarmNpcTests : SceneTest
         Assert.True(ship.Available);
         Assert.NotNull(Driver.ViewObject);
         Assert.Equal(("off", "wait"), (view.Anim.CurrentState, view.Chest.CurrentState));
-        Tap(dock);
+        Scene.Tap(dock);
         Assert.Equal((40, 4, "collect"), (Count(Scene.Coins), Count(Bolt), view.Chest.CurrentState));
     }
 
@@ -357,12 +353,12 @@ public class FarmNpcTests : SceneTest
     {
         Dock();
         Send();
-        Tap(dock);
+        Scene.Tap(dock);
         Scene.Get<Button>(Dialog.GetComponentInChildren<UIDialogTimerProgressbar>(), "speedUpButton").onClick.Invoke();
         Assert.True(GUIManager.Instance.GetWindow<UIBank>().IsOpened);
         Assert.False(ship.Available);
         Add(Scene.Gems, 5);
-        Tap(dock);
+        Scene.Tap(dock);
         Scene.Get<Button>(Dialog.GetComponentInChildren<UIDialogTimerProgressbar>(), "speedUpButton").onClick.Invoke();
         Assert.Equal(3, Count(Scene.Gems));
         Assert.True(ship.Available);
@@ -374,11 +370,11 @@ public class FarmNpcTests : SceneTest
     {
         Dock();
         Add(Bolt, 9);
-        Tap(dock);
+        Scene.Tap(dock);
         Assert.Equal((0, 9), (Count(Scene.Coins), Count(Bolt)));
         Assert.Equal("Shed", Scene.Text(Dialog, "titleText").text);
         player.Items.RemoveItem(Bolt, 1, null, StatisticTag.NONE);
-        Tap(dock);
+        Scene.Tap(dock);
         Assert.Equal((20, 10), (Count(Scene.Coins), Count(Bolt)));
     }
 

@@ -56,7 +56,7 @@ public class FeedTests : SceneTest
     T Panel<T>() where T : UIFeedBase
     {
         var p = Scene.Window<T>();
-        Scene.Get<DragItemPrefab>(p, "basket").transform.localPosition = new Vector3(0, -200);
+        Basket(p).transform.localPosition = new Vector3(0, -200);
         return p;
     }
 

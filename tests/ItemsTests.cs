@@ -44,13 +44,8 @@ public class ItemsTests : SceneTest
         Scene.Set(dialog, "partPrefabs", new UIDialogPart[] { Scene.Prefab<UIDialogStorageProgressbar>(), parts, Scene.Prefab<UIDialogButtonConfirm>() });
         if (_start)
         {
-            Start();
+            Scene.Start();
         }
-    }
-
-    private void Start()
-    {
-        Scene.Start();
     }
 
     private static StorageCategories Category(ItemCategory _category) => new StorageCategories { Name = _category.ToString(), Filters = new[] { new StorageCategories.Filter { ItemFilter = 1 << (int)_category, IncludeUntagged = true } } };
@@ -164,7 +159,7 @@ public class ItemsTests : SceneTest
         Build(_start: false);
         var bank = Scene.Window<UIBank>();
         var buy = Scene.Add<BuyItemPrefab>();
-        Start();
+        Scene.Start();
         Add(Wheat, 3);
         Add(Scene.Gems, 10);
         var bought = 0;
@@ -199,7 +194,7 @@ public class ItemsTests : SceneTest
         Build(_start: false);
         var requester = player.gameObject.AddComponent<Requester>();
         Scene.Set(Scene.Window<UIBank>(), "goods", new[] { new VirtualGood { tag = "gems_100", id = Scene.Gems, amount = 100 } });
-        Start();
+        Scene.Start();
 
         Assert.True(Items.AddItem(Wheat, 5, null, StatisticTag.NONE));
         Assert.True(Items.AddItem(Plank, 4, null, StatisticTag.NONE));
@@ -225,7 +220,7 @@ public class ItemsTests : SceneTest
     {
         Build(10, false);
         db.entries[Milk].Weightless = true;
-        Start();
+        Scene.Start();
         Add(Wheat, 8);
 
         Assert.Equal(_added, Items.AddItem(_id, 5, null, StatisticTag.NONE, _method));
@@ -252,7 +247,7 @@ public class ItemsTests : SceneTest
     {
         Scene.Database(Scene.Item(Wheat, "wheat", ItemCategory.Crop), Scene.Item(Milk, "milk", ItemCategory.AnimalProduct), Scene.Item(Plank, "plank", ItemCategory.Tool));
         player = Scene.Player(("barn", 50, Farm), ("silo", 50, new[] { ItemCategory.Crop }));
-        Start();
+        Scene.Start();
         Add(Wheat, 2);
         Add(Milk, 3);
         Add(Plank, 4);

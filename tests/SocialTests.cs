@@ -29,14 +29,6 @@ public class SocialTests : SceneTest
 
     private static bool Ok(Component _lang) => G<Image>(_lang, "okImage").enabled;
 
-    private static Player Begin(params ItemData[] _items)
-    {
-        Scene.Database(_items);
-        var player = Scene.Player();
-        Scene.Start();
-        return player;
-    }
-
     private static void Until(Func<bool> _done)
     {
         for (var i = 0; i < 500 && !_done(); i++)
@@ -86,7 +78,7 @@ public class SocialTests : SceneTest
         foreach (var lang in langs) lang.gameObject.AddComponent<Button>();
         var label = Label<UILocale>(typeof(Text)).GetComponent<Text>();
         var mesh = Label<TextMeshLocale>(typeof(TextMesh)).GetComponent<TextMesh>();
-        var player = Begin();
+        var player = Scene.Begin();
         player.Save();
 
         UISettingsInterface.Show();
@@ -151,7 +143,7 @@ public class SocialTests : SceneTest
     {
         GameServer.Profiles["a"] = "{}";
         var w = Friends("a", "b");
-        var player = Begin();
+        var player = Scene.Begin();
 
         UIFriendsInterface.Show();
         Click(w, "facebookButton");
@@ -171,7 +163,7 @@ public class SocialTests : SceneTest
         SignIn.LoggedIn = true;
         Friends("a");
         var card = Scene.Window<UILikeInterface>();
-        var player = Begin();
+        var player = Scene.Begin();
 
         Player.LoadFriend("a");
         Until(() => card.IsOpened);
@@ -191,7 +183,7 @@ public class SocialTests : SceneTest
         GameServer.Profiles["c"] = "{bad";
         SignIn.LoggedIn = true;
         var w = Friends("a", "b", "c");
-        Begin();
+        Scene.Begin();
 
         UIFriendsInterface.Show();
         Until(() => G<Coroutine>(w, "checkProfiles") == null);
@@ -229,7 +221,7 @@ public class SocialTests : SceneTest
         barn.shopPacks = new[] { new EntityData.ShopPack { Level = 2 }, new EntityData.ShopPack { Level = 3, Count = 2 } };
         var w = LevelUp();
         var other = Scene.Window<WindowBase>();
-        var player = Begin(jam);
+        var player = Scene.Begin(jam);
         Scene.Set(ItemDatabase.instance, "entities", new[] { barn }.ToList());
         var effects = 0;
         player.Items.ItemUpdatedEventEnd += (_id, _count, _o, _type, _first) => effects += _id == Scene.Coins ? _count : 0;
@@ -255,7 +247,7 @@ public class SocialTests : SceneTest
     {
         PlayerPrefs.SetString("data_0", """{"it":{"st":[{"n":"barn","i":[{"n":0,"c":12}]}]}}""");
         var w = LevelUp();
-        var player = Begin();
+        var player = Scene.Begin();
         player.Items.AddItem(Scene.Exp, 7, null, StatisticTag.NONE);
         Assert.Equal((2, false), (player.level, w.IsOpened));
 
@@ -303,7 +295,7 @@ public class SocialTests : SceneTest
     public void FacebookQuestsRewardEachStepThroughADialogAndSaveTheStage()
     {
         var w = Friendly();
-        var player = Begin();
+        var player = Scene.Begin();
 
         w.Open();
         Press(w, 0);
@@ -338,7 +330,7 @@ public class SocialTests : SceneTest
         SignIn.GroupPageAvailable = false;
         PlayerPrefs.SetString("data_0", "{\"fbquest\":{\"questStage\":1}}");
         var w = Friendly();
-        var player = Begin();
+        var player = Scene.Begin();
 
         w.Open();
         Press(w, 2);

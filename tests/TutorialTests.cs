@@ -54,14 +54,6 @@ public class TutorialTests : SceneTest
         return (window, anim);
     }
 
-    private static Player Farm()
-    {
-        Scene.Database();
-        var player = Scene.Player();
-        Scene.Start();
-        return player;
-    }
-
     private static T Entity<T>(Player _player, JsonObject _save, params (string, float)[] _values) where T : EntityBase
     {
         var data = ScriptableObject.CreateInstance<EntityData>();
@@ -128,7 +120,7 @@ public class TutorialTests : SceneTest
     [Fact]
     public void HidingStepHidesEveryTargetThatCanBeHiddenAndCompletes()
     {
-        var player = Farm();
+        var player = Scene.Begin();
         var daily = Entity<EntityDaily>(player, new JsonObject { { "cl", true } });
         var heap = Entity<EntityComplexCollectable>(player, null);
         var plain = Entity<EntityDefault>(player, null);
@@ -146,7 +138,7 @@ public class TutorialTests : SceneTest
     [Fact]
     public void RepairStepWaitsForTheRepairToFinish()
     {
-        var player = Farm();
+        var player = Scene.Begin();
         var house = Entity<EntityRepairable>(player, null, ("broken", 1), ("repair", 10));
         var log = new List<string>();
 
@@ -163,7 +155,7 @@ public class TutorialTests : SceneTest
     [Fact]
     public void RepairStepCompletesAtOnceWhenRepairedOrWithoutATarget()
     {
-        var player = Farm();
+        var player = Scene.Begin();
 
         Assert.Null(Run(null, new TutorialConditionEntityRepaired()).currentStage);
         Entity<EntityRepairable>(player, null);
@@ -173,7 +165,7 @@ public class TutorialTests : SceneTest
     [Fact]
     public void RepairStepUnsubscribesWhenItEnds()
     {
-        var player = Farm();
+        var player = Scene.Begin();
         var house = Entity<EntityRepairable>(player, null, ("broken", 1));
         var next = new Step { Log = new List<string>(), Id = "next" };
         var tutorial = Run(player, new TutorialConditionEntityRepaired(), next);
