@@ -220,7 +220,9 @@ public class EntityAnimal : EntityBase
     {
         var go = Instantiate(_entity.prefab);
         // Prefabs lacking a YardUnit get one added, so unit is never null while a view exists.
-        unit = go.GetComponent<YardUnit>() ?? go.gameObject.AddComponent<YardUnit>();
+        unit = go.GetComponent<YardUnit>();
+        if (unit == null)
+            unit = go.gameObject.AddComponent<YardUnit>();
         unit.InitManual();
         return unit.gameObject;
     }

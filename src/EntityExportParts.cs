@@ -87,7 +87,7 @@ public class EntityExportParts : EntityUnlockable, ISender
 		{
 			Driver = Controller.GetEntity( DriverData ) as EntityCitizen;
 			if ( Driver != null )
-				SaveDriver( Driver );
+				Driver.OnThisVisibilityConfirm += DisableDriver;
 
 			OnEntityCreate += SaveDriver;
 			OnEntityDestroy += RemoveDriver;

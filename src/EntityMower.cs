@@ -91,9 +91,8 @@ public class EntityMower : EntityBase {
 		bool _ok = unit.Move(Area.ZoneBorder.GetRandomPoint(true));
 		unit.appearance.TriggerState("work_3");
 		if (!_ok) {
-			// Retries with a new random border point when the move fails; this recurses until a
-			// move succeeds.
-			MoveStart();
+			// Retries with a new random border point on a later frame when the move fails.
+			ViewObject.StartCoroutine(WaitAndStart());
 		}
 	}
 	protected void DisapplyOnStop() {

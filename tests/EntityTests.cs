@@ -381,5 +381,11 @@ public class EntityTests : SceneTest
         Assert.False(view);
         Assert.Empty(player.Entities.GetEntities<EntityMower>());
         Assert.Single(PoolManager.Pools["particles"].prefabPools["Puff"].spawned);
+
+        // A border with no room to move in: the mower tries again on the next frames.
+        area.ZoneBorder.Size = Vector2.zero;
+        var stuck = (EntityMower)Make(data, 10f);
+        Host.Run(0.1f);
+        Assert.False(stuck.ViewGameObject.GetComponent<TownUnit>().IsMoving);
     }
 }

@@ -138,7 +138,9 @@ namespace Mimenia.SDK.Entities
 			go.transform.SetParent( _controller.transform, false );
 			AddComponents( go, _data );
 
-			EntityBase entity = ( EntityBase ) ( go.GetComponent( type ) ?? go.AddComponent( type ) );
+			EntityBase entity = ( EntityBase ) go.GetComponent( type );
+			if ( entity == null )
+				entity = ( EntityBase ) go.AddComponent( type );
 			entity.EntityData = _data;
 			entity.Controller = _controller;
 			entity.position = _position;
