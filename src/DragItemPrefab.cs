@@ -262,10 +262,10 @@ public class DragItemPrefab : ItemPrefab,
         Recipe = _recipe;
 
         // A negative index, or a recipe with no components, shows the product. Otherwise it shows
-        // the component at that index.
+        // the component at that index, or the product when there is none at it.
         RecipeItemShown = _componentIndex < 0 || Recipe.Components.Count == 0
             ? Recipe.Item
-            : Recipe.Components.Get(_componentIndex, (Item)null);
+            : Recipe.Components.Get(_componentIndex, Recipe.Item);
 
         SetImage(RecipeItemShown.Data.icon);
 

@@ -96,6 +96,7 @@ public struct ItemFloat : IItem
     public override bool Equals(object obj)
     {
         if (obj == null && Data == null) return true;
+        if (obj is ItemFloat f) return Data == f.Data;
         var i = obj as Item;
         if (i != null)
             return Data == i.Data;
@@ -166,7 +167,7 @@ public struct ItemFloat : IItem
     }
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return Data == null ? 0 : Data.GetHashCode();
     }
     /// <summary>
     /// The id as text, or "-1" when there is no Data.
@@ -184,11 +185,11 @@ public struct ItemFloat : IItem
     }
     public Item Floor()
     {
-        return new Item(Data, Mathf.FloorToInt(this.Count));
+        return new Item(Data, Mathf.FloorToInt(CountFloat));
     }
     public Item Ceil()
     {
-        return new Item(Data, Mathf.CeilToInt(this.Count));
+        return new Item(Data, Mathf.CeilToInt(CountFloat));
     }
     public Item Round()
     {

@@ -164,8 +164,7 @@ public class ItemPrefab : GUIItem, IPointerDownHandler, IPointerUpHandler
     protected virtual void OnDisable()
     {
         // Resets the scale so a hidden and reused icon does not stay enlarged.
-        if (iconScaleTweener != null)
-            iconScaleTweener.ResetToBeginning();
+        PlayReverse(true);
     }
 
     protected virtual void SetActive(bool _isActive)

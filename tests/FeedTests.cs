@@ -133,6 +133,10 @@ public class FeedTests : SceneTest
 
         Assert.Equal(2, player.Items.ItemCount(Egg));
         Assert.False(Basket(panel).gameObject.activeSelf);
+
+        // A component index past the recipe's components shows the product.
+        Recipe.Init(hens[0].jobs.Settings.RecipeList[0], EntityCategory.Farm, true, 1);
+        Assert.Same(ItemDatabase.instance[Egg].icon, Scene.Get<Image>(Recipe, "Image").sprite);
     }
 
     [Fact]

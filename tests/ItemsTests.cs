@@ -86,7 +86,10 @@ public class ItemsTests : SceneTest
         Press(window, "switchButton");
         Assert.Same(Items.Storages[0], UIStorage.TargetStorage);
 
+        var icon = Scene.Get<Transform>(Shown()[0], "ClickTarget");
         window.Close();
+        Host.Run(1);
+        Assert.Equal(Vector3.one, icon.localScale);
         Add(Wheat, 10);
         UIStorage.Show(null);
         Assert.Equal("7/50", Bar);
@@ -240,6 +243,17 @@ public class ItemsTests : SceneTest
         Assert.False(Items.RemoveItems(new[] { new Item(Wheat, 2), new Item(Plank, 1) }, null, StatisticTag.NONE));
         Assert.Equal((5, 0), (Items.ItemCount(Wheat), Items.ItemCount(Milk)));
         Assert.True(Items.RemoveItems(new[] { new Item(Wheat, 2), new Item(Wheat, 3) }, null, StatisticTag.NONE));
+        Assert.True(Items.RemoveItems(null, null, StatisticTag.NONE));
+    }
+
+    [Fact]
+    public void ItemValuesMatchByTheirDataAndRoundOrCopyTheirCounts()
+    {
+        Build();
+        Assert.Equal((2, 3), (new ItemFloat(db.entries[Wheat], 2.6f).Floor().Count, new ItemFloat(db.entries[Wheat], 2.4f).Ceil().Count));
+        Assert.Contains(new ItemFloat(db.entries[Wheat], 1f), new List<ItemFloat> { new ItemFloat(db.entries[Wheat], 3f) });
+        Assert.True(new HashSet<Item> { new Item(Wheat, 5) }.Contains(new Item(Wheat, 1)));
+        Assert.Equal(new[] { 4 }, Item.BoostItems(new[] { new Item(Wheat, 4) }, 0f, true).Select(_i => _i.Count));
     }
 
     [Fact]
@@ -279,6 +293,12 @@ public class ItemsTests : SceneTest
         Add(Wheat, 1);
         Add(Milk, 1);
         Assert.Equal(new[] { true, true, false, true, false, true }, first);
+
+        // An older save keeps one flat list and no storages; the starting items are not added to it.
+        Scene.Set(Items, "itemsDefault", new List<Item> { new Item(Wheat, 1) });
+        PlayerPrefs.SetString("data_0", "{\"it\":{\"i\":[{\"n\":3,\"c\":5}]}}");
+        player.LoadLocal();
+        Assert.Equal(5, Items.ItemCount(Wheat));
     }
 
     [Fact]

@@ -34,7 +34,7 @@ namespace Mimenia.SDK.Items
         /// <summary>
         /// Copies the id and the raw count. A null source gives id -1 and count 0.
         /// </summary>
-        public Item(Item _item) : this(_item?.Data, _item?.count.count ?? 0)
+        public Item(Item _item) : this(_item?.id ?? -1, _item?.count.count ?? 0)
         {
         }
         public Item(ItemData _data, int _count) : this(_data != null ? _data.id : -1, _count)
@@ -202,7 +202,7 @@ namespace Mimenia.SDK.Items
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Data == null ? 0 : Data.GetHashCode();
         }
         public override string ToString()
         {
@@ -246,7 +246,7 @@ namespace Mimenia.SDK.Items
             if (_items == null) return null;
             var newItems = _clone ? new Item[_items.Length] : _items;
             if (_items.Length == 0) return newItems;
-            if (_boost <= 0f) return newItems;
+            if (_boost <= 0f && !_clone) return newItems;
             for (var i = 0; i < _items.Length; i++)
             {
                 newItems[i] = BoostItem(_items[i], _boost, _clone);
@@ -259,7 +259,7 @@ namespace Mimenia.SDK.Items
             // The list copy is shallow. Items are still cloned one by one in the loop below.
             var newItems = _clone ? new List<Item>(_items) : _items;
             if (_items.Count == 0) return newItems;
-            if (_boost <= 0f) return newItems;
+            if (_boost <= 0f && !_clone) return newItems;
             for (var i = 0; i < _items.Count; i++)
             {
                 newItems[i] = BoostItem(_items[i], _boost, _clone);

@@ -178,7 +178,7 @@ namespace Mimenia.SDK.Items
                         {
                             return true;
                         }
-                        return MaxCapacity <= 0 || CurrentAmount + _count < MaxCapacity;
+                        return MaxCapacity <= 0 || CurrentAmount + _count <= MaxCapacity;
                     }
 
                     default:
@@ -769,7 +769,7 @@ namespace Mimenia.SDK.Items
             if (!shownItems.IsInRange(_id))
             {
                 Debug.LogError("Item with ID " + _id + " is out of bounds");
-                return true;
+                return false;
             }
 
             if (!GetStorage(_id).Add(_id, _count, _method))
@@ -854,6 +854,10 @@ namespace Mimenia.SDK.Items
 
         public bool RemoveItems(IList<Item> _itemList, GameObject _object, StatisticTag _statisticTag, DisplayType _type = DisplayType.Normal)
         {
+            if (_itemList == null)
+            {
+                return true;
+            }
             // All removals are validated first, so the list is removed entirely or not at all.
             if (!CanRemoveItems(_itemList))
             {
@@ -1054,9 +1058,9 @@ namespace Mimenia.SDK.Items
                     storage.DeserializeItems();
                 }
             }
-            else
+            else if (itemsList == null)
             {
-                // no storages provided - add default one
+                // no storages nor flat item list provided - add default one
                 foreach (Item item in itemsDefault)
                 {
                     GetStorage(item.id).Add(item, ProcessMethod.NoCheck);
