@@ -120,11 +120,12 @@ public class GUIList : MonoBehaviour, IEnumerable<GUIItem>
     }
 
     /// <summary>
-    /// Keeps the first _amount entries active and deinits and hides the rest. _amount is first
-    /// clamped to Count.
+    /// Keeps the first _amount entries active and deinits and hides the rest. With _addLacking the
+    /// entries missing up to _amount are added, active.
     /// </summary>
     public void Clear(int _amount, bool _addLacking = false)
     {
+        int diff = _amount - entries.Count;
         if (entries.Count < _amount)
             _amount = entries.Count;
 
@@ -141,9 +142,8 @@ public class GUIList : MonoBehaviour, IEnumerable<GUIItem>
             }
         }
 
-        if (_addLacking && entries.Count < _amount)
+        if (_addLacking && diff > 0)
         {
-            int diff = _amount - entries.Count;
             for (int i = 0; i < diff; i++)
             {
                 AddItemObject();

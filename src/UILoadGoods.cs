@@ -161,11 +161,12 @@ public class UILoadGoods : MonoBehaviour
 			itemImage.sprite = this.itemSelected.icon;
 
 			// The maximum is the smaller of the limiter and the stock not already loaded. E.g. 20
-			// owned, 5 loaded and a limit of 999 gives 15. It can be negative, so the count then
-			// drops to 0.
-			currentMax = Math.Min(this.itemLimiter(this.itemSelected), count - lCount);
-			// A positive maximum forces at least 1 so a fresh pick is never shown at zero.
-			currentCount = currentMax > 0 ? Mathf.Max( 1, currentCount ) : 0;
+			// owned, 5 loaded and a limit of 999 gives 15. With more loaded than owned it is 0, so
+			// the count then drops to 0.
+			currentMax = Math.Max(0, Math.Min(this.itemLimiter(this.itemSelected), count - lCount));
+			// A positive maximum forces at least 1 so a fresh pick is never shown at zero, and caps
+			// a count kept from before.
+			currentCount = currentMax > 0 ? Mathf.Clamp( currentCount, 1, currentMax ) : 0;
 		}
 		
 		this.SetProgress();

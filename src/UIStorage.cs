@@ -70,6 +70,7 @@ public class UIStorage : WindowBase
 
 
     private Coroutine loadItemRoutine;
+    private Coroutine loadEntitiesRoutine;
     private Func<Item, bool> isItemVisible;
 
     protected override void Awake()
@@ -219,15 +220,21 @@ public class UIStorage : WindowBase
     {
         items.Clear();
 
+        // A storage that no category takes lists nothing.
+        var filters = currentCategory?.Filters ?? new StorageCategories.Filter[0];
 
         var entityDataList = new List<EntityData>();
         // Entities are shown when any filter of the category has the bit for the entity's category
         // set.
         entityDataList.AddRange(Player.Current.Entities.GetEntitiesInStorage(_e =>
-            currentCategory.Filters.IndexOf(_flt => (_flt.EntityFilter & 1 << (byte) _e.Category) > 0) >= 0));
+            filters.IndexOf(_flt => (_flt.EntityFilter & 1 << (byte) _e.Category) > 0) >= 0));
 
-        if (entityDataList.Count > 0)
-            StartCoroutine(LoadEntitiesCoroutine(entityDataList));
+        // Each distinct entity takes one of the first slots; they are made now so that item slots
+        // follow them.
+        var entitySlots = new HashSet<EntityData>(entityDataList).Count;
+        items.Clear(entitySlots, true);
+        // Passing the routine by ref stops the entities of a previous fill from writing these slots.
+        this.StartCoroutine(LoadEntitiesCoroutine(entityDataList), ref loadEntitiesRoutine);
 
 
         List<Item> itemList = new List<Item>();
@@ -239,7 +246,7 @@ public class UIStorage : WindowBase
         {
             var isVisible = false;
 
-            foreach (var filter in currentCategory.Filters)
+            foreach (var filter in filters)
             {
                 if ((filter.ItemFilter & (1 << (byte) item.Data.Category)) == 0)
                     continue;
@@ -259,14 +266,14 @@ public class UIStorage : WindowBase
         }
 
         // Passing the routine by ref lets a new fill take the place of a running one.
-        this.StartCoroutine(LoadItemCoroutine(itemList), ref loadItemRoutine);
+        this.StartCoroutine(LoadItemCoroutine(itemList, entitySlots), ref loadItemRoutine);
     }
 
-    private IEnumerator LoadItemCoroutine(IList<Item> itemsList)
+    private IEnumerator LoadItemCoroutine(IList<Item> itemsList, int _firstSlot)
     {
 
-        // The slot index follows the list position, so hidden or empty items leave their slot as
-        // it was.
+        // The slot index follows the list position after the entity slots, so hidden or empty
+        // items leave their slot as it was.
         for (int i = 0; i < itemsList.Count; i++)
         {
             Item item = itemsList[i];
@@ -275,7 +282,7 @@ public class UIStorage : WindowBase
             {
                 if (isItemVisible is null || isItemVisible.Invoke(item))
                 {
-                    var itemPref = (ItemPrefab) items.GetItem(i);
+                    var itemPref = (ItemPrefab) items.GetItem(_firstSlot + i);
                     itemPref.Init(item);
                     // The handler is removed first, so repeated fills never attach it twice. It is
                     // only attached again outside browsing mode.

@@ -67,13 +67,18 @@ public class ItemsTests : SceneTest
         Add(Wheat, 5);
         Add(Milk, 2);
         Add(Plank, 3);
+        // Two stored animals (ids 8, 9) that the crop tab lists before its items.
+        const Mimenia.SDK.Entities.EntityCategory animal = Mimenia.SDK.Entities.EntityCategory.Animal;
+        Scene.Get<List<EntityData>>(player.Entities, "stored").AddRange(new[] { 8, 9 }.Select(_id => { var e = ScriptableObject.CreateInstance<EntityData>(); e.id = _id; e.Category = animal; return e; }));
+        Scene.Get<StorageCategories[]>(window, "Categories")[0].Filters[0].EntityFilter = 1 << (int)animal;
 
         UIStorage.Show(null);
         Host.Run(1);
 
-        Assert.Equal(new[] { Wheat }, Shown().Select(_p => _p.EntryID));
+        Assert.Equal(new[] { 8, 9, Wheat }, Shown().Select(_p => _p.EntryID));
         var tabs = Scene.Get<GUIList>(window, "tabs");
         Assert.Equal((true, 2), (tabs.gameObject.activeSelf, tabs.entries.Count(_e => _e.gameObject.activeSelf)));
+        Press(tabs.entries[0], "button");
         Press(tabs.entries[1], "button");
         Host.Run(1);
         Assert.Equal(new[] { Milk }, Shown().Select(_p => _p.EntryID));
@@ -94,6 +99,13 @@ public class ItemsTests : SceneTest
         Assert.NotEqual("17/50", Bar);
         Host.Run(2);
         Assert.Equal("17/50", Bar);
+
+        // No category takes the warehouse's materials: it opens with an empty list.
+        window.Close();
+        Scene.Get<StorageCategories[]>(window, "Categories")[2].Filters[0].ItemFilter = 0;
+        UIStorage.Show(Items.Storages[1]);
+        Host.Run(1);
+        Assert.Equal(("Warehouse", 0), (Scene.Text(window, "storeName").text, Shown().Count));
     }
 
     [Fact]
@@ -127,6 +139,12 @@ public class ItemsTests : SceneTest
         UIStorage.GetItem(target, () => selected++, () => canceled++);
         window.Close();
         Assert.Equal((1, 1), (selected, canceled));
+
+        // More wheat loaded elsewhere than owned: nothing can be loaded, and sending loads none.
+        UIStorage.GetItem(target, null, null, null, null, (_d, _i) => 9);
+        Assert.Equal("0/0", Scene.Text(goods, "itemLoadProgressText").text);
+        Press(goods, "sendOrder");
+        Assert.Equal((Wheat, 0), (target.id, target.Count));
     }
 
     [Fact]
