@@ -82,12 +82,17 @@ public class PooledScrollPanel : MonoBehaviour
     private void OnEnable()
     {
         Scroller.onValueChanged.AddListener(OnViewMove);
+        // Items still queued when the panel was disabled are shown on.
+        if (showElements.Count > 0)
+            showingCoroutine = StartCoroutine(Shower());
     }
 
     private void OnDisable()
     {
-        // Clearing the handle lets CheckVisibility start a fresh Shower later instead of waiting
-        // on a routine that may no longer run.
+        // Stopping the routine and clearing the handle leaves one Shower at a time: OnEnable or
+        // CheckVisibility starts a fresh one later.
+        if (showingCoroutine != null)
+            StopCoroutine(showingCoroutine);
         showingCoroutine = null;
         Scroller.onValueChanged.RemoveListener(OnViewMove);
     }
@@ -141,6 +146,14 @@ public class PooledScrollPanel : MonoBehaviour
                     if (showElements[j] > i) showElements[j]--;
                 }
                 elements.RemoveAt(i);
+                contentHeight = elements.Count * elementHeight;
+                contentRectTransform.SetSizeWithCurrentAnchors(ContentDirection.y > ContentDirection.x ? RectTransform.Axis.Vertical : RectTransform.Axis.Horizontal, contentHeight);
+                // Shown items after the removed one move up into its place.
+                for (int j = i; j < elements.Count; j++)
+                {
+                    if (elements[j].Visual != null)
+                        elements[j].Visual.transform.localPosition = ContentDirection * (ReverseOrder ? -1 : 1) * (-j + offset - 1) * elementHeight;
+                }
                 // Forgetting the old band makes the next CheckVisibility rebuild it instead of
                 // returning early.
                 top = -1;
@@ -198,7 +211,7 @@ public class PooledScrollPanel : MonoBehaviour
         contentRectTransform.localPosition = ContentDirection * elementHeight * (ReverseOrder ? elements.Count - _index : _index);
         // Turns the new local position back into a normalized value so bounds match the jump,
         // since setting the position directly may not raise onValueChanged.
-        OnViewMove(new Vector2(0, 1 - Vector2.Dot(ContentDirection, contentRectTransform.localPosition) / contentHeight));
+        OnViewMove(new Vector2(0, 1 - Vector2.Dot(ContentDirection, contentRectTransform.localPosition) / contentHeightKoef));
         Scroller.velocity = Vector2.zero;
         CheckVisibility();
     }
@@ -244,6 +257,8 @@ public class PooledScrollPanel : MonoBehaviour
             Push(i);
         }
         elements.Clear();
+        contentHeight = 0;
+        contentRectTransform.SetSizeWithCurrentAnchors(ContentDirection.y > ContentDirection.x ? RectTransform.Axis.Vertical : RectTransform.Axis.Horizontal, 0);
         top = -1;
         bottom = -1;
         for (int i = 0; i < ForcedItems.Length; i++)
@@ -256,7 +271,7 @@ public class PooledScrollPanel : MonoBehaviour
     {
         // Band of item indices, e.g. bounds 150..550, length 80, no offsets: floor gives 1..6,
         // clamped to 0..Count-1.
-        int topB = Mathf.Clamp(Mathf.FloorToInt(bounds.x / elementHeight + ViewSizeOffsets.x), 0, elements.Count - 1),
+        int topB = Mathf.Clamp(Mathf.FloorToInt(bounds.x / elementHeight - ViewSizeOffsets.x), 0, elements.Count - 1),
             bottomB = Mathf.Clamp(Mathf.FloorToInt(bounds.y / elementHeight + ViewSizeOffsets.y), 0, elements.Count - 1);
 
         // Mirrors the band so index i stands at Count-1-i. E.g. Count 10, band 1..6 becomes 3..8.
@@ -315,6 +330,8 @@ public class PooledScrollPanel : MonoBehaviour
         while (showElements.Count > 0)
         {
             yield return timeoutRoutine;
+            // Set, Clear or Remove may have emptied the queue during the wait.
+            if (showElements.Count == 0) break;
             Show(showElements[0]);
             showElements.RemoveAt(0);
         }

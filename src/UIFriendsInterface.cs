@@ -68,10 +68,13 @@ public class UIFriendsInterface : WindowBase
             {
                 friend.lastLoadTime = Clocks.time;
             }
+            // The list may have moved during the request, so the friend's view is looked up again.
+            found = (FriendsIcon) friendsList.Find(_i => _i == friend1, false);
             if (found != null)
             {
                 found.RefreshStatus();
             }
+            www.Dispose();
         }
         // Cleared so the next Init sees no routine left to stop.
         checkProfiles = null;

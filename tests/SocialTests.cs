@@ -152,6 +152,24 @@ public class SocialTests : SceneTest
         Assert.Equal(new[] { ("a", true), ("b", false) }, w.GetComponentsInChildren<FriendsIcon>().Select(_i => (Txt(_i, "nameText"), G<GameObject>(_i, "loadedMark").activeSelf)));
         Click(w, "facebookButton");
         Assert.Equal(1, SignIn.AppRequests);
+
+        // Ten rows of 80 in a view of 400, one spare row each side: a jump, a removal, an empty list.
+        var list = G<PooledScrollPanel>(w, "friendsList");
+        var ten = Enumerable.Range(0, 10).Select(_i => new SocialManager.SocialData { id = "f" + _i, name = "f" + _i }).ToArray();
+        string Rows() => string.Join(" ", w.GetComponentsInChildren<FriendsIcon>().Select(_i => Txt(_i, "nameText") + ":" + _i.transform.localPosition.y).OrderBy(_r => _r));
+        list.ViewSizeOffsets = Vector2.one;
+        list.Set(ten);
+        list.ScrollTo(5);
+        Assert.Equal("f4:-360 f5:-440 f6:-520 f7:-600 f8:-680 f9:-760", Rows());
+        list.Remove(ten[7]);
+        Assert.Equal((720f, "f4:-360 f5:-440 f6:-520 f8:-600 f9:-680"), (list.Scroller.content.rect.height, Rows()));
+        list.Set(new SocialManager.SocialData[0]);
+        Assert.Equal((0f, ""), (list.Scroller.content.rect.height, Rows()));
+        // Rows queued one a frame, the list cleared before the next frame and before the checks end.
+        list.ShowTimeout = 0;
+        list.Set(ten);
+        list.Clear();
+        Until(() => G<Coroutine>(w, "checkProfiles") == null);
         Player.SetActive(player);
         Assert.False(w.IsOpened);
     });

@@ -16,8 +16,9 @@ public sealed class WWWForm
 /// <summary>
 /// POSTs the form (application/x-www-form-urlencoded). isDone turns true when the request ends;
 /// error is null on a 2xx answer, else a message. A coroutine yielding it waits until isDone.
+/// Dispose has nothing to release here.
 /// </summary>
-public class WWW
+public class WWW : IDisposable
 {
     static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -57,4 +58,8 @@ public class WWW
     public string error => m_Done ? m_Error : null;
 
     public string text => m_Done ? m_Text : "";
+
+    public void Dispose()
+    {
+    }
 }
