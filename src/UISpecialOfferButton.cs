@@ -38,7 +38,7 @@ public class UISpecialOfferButton : MonoBehaviour{
 
 		if (Mimenia.SDK.IAP.SpecialOffers.Offer != null)
 		{
-			OnOfferBegin(Mimenia.SDK.IAP.SpecialOffers.Offer, Mimenia.SDK.IAP.SpecialOffers.Timeout);
+			OnOfferRefresh(Mimenia.SDK.IAP.SpecialOffers.Offer, Mimenia.SDK.IAP.SpecialOffers.Timeout);
 		}
 		else
 		{

@@ -120,6 +120,9 @@ public class OfferTests : SceneTest
         Assert.Equal(new[] { "gems_10_sale" }, Billing.Requested);
         Assert.False(window.IsOpened);
         Assert.Equal(0, Mimenia.SDK.Player.Current.Items.ItemCount(Scene.Gems));
+        // A button made while the offer runs (a scene load) shows it without reopening the window.
+        var again = Object.Instantiate(button);
+        Assert.Equal((false, true, "1:00:00"), (window.IsOpened, again.gameObject.activeSelf, again.Timer.text));
 
         Host.Run(3601, 1);
         Assert.Null(SpecialOffers.Offer);
