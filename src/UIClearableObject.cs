@@ -38,8 +38,13 @@ public class UIClearableObject : UIFeedBase
     {
         if (_b)
         {
-            // Target is cleared before Close so OnClose finds no clearable to unsubscribe from,
-            // since this handler is already finishing.
+            // The handler is removed here, as the target is cleared before Close and OnClose then
+            // finds no clearable to unsubscribe from.
+            EntityClearable c = this.target as EntityClearable;
+            if (c != null)
+            {
+                c.OnClearEnd -= this.OnCleared;
+            }
             this.target = null;
             this.Close();
         }

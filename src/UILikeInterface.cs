@@ -45,8 +45,9 @@ public class UILikeInterface : WindowBase
     public override void OnOpen()
     {
         base.OnOpen();
-        Init();
+        // Subscribed before Init, whose Close then also unsubscribes.
         SocialManager.OnFriendsLoaded += OnLoaded;
+        Init();
     }
 
     public override void OnClose()
