@@ -118,6 +118,11 @@ public class PooledScrollPanel : MonoBehaviour
     void AddNoCheck(object _data)
     {
         elements.Add(new ItemLink { Data = _data });
+        ResizeContent();
+    }
+
+    void ResizeContent()
+    {
         // Content length is always count * item length, e.g. 25 items of 80 give 2000.
         contentHeight = elements.Count * elementHeight;
         if (ContentDirection.y > ContentDirection.x)
@@ -146,13 +151,12 @@ public class PooledScrollPanel : MonoBehaviour
                     if (showElements[j] > i) showElements[j]--;
                 }
                 elements.RemoveAt(i);
-                contentHeight = elements.Count * elementHeight;
-                contentRectTransform.SetSizeWithCurrentAnchors(ContentDirection.y > ContentDirection.x ? RectTransform.Axis.Vertical : RectTransform.Axis.Horizontal, contentHeight);
+                ResizeContent();
                 // Shown items after the removed one move up into its place.
                 for (int j = i; j < elements.Count; j++)
                 {
                     if (elements[j].Visual != null)
-                        elements[j].Visual.transform.localPosition = ContentDirection * (ReverseOrder ? -1 : 1) * (-j + offset - 1) * elementHeight;
+                        elements[j].Visual.transform.localPosition = PositionOf(j);
                 }
                 // Forgetting the old band makes the next CheckVisibility rebuild it instead of
                 // returning early.
@@ -257,8 +261,7 @@ public class PooledScrollPanel : MonoBehaviour
             Push(i);
         }
         elements.Clear();
-        contentHeight = 0;
-        contentRectTransform.SetSizeWithCurrentAnchors(ContentDirection.y > ContentDirection.x ? RectTransform.Axis.Vertical : RectTransform.Axis.Horizontal, 0);
+        ResizeContent();
         top = -1;
         bottom = -1;
         for (int i = 0; i < ForcedItems.Length; i++)
@@ -357,9 +360,7 @@ public class PooledScrollPanel : MonoBehaviour
 
         item.Visual = visual;
         visual.Data = item.Data;
-        // E.g. pivot 0.5, length 80, index 2: (-2 + 0.5 - 1) * 80 = -200 along the axis;
-        // ReverseOrder flips it to +200.
-        visual.transform.localPosition = ContentDirection * (ReverseOrder ? -1 : 1) * (-_index + offset - 1) * elementHeight;
+        visual.transform.localPosition = PositionOf(_index);
         visual.OnShow();
         if (OnItemShow != null)
         {
@@ -368,6 +369,13 @@ public class PooledScrollPanel : MonoBehaviour
 
         // Copies back so a view or an OnItemShow handler may replace the item's data and keep it.
         item.Data = visual.Data;
+    }
+
+    Vector2 PositionOf(int _index)
+    {
+        // E.g. pivot 0.5, length 80, index 2: (-2 + 0.5 - 1) * 80 = -200 along the axis;
+        // ReverseOrder flips it to +200.
+        return ContentDirection * (ReverseOrder ? -1 : 1) * (-_index + offset - 1) * elementHeight;
     }
 
     IPooledScrollPanelItem Pop()

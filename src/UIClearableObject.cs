@@ -38,15 +38,9 @@ public class UIClearableObject : UIFeedBase
     {
         if (_b)
         {
-            // The handler is removed here, as the target is cleared before Close and OnClose then
-            // finds no clearable to unsubscribe from.
-            EntityClearable c = this.target as EntityClearable;
-            if (c != null)
-            {
-                c.OnClearEnd -= this.OnCleared;
-            }
-            this.target = null;
+            // Closing first lets OnClose unsubscribe from the cleared target.
             this.Close();
+            this.target = null;
         }
     }
 
